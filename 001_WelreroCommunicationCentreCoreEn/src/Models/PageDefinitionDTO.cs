@@ -1,0 +1,28 @@
+using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
+using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO;
+using System;
+
+namespace Welrero.CommunicationCentre.Core.EntityCore.Models
+{
+    [IgnoreInCodeCoverage]
+    public class PageDefinitionDTO : BusinessObjectDTO
+    {
+        /// <summary>
+        /// pk
+        /// </summary>
+        public System.Guid Id { get; set; }
+        /// <summary>
+        /// Default display
+        /// </summary>
+        public string Name { get; set; }
+        public string Type { get; set; }
+        public string Url { get; set; }
+
+        public string Description { get; set; }
+        public string CreatedById { get; set; }
+        public System.DateTime CreatedOn { get; set; }
+        public string ModifiedById { get; set; }
+        public System.DateTime LastModifiedOn { get; set; }
+
+    }
+}
