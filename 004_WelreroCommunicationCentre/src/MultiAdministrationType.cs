@@ -7,6 +7,10 @@ namespace Welrero.CommunicationCentre
     {
         None,
         /// <summary>
+        /// Type: not used (same as None)
+        /// </summary>
+        NotUsed = None,
+        /// <summary>
         /// Type: Single
         /// </summary>
         Single,
@@ -17,6 +21,10 @@ namespace Welrero.CommunicationCentre
         /// <summary>
         /// Type: Multiple
         /// </summary>
-        Multiple
+        Multiple,
+        /// <summary>
+        /// Type: passthrough of the administration from the cookie, without a check
+        /// </summary>
+        PasstrowWithNoCheck
     }
 }

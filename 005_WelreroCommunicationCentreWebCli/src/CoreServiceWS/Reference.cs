@@ -16,6 +16,12 @@ namespace Welrero.CommunicationCentre.WebClients.CoreServiceWS {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Full = 2,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        DataStore = 3,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Optimized = 4,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

@@ -10,10 +10,10 @@ namespace Welrero.CommunicationCentre.WebClients.DistributionServiceWS {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Common = 0,
         
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        PersonalPermanent = 1,
+        [System.Runtime.Serialization.EnumMemberAttribute(Value="PersonalPermanent")]
+        Persistent = 1,
         
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        PersonalTemporary = 2,
+        [System.Runtime.Serialization.EnumMemberAttribute(Value="PersonalTemporary")]
+        Temporary = 2,
     }
 }

@@ -266,6 +266,9 @@ namespace Welrero.CommunicationCentre.WebClients.MeetingServiceWS {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Unfinished = 1,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        EnquetesAndRegistrationsAndMeetingDistributions = 2,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -288,8 +291,8 @@ namespace Welrero.CommunicationCentre.WebClients.MeetingServiceWS {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         InQueue = 4,
         
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        CandidateQueue = 5,
+        [System.Runtime.Serialization.EnumMemberAttribute(Value="CandidateQueue")]
+        CandidateInQueue = 5,
     }
 }
 namespace Welrero.CommunicationCentre.WebClients.WccLoggingService {
