@@ -27,7 +27,7 @@ namespace Welrero.CommunicationCentre.WebClients
         }
 
         /// <param name="siteCollectionUrl">The url of the site collection that hosts the services.</param>
-        /// <param name="useWindowsCredentials">Whether the Windows credentials of the current user are sent.</param>
+        /// <param name="useWindowsCredentials">Whether the Windows credentials of the current user are sent (over https).</param>
         public WebClient(string siteCollectionUrl, bool useWindowsCredentials)
         {
             this.siteCollectionUrl = siteCollectionUrl;
@@ -84,15 +84,13 @@ namespace Welrero.CommunicationCentre.WebClients
         private Binding CreateBinding()
         {
             bool secure = siteCollectionUrl.StartsWith(Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase);
-            BasicHttpSecurityMode mode = secure ? BasicHttpSecurityMode.Transport
-                : (useWindowsCredentials ? BasicHttpSecurityMode.TransportCredentialOnly : BasicHttpSecurityMode.None);
-            var binding = new BasicHttpBinding(mode)
+            var binding = new BasicHttpBinding(secure ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None)
             {
                 Name = secure ? StaticResources.SecureHttpBindingName : StaticResources.BasicHttpBindingName,
                 MaxReceivedMessageSize = int.MaxValue,
                 ReaderQuotas = XmlDictionaryReaderQuotas.Max
             };
-            if (useWindowsCredentials)
+            if (secure && useWindowsCredentials)
             {
                 binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
             }
