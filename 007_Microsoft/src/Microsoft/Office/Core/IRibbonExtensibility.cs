@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 namespace Microsoft.Office.Core
 {
   [ComImport]
-  [TypeIdentifier]
   [Guid("000C0396-0000-0000-C000-000000000046")]
   public interface IRibbonExtensibility
   {

@@ -1,13 +1,9 @@
 namespace Microsoft.Office.Interop.Outlook
 {
-	[global::System.Runtime.InteropServices.TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.InspectorsEvents_NewInspectorEventHandler")]
 	public delegate void InspectorsEvents_NewInspectorEventHandler([global::System.Runtime.InteropServices.In][global::System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] Inspector Inspector);
-	[global::System.Runtime.InteropServices.TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ItemsEvents_ItemAddEventHandler")]
 	public delegate void ItemsEvents_ItemAddEventHandler([global::System.Runtime.InteropServices.In][global::System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.IDispatch)] object Item);
 	[global::System.Runtime.InteropServices.ComImport]
-	[global::System.Runtime.InteropServices.TypeIdentifier]
 	[global::System.Runtime.InteropServices.Guid("0006303B-0000-0000-C000-000000000046")]
-	[global::System.Reflection.DefaultMember("Item")]
 	public interface Recipients : global::System.Collections.IEnumerable
 	{
 		[global::System.Runtime.InteropServices.DispId(80)]
@@ -15,6 +11,15 @@ namespace Microsoft.Office.Interop.Outlook
 		{
 			[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
 			[global::System.Runtime.InteropServices.DispId(80)]
+			get;
+		}
+
+		[global::System.Runtime.InteropServices.DispId(0)]
+		Recipient this[[global::System.Runtime.InteropServices.In][global::System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object Index]
+		{
+			[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+			[global::System.Runtime.InteropServices.DispId(0)]
+			[return: global::System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
 			get;
 		}
 
@@ -32,7 +37,6 @@ namespace Microsoft.Office.Interop.Outlook
 		bool ResolveAll();
 	}
 	[global::System.Runtime.InteropServices.ComImport]
-	[global::System.Runtime.InteropServices.TypeIdentifier]
 	[global::System.Runtime.InteropServices.Guid("00063087-0000-0000-C000-000000000046")]
 	public interface Selection : global::System.Collections.IEnumerable
 	{

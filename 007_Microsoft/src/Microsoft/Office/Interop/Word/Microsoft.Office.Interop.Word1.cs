@@ -1,7 +1,6 @@
 namespace Microsoft.Office.Interop.Word
 {
 	[global::System.Runtime.InteropServices.ComImport]
-	[global::System.Runtime.InteropServices.TypeIdentifier]
 	[global::System.Runtime.InteropServices.Guid("00020975-0000-0000-C000-000000000046")]
 	[global::System.Reflection.DefaultMember("Text")]
 	public interface Selection
@@ -25,7 +24,6 @@ namespace Microsoft.Office.Interop.Word
 		void InsertAfter([global::System.Runtime.InteropServices.In][global::System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string Text);
 	}
 	[global::System.Runtime.InteropServices.ComImport]
-	[global::System.Runtime.InteropServices.TypeIdentifier]
 	[global::System.Runtime.InteropServices.Guid("00020962-0000-0000-C000-000000000046")]
 	[global::System.Reflection.DefaultMember("Caption")]
 	public interface Window
@@ -54,7 +52,6 @@ namespace Microsoft.Office.Interop.Word
 		}
 	}
 	[global::System.Runtime.InteropServices.ComImport]
-	[global::System.Runtime.InteropServices.TypeIdentifier]
 	[global::System.Runtime.InteropServices.Guid("00020961-0000-0000-C000-000000000046")]
 	public interface Windows : global::System.Collections.IEnumerable
 	{
