@@ -2,11 +2,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 {
     using AutoMapper;
     using Newtonsoft.Json;
-    using Welrero.Administration.Data.Extensions;
-    using Welrero.CommunicationCentre.Core.EntityCore.Converters;
     using Welrero.CommunicationCentre.Core.EntityCore.Models;
     using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO;
-    using Welrero.CommunicationCentre.Core.EntityCore.Objects;
     using Welrero.CommunicationCentre.Core.EntityCore.Properties;
     using System;
     using System.Diagnostics.CodeAnalysis;

@@ -6,15 +6,9 @@ using System;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using Welrero.CommunicationCentre.Core.EntityCore.Models;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.Extension;
 using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO;
-using static Welrero.CommunicationCentre.Core.Util.Enums;
-using Welrero.CommunicationCentre.Core.Util.Configuration;
-using Welrero.CommunicationCentre.Core.Util.Extension;
 using Newtonsoft.Json.Converters;
 using System.Data;
-using Welrero.CommunicationCentre.Core.Context.API.Controllers;
-using Welrero.CommunicationCentre.Core.Context.API.Controllers.BusinessLayer;
 using System.Web.Configuration;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using AutoMapper;
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
-using Welrero.CommunicationCentre.Core.EntityCore.Extensions.MutationLogger;
 using Welrero.CommunicationCentre.Core.EntityCore.Models;
 using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO;
 using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO.Enums;
@@ -37,25 +36,21 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 						{
 							Id = cv.Id,
 							CharacteristicDefinitionId = cv.Definition.Id,
-							Value = cv.Value
+							ActualValue = cv.ActualValue
 						}).ToList()))
 				.ForMember(dest => dest.ExternalSupplierParties,
 					opt => opt.MapFrom(src => src.ExternalSupplierParties))
 				.ForMember(dest => dest.FlexObjects,
 					opt => opt.MapFrom(src => src.FlexObjects));
 
-			CreateMap<Party, PartyDTO>()
-				.ForMember(dest => dest.Classifications,
-					opt => opt.MapFrom(src => src.Classifications));
-
 			CreateMap<PartyLiteDTO, Party>().ReverseMap()
 				.ForMember(d => d.ImageBase64, opt => opt.MapFrom(src => HelperMethods.ImageToBase64(src.Image)))
-				.ForMember(d => d.PostalAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Postal")))
-				.ForMember(d => d.InvoiceAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Invoice")))
-				.ForMember(d => d.PhoneNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "PhoneNumber")))
-				.ForMember(d => d.CellNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "CellNumber")))
-				.ForMember(d => d.FaxNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "FaxNumber")))
-				.ForMember(d => d.EmailAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Email")))
+				.ForMember(d => d.PostalAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Postadres")))
+				.ForMember(d => d.InvoiceAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Factuuradres")))
+				.ForMember(d => d.PhoneNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Telefoon")))
+				.ForMember(d => d.CellNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Mobiel")))
+				.ForMember(d => d.FaxNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Fax")))
+				.ForMember(d => d.EmailAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "E-mail")))
 				.ForMember(d => d.Facebook, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Facebook")))
 				.ForMember(d => d.Instagram, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Instagram")))
 				.ForMember(d => d.LinkedIn, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "LinkedIn")))
@@ -134,7 +129,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 			CreateMap<CharacteristicDefinition, CharacteristicDefinitionDTO>()
 				.ForMember(d => d.DependantFromCharacteristic, opt => opt.MapFrom(src => src.DependantFromCharacteristic))
 				.ForMember(d => d.CharacteristicGroup, opt => opt.MapFrom(src => src.CharacteristicGroup))
-				.ForMember(d => d.Choices, opt => opt.MapFrom(src => src.CharacteristicChoiceDefinitions.Select(cc => cc.Choice)));
+				.ForMember(d => d.Choices, MapCharacteristicChoices);
 			CreateMap<CharacteristicGroup, CharacteristicGroupDTO>();
 
 			CreateMap<CharacteristicValue, CharacteristicValueDTO>()
@@ -193,8 +188,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 			CreateMap<RegisterSubscription, RegisterSubscriptionDTO>()
 				.ForMember(m => m.RegisterId, opt => opt.MapFrom(src => src.Register.Id))
 				.ForMember(m => m.RegisterName, opt => opt.MapFrom(src => src.Register.Name))
-				.ForMember(m => m.AssessmentPeriod, opt => opt.MapFrom(src => src.AssessmentPeriod))
-				.ForMember(m => m.AssignedStatus, opt => opt.MapFrom(src => src.AssignedStatus));
+				.ForMember(m => m.AssessmentPeriod, MapCurrentAssessmentPeriod)
+				.ForMember(m => m.AssignedStatus, MapCurrentAssignedStatus);
 
 			CreateMap<RegisterSubscriptionDTO, RegisterSubscription>();
 
@@ -220,8 +215,6 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 
 			CreateMap<ExternalSupplierPartyDTO, ExternalSupplierParty>();
 
-			CreateMap<FlexObject, FlexObjectDTO>()
-				.ReverseMap();
 			CreateMap<FlexObjectType, FlexObjectTypeDTO>().ReverseMap();
 
 			CreateMap<FlexObject, FlexObjectDTO>()
@@ -258,7 +251,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 				.ForMember(dest => dest.PropertyMutations, opt => opt.Ignore())
 				.ForMember(dest => dest.CollectionMutations, opt => opt.Ignore());
 
-			CreateMap<LogMutation, LogMutationDTO>().ReverseMap();
+			CreateMap<Models.LogMutation, LogMutationDTO>().ReverseMap();
 
 			CreateMap<Membership, MembershipDTO>()
 				.ForMember(c => c.Contract, opt => opt.Ignore())
@@ -268,15 +261,13 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 
 			CreateMap<MembershipType, MembershipTypeDTO>().ReverseMap();
 
-			CreateMap<MembershipType, MembershipTypeDTO>();
-
 			CreateMap<Employee, EmployeeDTO>()
-				.ForMember(d => d.PostalAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Postal")))
-				.ForMember(d => d.InvoiceAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Invoice")))
-				.ForMember(d => d.PhoneNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "PhoneNumber")))
-				.ForMember(d => d.CellNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "CellNumber")))
-				.ForMember(d => d.FaxNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "FaxNumber")))
-				.ForMember(d => d.EmailAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Email")))
+				.ForMember(d => d.PostalAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Postadres")))
+				.ForMember(d => d.InvoiceAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Factuuradres")))
+				.ForMember(d => d.PhoneNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Telefoon")))
+				.ForMember(d => d.CellNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Mobiel")))
+				.ForMember(d => d.FaxNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Fax")))
+				.ForMember(d => d.EmailAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "E-mail")))
 				.ForMember(d => d.Facebook, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Facebook")))
 				.ForMember(d => d.Instagram, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Instagram")))
 				.ForMember(d => d.LinkedIn, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "LinkedIn")))
@@ -293,31 +284,32 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 
 			CreateMap<Person, PersonDTO>()
 				.ForMember(d => d.DefaultEmployment, opt => opt.MapFrom(src => GetDefaultEmployment(src)))
-				.ForMember(d => d.PostalAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Postal")))
-				.ForMember(d => d.InvoiceAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Invoice")))
-				.ForMember(d => d.PhoneNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "PhoneNumber")))
-				.ForMember(d => d.CellNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "CellNumber")))
-				.ForMember(d => d.FaxNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "FaxNumber")))
-				.ForMember(d => d.EmailAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Email")))
+				.ForMember(d => d.PostalAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Postadres")))
+				.ForMember(d => d.InvoiceAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Factuuradres")))
+				.ForMember(d => d.PhoneNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Telefoon")))
+				.ForMember(d => d.CellNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Mobiel")))
+				.ForMember(d => d.FaxNumber, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Fax")))
+				.ForMember(d => d.EmailAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "E-mail")))
+				.ForMember(d => d.Facebook, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Facebook")))
 				.ForMember(d => d.Instagram, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Instagram")))
 				.ForMember(d => d.LinkedIn, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "LinkedIn")))
 				.ForMember(d => d.Twitter, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Twitter")))
 				.ForMember(d => d.Website, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Website")));
 			CreateMap<Organization, OrganizationDTO>()
 				.ForMember(d => d.VisitingAddress, opt => opt.MapFrom(src => 
-					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "VisitingAddress")))
+					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Bezoekadres")))
 				.ForMember(d => d.PostalAddress, opt => opt.MapFrom(src => 
-					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Postal")))
+					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Postadres")))
 				.ForMember(d => d.InvoiceAddress, opt => opt.MapFrom(src => 
-					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Invoice")))
+					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Factuuradres")))
 				.ForMember(d => d.PhoneNumber, opt => opt.MapFrom(src => 
-					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "PhoneNumber")))
+					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Telefoon")))
 				.ForMember(d => d.CellNumber, opt => opt.MapFrom(src => 
-					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "CellNumber")))
+					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Mobiel")))
 				.ForMember(d => d.FaxNumber, opt => opt.MapFrom(src => 
-					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "FaxNumber")))
+					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Fax")))
 				.ForMember(d => d.EmailAddress, opt => opt.MapFrom(src => 
-					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Email")))
+					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "E-mail")))
 				.ForMember(d => d.Facebook, opt => opt.MapFrom(src => 
 					src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Facebook")))
 				.ForMember(d => d.LinkedIn, opt => opt.MapFrom(src => 
@@ -372,28 +364,10 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 				.ForMember(dest => dest.ExternalSupplierParties, opt => opt.Ignore())
 				.ForMember(dest => dest.Image, opt => opt.Condition(src => src.Image != null));
 
-			CreateMap<BusinessObjectClassification, ClassificationDTO>()
-				.ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.Classification.Id))
-				.ForMember(dest => dest.Abbreviation, opt => opt.MapFrom(src => src.Classification.Abbreviation))
-				.ForMember(dest => dest.IsAssignable, opt => opt.MapFrom(src => src.Classification.IsAssignable))
-				.ForMember(dest => dest.Name, opt => opt.MapFrom(src => src.Classification.Name))
-				.ForMember(dest => dest.SelfService, opt => opt.MapFrom(src => src.Classification.SelfService))
-				.ForMember(dest => dest.Targets, opt => opt.MapFrom(src => src.Classification.Targets))
-				.ForMember(dest => dest.Children, opt => opt.MapFrom(src => src.Classification.Children))
-				.ForMember(dest => dest.Parent, opt => opt.MapFrom(src => src.Classification.Parent))
-				.ForMember(dest => dest.Administration, opt => opt.MapFrom(src => src.Classification.Administration))
-				.ForMember(dest => dest.CreatedById, opt => opt.MapFrom(src => src.Classification.CreatedById))
-				.ForMember(dest => dest.CreatedOn, opt => opt.MapFrom(src => src.Classification.CreatedOn))
-				.ForMember(dest => dest.ModifiedById, opt => opt.MapFrom(src => src.Classification.ModifiedById))
-				.ForMember(dest => dest.LastModifiedOn, opt => opt.MapFrom(src => src.Classification.LastModifiedOn));
-
-			CreateMap<ClassificationDTO, BusinessObjectClassification>()
-				.ForMember(dest => dest.Classification, opt => opt.MapFrom(src => src));
-
 			CreateMap<Register, RegisterDTO>().ReverseMap();
 			CreateMap<Meeting, MeetingDTO>()
 				.ForMember(m => m.LocationString, opt => opt.MapFrom(src => FormatLocationString(src.LocationParty, src.LocationString)))
-				.ForMember(m => m.MaximumAmountOfParticipantsReached, opt => opt.ResolveUsing(src =>
+				.ForMember(m => m.MaximumAmountOfParticipantsReached, opt => opt.MapFrom(src =>
 				src.Participants.Count() >= src.MaximumParticipants))
 				.ForMember(m => m.Participants, opt => opt.MapFrom(src => src.Participants));
 
@@ -404,7 +378,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 				.ForMember(m => m.ContactPerson, opt => opt.Ignore())
 				.ForMember(m => m.Supplier, opt => opt.Ignore());
 			CreateMap<Product, ProductDTO>()
-				.ForMember(m => m.ProductCategoryName, opt => opt.ResolveUsing(src => src.ProductCategory.Name));
+				.ForMember(m => m.ProductCategoryName, opt => opt.MapFrom(src => src.ProductCategory.Name));
 
 			CreateMap<ProductDTO, Product>();
 			CreateMap<ShopProduct, ShopProductDTO>()
@@ -415,13 +389,14 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 				.ForMember(src => src.Employees, opt => opt.Ignore());
 
 			CreateMap<WelreroPartDefinition, WelreroPartDefinitionDTO>()
-				.ForMember(m => m.Fields, opt => opt.MapFrom(src => src.Fields))
+				.ForMember(m => m.Fields, opt => opt.MapFrom(src => src.Fields.OrderBy(fld => fld.Position)))
 				.ReverseMap();
 
 			CreateMap<WelreroPartField, WelreroPartFieldDTO>()
-				.ForMember(m => m.DataType, opt => opt.MapFrom(src => src.DataType))
+				.ForMember(m => m.DataType, opt => opt.MapFrom(src => Type.GetType("System." + src.DataType)))
 				.ForMember(m => m.ControlType, opt => opt.MapFrom(src => src.ControlType))
-				.ReverseMap();
+				.ReverseMap()
+				.ForMember(m => m.DataType, opt => opt.MapFrom(src => src.DataType.Name));
 
 			CreateMap<Employee, EmployeePagedDTO>()
 				.ForMember(d => d.DepartmentName, opt => opt.MapFrom(src => src.Department.Name))

@@ -7,7 +7,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
     [ExcludeFromCodeCoverage]
     public class FileOperationFilter : IOperationFilter
     {
-        public void Apply(Operation operation, SchemaRegistry schemaRegistry, ApiDescription apiDescription)
+        public void Apply(Swashbuckle.Swagger.Operation operation, SchemaRegistry schemaRegistry, ApiDescription apiDescription)
         {
             var operationId = operation.operationId.ToLower();
 

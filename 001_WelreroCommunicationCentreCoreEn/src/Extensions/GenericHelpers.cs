@@ -33,7 +33,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
             return queryable.Provider.CreateQuery<T>(sortExpression);
         }
 
-        public static Expression<Func<TItem, bool>> PropertyEquals<TItem, TValue>(PropertyInfo property, TValue value)
+        public static Expression<Func<TItem, bool>> PropertyEquals<TItem, TValue>(this PropertyInfo property, TValue value)
         {
             var parameter = Expression.Parameter(typeof(TItem));
 
@@ -43,7 +43,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     Expression.Constant(value)), parameter);
         }
 
-        public static Expression<Func<TItem, bool>> PropertyEquals<TItem>(string propertyName, object value)
+        public static Expression<Func<TItem, bool>> PropertyEquals<TItem>(this string propertyName, object value)
         {
             PropertyInfo property = typeof(TItem).GetProperty(propertyName);
 
@@ -207,7 +207,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
             return dataChanges;
         }
 
-        public static void InitializeScalarProperties<TBusinessObjectDTO>(TBusinessObjectDTO businessObjectDTO)
+        public static void InitializeScalarProperties<TBusinessObjectDTO>(this TBusinessObjectDTO businessObjectDTO)
         {
             foreach (PropertyInfo pi in businessObjectDTO.GetType().GetProperties())
             {

@@ -32,7 +32,6 @@ using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO;
 using Welrero.CommunicationCentre.Core.EntityCore.Repository;
 using AutoMapper;
 using System.Diagnostics.CodeAnalysis;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.Filtering;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
 {
@@ -135,7 +134,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
 
 		}
 
-		public static Address EnrichAddress(Address address, string type,  List<AddressType> addressTypes)
+		public static Address EnrichAddress(this Address address, string type,  List<AddressType> addressTypes)
 		{
 			// Takes the first type, in list order, whose Name contains type as a substring; the
 			// list must hold one, as its Id is read next.
@@ -558,11 +557,11 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
 		/// 0.667; 0.5 wins, giving 400 by 300, which is also returned through the out values. The
 		/// input image is left unchanged.
 		/// </summary>
-		public static Image ScaleImage(int scaleWidth, int scaleHeight, Image imageToScale, out int scaledWidth, out int scaledHeight)
+		public static System.Drawing.Image ScaleImage(int scaleWidth, int scaleHeight, System.Drawing.Image imageToScale, out int scaledWidth, out int scaledHeight)
 		{
 			// This method resizes an image and creates an in-memory
 			// System.Drawing.Image object which is returned
-			Image objImage_Thumbnail = null;
+			System.Drawing.Image objImage_Thumbnail = null;
 
 			// Get the 'real' width and height of the image
 			var realWidth = imageToScale.Width;

@@ -10,7 +10,6 @@ using Welrero.CommunicationCentre.Core.EntityCore.Properties;
 using System.Collections.Specialized;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
-using Welrero.CommunicationCentre.Core.EntityCore.SetupData;
 using System.Globalization;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
@@ -115,7 +114,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
             using (MutationLoggingDataContext con = new MutationLoggingDataContext(HelperMethods.RetrieveMutationConnection()))
             {
                 if (con.DatabaseExists())
-                    recordTypes = (from lm in con.LogMutations where lm.Operation.Equals("Deleted") && lm.TimeStamp >= startDate && lm.TimeStamp <= endDate select lm.Type).Distinct().OrderBy(t => t).ToList();
+                    recordTypes = (from lm in con.LogMutations where lm.Operation.EndsWith("Delete") && lm.TimeStamp >= startDate && lm.TimeStamp <= endDate select lm.Type).Distinct().OrderBy(t => t).ToList();
             }
             return recordTypes;
         }
@@ -126,7 +125,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
             using (MutationLoggingDataContext con = new MutationLoggingDataContext(HelperMethods.RetrieveMutationConnection()))
             {
                 if (con.DatabaseExists())
-                    mutationRecords = (from lm in con.LogMutations where lm.Operation.Equals("Deleted") && lm.Type.Equals(objectType) && lm.TimeStamp >= startDate && lm.TimeStamp <= endDate orderby lm.DisplayName select lm).ToList();
+                    mutationRecords = (from lm in con.LogMutations where lm.Operation.EndsWith("Delete") && lm.Type.Equals(objectType) && lm.TimeStamp >= startDate && lm.TimeStamp <= endDate orderby lm.DisplayName select lm).ToList();
             }
             return mutationRecords;
         }
@@ -199,7 +198,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
             public string DisplayName;
         }
 
-        public void ProcessMutationsForLogging(IMutationHolder obj, Operation operation, string currentUser, Guid objectId, Collection<Guid> notPersistedObjectIds, Guid? sessionId = null)
+        public void ProcessMutationsForLogging(IMutationHolder obj, Operation operation, string currentUser, Guid objectId, Collection<Guid> notPersistedObjectIds = null, Guid? sessionId = null)
         {
             // Convert ASP.NET Session ID to GUID if none is specified.
             if (!sessionId.HasValue)

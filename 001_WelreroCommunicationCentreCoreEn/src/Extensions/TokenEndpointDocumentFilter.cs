@@ -16,7 +16,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
             // add a custom operation to the Swagger catalog
             swaggerDoc.paths.Add("/token", new PathItem
             {
-                post = new Operation
+                post = new Swashbuckle.Swagger.Operation
                 {
                     tags = new[] { "Account" },
                     summary = "Autorisatie op basis van credentials retourneert een token",

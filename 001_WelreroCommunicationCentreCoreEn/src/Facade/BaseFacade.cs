@@ -1,6 +1,6 @@
 using AutoMapper;
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
-using Welrero.CommunicationCentre.Core.EntityCore.Extensions.GlobalExtensions.MutationLogging;
+using static Welrero.CommunicationCentre.Core.EntityCore.Extensions.GlobalExtensions.MutationLogging;
 using Welrero.CommunicationCentre.Core.EntityCore.Models;
 using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO;
 using Welrero.CommunicationCentre.Core.EntityCore.Models.Query;
@@ -32,6 +32,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
         {
             repository = new Repository<TEntity>(overrideConnectionString);
             predicateRepository = new Repository<Predicate>(overrideConnectionString);
+            mutationLogger = MutationLoggerFactory.GetInstance();
         }
 
         #endregion

@@ -10,7 +10,7 @@ using System.Diagnostics.CodeAnalysis;
 using AutoMapper;
 using System.Web;
 using System.Data.Entity;
-using Welrero.CommunicationCentre.Core.EntityCore.Extensions.GlobalExtensions.MutationLogging;
+using static Welrero.CommunicationCentre.Core.EntityCore.Extensions.GlobalExtensions.MutationLogging;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 {

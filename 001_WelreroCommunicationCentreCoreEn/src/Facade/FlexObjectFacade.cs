@@ -8,10 +8,7 @@ using AutoMapper;
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
 using Welrero.CommunicationCentre.Core.EntityCore.Models;
 using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO;
-using Welrero.CommunicationCentre.Core.EntityCore.Module;
 using Welrero.CommunicationCentre.Core.EntityCore.Repository;
-using Welrero.CommunicationCentre.Core.EntityCore.DTO;
-using Microsoft.IdentityModel.Protocols;
 using Welrero.CommunicationCentre.Core.EntityCore.Properties;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Facade

@@ -1,5 +1,4 @@
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
-using Welrero.CommunicationCentre.Settings;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

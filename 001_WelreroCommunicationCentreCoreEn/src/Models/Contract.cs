@@ -1,5 +1,4 @@
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
-using Welrero.CommunicationCentre.Core.EntityCore.Utility;
 using System;
 using System.Collections.Generic;
 

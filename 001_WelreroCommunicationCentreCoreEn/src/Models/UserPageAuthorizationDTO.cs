@@ -9,7 +9,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models
         /// <summary>
         /// pk
         /// </summary>
-        public System.Guid Id { get; set; }
+        public override System.Guid Id { get; set; }
 
         /// <summary>
         /// Default display

@@ -1,6 +1,5 @@
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
 using Welrero.CommunicationCentre.Core.EntityCore.Models;
-using Welrero.CommunicationCentre.Settings;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

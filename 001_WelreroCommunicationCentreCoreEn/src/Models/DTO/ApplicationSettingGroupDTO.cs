@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase.BusinessObjects;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 {

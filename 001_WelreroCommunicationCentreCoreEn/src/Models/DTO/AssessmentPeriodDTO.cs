@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase.BusinessObjects;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 {

@@ -46,7 +46,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
             return isCurrent;
         }
 
-        public virtual string ToString()
+        public override string ToString()
         {
             var result = "";
             PropertyInfo getName = GetType().GetProperty("Name");

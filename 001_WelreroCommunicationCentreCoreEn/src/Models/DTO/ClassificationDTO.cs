@@ -14,7 +14,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
             Children = new List<ClassificationDTO>();
         }
 
-        public Guid Id { get; set; }
+        public override Guid Id { get; set; }
 
         public string Abbreviation { get; set; }
 

@@ -1,8 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase.BusinessObjects;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase.RestCalls;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 {

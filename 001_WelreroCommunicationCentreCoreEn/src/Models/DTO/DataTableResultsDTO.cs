@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase.RestCalls;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 {

@@ -11,7 +11,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
         public string Name { get; set; }
 
         [EnumDataType(typeof(ImageType))]
-        [DefaultValue(ImageType.None)]
+        [DefaultValue(Enums.ImageType.None)]
         [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
         public ImageType? ImageType { get; set; }
         public virtual ICollection<FlexObjectDTO> FlexObject { get; set; }

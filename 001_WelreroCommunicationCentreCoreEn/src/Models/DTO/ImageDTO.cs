@@ -6,7 +6,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
     [IgnoreInCodeCoverage]
     public class ImageDTO : BusinessObjectDTO
     {
-        public Guid Id { get; set; }
+        public override Guid Id { get; set; }
 
         public Guid FlexObjectId { get; set; }
 

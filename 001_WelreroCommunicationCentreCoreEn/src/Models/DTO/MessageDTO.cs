@@ -1,7 +1,5 @@
 using System;
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase.Services;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 {

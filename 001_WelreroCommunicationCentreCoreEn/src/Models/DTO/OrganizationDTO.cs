@@ -21,7 +21,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
         [DisplayName(@"Financi&#235;le status")]
         [DisplayFormat(ConvertEmptyStringToNull = false)]
         [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
-        [DefaultValue(FinancialStatus.None)]
+        [DefaultValue(Enums.FinancialStatus.None)]
         public FinancialStatus? FinancialStatus { get; set; }
 
         [DisplayName(@"KVK-nummer")]

@@ -204,7 +204,11 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 		public bool ComparePasswords(string receivedPassword)
 		{
 			bool arePasswordsEqual = false;
-			if (Password.Length == 68)
+			if (Password == null)
+			{
+				// A party without a password matches no password.
+			}
+			else if (Password.Length == 68)
 			{
 				arePasswordsEqual = Crypto.VerifyHashedPassword(Password, receivedPassword);
 			}

@@ -1,5 +1,4 @@
 using System;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 {

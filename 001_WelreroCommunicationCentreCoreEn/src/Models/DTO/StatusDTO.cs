@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase.BusinessObjects;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Welrero.CommunicationCentre.Core.EntityCore.Models.ModelBase;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 {

@@ -8,7 +8,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.Query
     [ExcludeFromCodeCoverage]
     public static class Dynamics
     {
-        public static Expression<Func<T, bool>> GetPredicate<T>(string stringExpression)
+        public static Expression<Func<T, bool>> GetPredicate<T>(this string stringExpression)
         {
             return DynamicExpressionParser.ParseLambda<T, bool>(new ParsingConfig(), true, stringExpression);
         }
