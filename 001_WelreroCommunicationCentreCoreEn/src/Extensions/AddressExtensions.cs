@@ -20,7 +20,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
 			if (addressTypeName != null && addressElements != null)
 			{
 				XmlNamespaceManager ns = new XmlNamespaceManager(addressElements.NameTable);
-				ns.AddNamespace("ae", "http://www.vendor.example/schemas/2007/BusinessPropertySchema/AddressElements/" + addressTypeName);
+				ns.AddNamespace("ae", "http://www.welrero.nl/schemas/2007/BusinessPropertySchema/AddressElements/" + addressTypeName);
 
 				XmlNode adNode = addressElements.SelectSingleNode("//ae:AddressElements", ns);
 				if (adNode != null && adNode.FirstChild != null)
