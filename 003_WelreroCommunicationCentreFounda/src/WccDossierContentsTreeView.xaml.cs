@@ -17,7 +17,7 @@ using System.Xml;
 using System.Xml.Linq;
 
 using Welrero.CommunicationCentre.Foundation.Presentation.WpfControls.Properties;
-using Welrero.CommunicationCentre.Utilities.Common;
+using Welrero.CommunicationCentre.Utilities;
 
 namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
 {

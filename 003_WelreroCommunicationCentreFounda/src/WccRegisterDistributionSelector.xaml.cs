@@ -71,6 +71,9 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
         public WccRegisterDistributionSelector()
         {
             InitializeComponent();
+            this.subjectDossierSelector.PortalLoadError += new PortalLoadError(SubjectDossierSelector_PortalLoadError);
+            this.subjectDossierSelector.PortalError += new PortalError(SubjectDossierSelector_PortalError);
+            this.subjectDossierSelector.DossierSelectionChanged += new DossierEventHandler(SubjectDossierSelector_DossierSelectionChanged);
         }
 
         private void WccRegisterDistributionSelector_Loaded(object sender, RoutedEventArgs e)
@@ -214,9 +217,6 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
             this.subjectDossierSelector.SiteCollectionUrl = SiteCollectionUrl;
             this.subjectDossierSelector.Portal = SiteCollectionUrl;
             this.subjectDossierSelector.UserId = Credentials != null ? ((NetworkCredential)Credentials).UserName : String.Empty;
-            this.subjectDossierSelector.PortalLoadError += new PortalLoadError(SubjectDossierSelector_PortalLoadError);
-            this.subjectDossierSelector.PortalError += new PortalError(SubjectDossierSelector_PortalError);
-            this.subjectDossierSelector.DossierSelectionChanged += new DossierEventHandler(SubjectDossierSelector_DossierSelectionChanged);
 
             this.subjectDossierSelector.IsEnabled = false;
             pathErrorLabel.Visibility = Visibility.Collapsed;

@@ -22,7 +22,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Welrero.CommunicationCentre.WebClients;
-using DossierManagement.WebClients;
 using Welrero.CommunicationCentre.Foundation.Presentation.WpfControls.Properties;
 
 namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
@@ -320,7 +319,7 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
             };
             // This warning icon is added after the type icon. EnableTextBoxWithFocus keeps the
             // last Image it finds, so it picks this one.
-            Image warningImg = new Image { Source = new BitmapImage(new Uri("Resources/warning.gif", UriKind.Relative)), Height = 16, Width = 16, Visibility = Visibility.Collapsed };
+            Image warningImg = new Image { Source = new BitmapImage(new Uri("/TalvoLix.Foundation.Presentation.WpfControls;component/Resources/warning.gif", UriKind.Relative)), Height = 16, Width = 16, Visibility = Visibility.Collapsed };
 
 
             folderStackPanel.Children.Add(created_Item_ID);
@@ -333,10 +332,10 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
             switch (childNodeName)
             {
                 case "List":
-                    tempimage.Source = new BitmapImage(new Uri("resources/doclib.gif", UriKind.Relative));
+                    tempimage.Source = new BitmapImage(new Uri("/TalvoLix.Foundation.Presentation.WpfControls;component/Resources/doclib.gif", UriKind.Relative));
                     break;
                 case "Folder":
-                    tempimage.Source = new BitmapImage(new Uri("resources/folder.gif", UriKind.Relative));
+                    tempimage.Source = new BitmapImage(new Uri("/TalvoLix.Foundation.Presentation.WpfControls;component/Resources/folder.gif", UriKind.Relative));
                     break;
                 default:
                     break;
@@ -642,9 +641,8 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
                     XmlDocument iDossier = new XmlDocument();
                     iDossier.LoadXml(dossier.ToString());
                     XmlNode newNode = relationDossierStructure.ImportNode(iDossier.FirstChild, true);
-                    // Appends under the document's first child, which is <lists> as prepared by
-                    // InitGui, unless AddRelationDossier has replaced the document. Nothing here
-                    // resets the XML, so nodes from earlier loads stay in it.
+                    // Appends under the document's first child, the <lists> root that
+                    // LoadRelationDossiers prepares before each load.
                     relationDossierStructure.FirstChild.AppendChild(newNode);
                     // Passing the whole document makes the dossier element itself a top-level
                     // item.
@@ -669,6 +667,7 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
             }
 
             relationDossierSelector.Items.Clear();
+            relationDossierStructure.LoadXml("<lists></lists>");
             relationDossierLoadingImg.Visibility = Visibility.Visible;
 
             ThreadStart threadStart = new ThreadStart(() =>
