@@ -25,9 +25,7 @@ using System.Xml.XPath;
 using System.Windows;
 using System.Text.RegularExpressions;
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
-using Welrero.CommunicationCentre.Core.EntityCore.Extensions.MutationLogger;
-using Welrero.CommunicationCentre.Foundation.Profiling.Extensions;
-using Welrero.CommunicationCentre.Foundation.Profiling.Extensions.UserInfoModels;
+using static Welrero.CommunicationCentre.Core.EntityCore.Extensions.MutationLogger;
 using System.Data;
 using Welrero.CommunicationCentre.Foundation.Persistence;
 using IMutationHolder = Welrero.CommunicationCentre.Core.EntityCore.Extensions.IMutationHolder;
@@ -545,7 +543,7 @@ namespace Welrero.CommunicationCentre.Foundation
         /// "BusinessObject#_id", so fields of the same name declared at different levels do not
         /// collide.
         /// </summary>
-        [SecurityPermission(SecurityAction.LinkDemand, Flags = DorneRen.SerializationFormatter)]
+        [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.SerializationFormatter)]
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             Type type = GetType();

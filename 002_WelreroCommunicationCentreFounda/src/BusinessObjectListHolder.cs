@@ -1,5 +1,4 @@
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
-using Welrero.CommunicationCentre.Core.EntityCore.Interfaces;
 using Welrero.CommunicationCentre.Foundation.Persistence;
 using Welrero.CommunicationCentre.Foundation.Properties;
 using System;

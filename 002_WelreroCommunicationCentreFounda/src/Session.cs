@@ -30,6 +30,7 @@ using Welrero.CommunicationCentre.Foundation.Persistence.Common;
 using Welrero.CommunicationCentre.Foundation.Persistence.Schema;
 using Welrero.CommunicationCentre.Foundation.Query;
 using Welrero.CommunicationCentre.Foundation.Security;
+using InvalidExpressionException = Welrero.CommunicationCentre.Foundation.Query.InvalidExpressionException;
 
 namespace Welrero.CommunicationCentre.Foundation
 {
@@ -1042,8 +1043,8 @@ namespace Welrero.CommunicationCentre.Foundation
 				Register(obj);
 				
                 //Make sure to add the business object to the list of changed objects, so it's found when Fetching should this be rolled back
-				if (obj.State != BusinessObjectState.Unchanged || 
-					obj.State != BusinessObjectState.Unknown || 
+				if (obj.State != BusinessObjectState.Unchanged && 
+					obj.State != BusinessObjectState.Unknown && 
 					obj.State != BusinessObjectState.Unchanged){
 					ChangedObjects.Add(obj);
 				}
@@ -1354,7 +1355,7 @@ namespace Welrero.CommunicationCentre.Foundation
 
 		public void ProcessMutationsForLogging( BusinessObject obj )
 		{
-			var operation = obj.State;
+			var operation = obj.State == BusinessObjectState.Inserted ? Operation.Create : obj.State == BusinessObjectState.Deleted ? Operation.Delete : Operation.Update;
 			if( Settings.Default.MutationLoggingEnabled ) {
 				_mutationLogger.ProcessMutationsForLogging( obj, operation, CurrentUser, obj.Id, NotPersistedObjectIds, Id );
 			}

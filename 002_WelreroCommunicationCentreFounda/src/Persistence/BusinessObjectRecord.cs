@@ -146,6 +146,15 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
         }
 
         /// <summary>
+        /// Compares two values of a property without raising ConcurrencyException: a conflict
+        /// returns false.
+        /// </summary>
+        internal static bool Compare(string property, object obj1, object obj2, ConversionOptions options)
+        {
+            return Compare(property, obj1, obj2, options, false);
+        }
+
+        /// <summary>
         /// Order matters: DateTime, byte[], Expression and string are tested on obj1 before the
         /// enum rules, and obj2's type is checked only inside each overload. When exactly one side
         /// is an enumeration, those branches return their result directly and never raise

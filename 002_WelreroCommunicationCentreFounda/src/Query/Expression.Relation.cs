@@ -90,7 +90,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query {
 		/// Computes the left value from the object, then a right value chosen by operator, and lets
 		/// the operator compare the pair.
 		/// </summary>
-		public override bool CheckForConformity(Welrero.CommunicationCentre.Foundation.Persistence.BusinessObject obj, Session session) {
+		public override bool CheckForConformity(Welrero.CommunicationCentre.Foundation.BusinessObject obj, Session session) {
 			object leftHandSideValue = LeftHandSide.GetValue(obj, session);
 			object rightHandSideValue = RightHandSide;
 			// For Exists the right value stays the right-hand expression itself rather than a
@@ -131,7 +131,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query {
 		/// Returns the conformity result as a boxed bool, so a relation can be used wherever a
 		/// value is expected.
 		/// </summary>
-		public override object GetValue(Welrero.CommunicationCentre.Foundation.Persistence.BusinessObject obj, Session session) {
+		public override object GetValue(Welrero.CommunicationCentre.Foundation.BusinessObject obj, Session session) {
 			return CheckForConformity(obj, session);
 		}
 		

@@ -86,16 +86,16 @@ namespace Welrero.CommunicationCentre.Foundation.Query {
 		/// skips items that are not business objects, and returns the first item that conforms or
 		/// null. Evaluation stops at the first match.
 		/// </summary>
-		public override object GetValue(Welrero.CommunicationCentre.Foundation.Persistence.BusinessObject obj, Session session) {
+		public override object GetValue(Welrero.CommunicationCentre.Foundation.BusinessObject obj, Session session) {
 			object baseResult = this.BaseExpression.GetValue(obj, session);
 			if ((baseResult == null)) {
 				return null;
 			}
 			System.Collections.IEnumerable enumerable = (baseResult as System.Collections.IEnumerable);
 			if ((baseResult is System.Collections.IEnumerable == false)) {
-				throw new Welrero.CommunicationCentre.Foundation.Query.InvalidExpressionException(string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources.CSF_Query_InvalidBaseValue, "Select", typeof(System.Collections.Generic.IEnumerable<Welrero.CommunicationCentre.Foundation.Persistence.BusinessObject>).FullName, baseResult.GetType().FullName));
+				throw new Welrero.CommunicationCentre.Foundation.Query.InvalidExpressionException(string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources.CSF_Query_InvalidBaseValue, "Select", typeof(System.Collections.Generic.IEnumerable<Welrero.CommunicationCentre.Foundation.BusinessObject>).FullName, baseResult.GetType().FullName));
 			}
-			return enumerable.OfType<Welrero.CommunicationCentre.Foundation.Persistence.BusinessObject>().FirstOrDefault(((System.Func<Welrero.CommunicationCentre.Foundation.Persistence.BusinessObject, bool>)(bo => ElementExpression.CheckForConformity(bo, session))));
+			return enumerable.OfType<Welrero.CommunicationCentre.Foundation.BusinessObject>().FirstOrDefault(((System.Func<Welrero.CommunicationCentre.Foundation.BusinessObject, bool>)(bo => ElementExpression.CheckForConformity(bo, session))));
 		}
 		
 		public override bool IsValid(System.Collections.ObjectModel.Collection<string> validationFailures) {
@@ -126,7 +126,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query {
 					if ((validationFailures == null)) {
 						return false;
 					}
-					validationFailures.Add(string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources.CSF_Query_InvalidBaseValue, "Select", typeof(System.Collections.Generic.IEnumerable<Welrero.CommunicationCentre.Foundation.Persistence.BusinessObject>).FullName, criterionReferenceType.FullName));
+					validationFailures.Add(string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources.CSF_Query_InvalidBaseValue, "Select", typeof(System.Collections.Generic.IEnumerable<Welrero.CommunicationCentre.Foundation.BusinessObject>).FullName, criterionReferenceType.FullName));
 				}
 				// For a linked member, the element builder is pointed at the linked member's
 				// declaring type and shares the base builder's session.

@@ -25,6 +25,11 @@ namespace Welrero.CommunicationCentre.Foundation.Query
 		DataStore = 0x0002,
 		
 		/// <summary>
+		/// Identifies that only the in-memory cache is considered (a query read with QueryLocalOnly="true"); the same as <see cref="Cache"/>.
+		/// </summary>
+		Local = Cache,
+
+		/// <summary>
 		/// Identifies both the in-memory cache and persitent data store should be considered when executing a query.
 		/// </summary>
 		Both = 0x0003,

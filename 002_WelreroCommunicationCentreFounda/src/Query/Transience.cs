@@ -24,6 +24,11 @@ namespace Welrero.CommunicationCentre.Foundation.Query
 		Current = 0x0004,
 		
 		/// <summary>
+		/// The transient objects that are valid today; the same as <see cref="Current"/>.
+		/// </summary>
+		Transient = Current,
+
+		/// <summary>
 		/// Future transient objects should be considered a candidate.
 		/// </summary>
 		Future = 0x0008,

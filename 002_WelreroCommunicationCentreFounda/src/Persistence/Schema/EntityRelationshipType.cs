@@ -23,6 +23,11 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Schema
 		/// <summary>
 		/// Many-to-many relationship.
 		/// </summary>
-		ManyToMany
+		ManyToMany,
+
+		/// <summary>
+		/// A relationship whose members are filled from both sides when business objects are built.
+		/// </summary>
+		Both
 	}
 }

@@ -11,7 +11,6 @@ using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
 using Welrero.CommunicationCentre.Foundation.Persistence.Common;
 using Welrero.CommunicationCentre.Foundation.Persistence.Schema;
 using Welrero.CommunicationCentre.Foundation.Query;
-using Welrero.CommunicationCentre.Foundation.Query.TypeModification;
 
 #endregion Using Directives
 

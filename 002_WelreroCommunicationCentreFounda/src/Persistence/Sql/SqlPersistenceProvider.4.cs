@@ -25,21 +25,21 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			, StringBuilder where
 			, string criterionPart
 			, Query.ObjectExpression leftHandSide
-			, Schema.RelationshipMap relationshipMap
+			, Persistence.Schema.RelationshipMap relationshipMap
 			, Collection<string> subJoins
 			, StringBuilder subWhere
-			, Dictionary<Query.Expression, Pair<string, Dictionary<Schema.Map, string>>> expressionTree)
+			, Dictionary<Query.Expression, Pair<string, Dictionary<Persistence.Schema.Map, string>>> expressionTree)
 		{
 			Query.Expression rightHandSide = (expression is Query.RelationExpression) ? (expression as Query.RelationExpression).RightHandSide : (expression as Query.FunctionExpression).Arguments[0] as Query.Expression;
 
 			var expressionLeaves = Helper.GetExpressionLeaf(expressionTree, rightHandSide);
 			var maps = expressionLeaves.Second;
 
-			Schema.Table table1, table2;
-			Schema.Map rightHandAssociateMap;
+			Persistence.Schema.Table table1, table2;
+			Persistence.Schema.Map rightHandAssociateMap;
 			if (relationshipMap.Relationship != null)
 			{
-				Schema.Table table = (leftHandSide.Member.IsParentSide ? relationshipMap.Relationship.Child : relationshipMap.Relationship.Parent);
+				Persistence.Schema.Table table = (leftHandSide.Member.IsParentSide ? relationshipMap.Relationship.Child : relationshipMap.Relationship.Parent);
 
 				table1 = table;
 				table2 = table;
@@ -48,7 +48,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			}
 			else
 			{
-				Schema.Relationship otherRelationship = (leftHandSide.Member.IsParentSide ? relationshipMap.ChildRelationship : relationshipMap.ParentRelationship);
+				Persistence.Schema.Relationship otherRelationship = (leftHandSide.Member.IsParentSide ? relationshipMap.ChildRelationship : relationshipMap.ParentRelationship);
 
 				table1 = otherRelationship.Child;
 				table2 = otherRelationship.Parent;
@@ -80,7 +80,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			else
 			{
 				//Build a where clause to filter out lower entities from an existential lookup
-				var rightHandRootAssociate = Schema.MappingSchema.Current.FindMap(rightHandSide.Builder.Entity);
+				var rightHandRootAssociate = Persistence.Schema.MappingSchema.Current.FindMap(rightHandSide.Builder.Entity);
 
 				leftHandSideAlias = maps[rightHandRootAssociate];
 				tableName = rightHandRootAssociate.Table.Name;
@@ -95,7 +95,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			[{0}] [{1}]
 {2}{3}", tableName, leftHandSideAlias, subjoin, subWhere.Length > 9 ? subWhere.ToString() : string.Empty);
 
-			Schema.Column leftHandSideColumn;
+			Persistence.Schema.Column leftHandSideColumn;
 			if (relationshipMap.Relationship != null)
 			{
 				leftHandSideColumn = (leftHandSide.Member.IsParentSide ? relationshipMap.Relationship.ColumnJoin.ChildColumn : relationshipMap.Relationship.ColumnJoin.ParentColumn);
@@ -131,7 +131,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			, Dictionary<string, object> commandParameters
 			, ref object value
 			, ref string criterionPart
-			, Dictionary<Query.Expression, Pair<string, Dictionary<Schema.Map, string>>> expressionTree)
+			, Dictionary<Query.Expression, Pair<string, Dictionary<Persistence.Schema.Map, string>>> expressionTree)
 		{
 			var iterator = (value as IEnumerable);
 			if (iterator == null)
@@ -221,7 +221,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			, object value
 			, Dictionary<string, object> commandParameters
 			, ref string criterionPart
-			, Dictionary<Query.Expression, Pair<string, Dictionary<Schema.Map, string>>> expressionTree)
+			, Dictionary<Query.Expression, Pair<string, Dictionary<Persistence.Schema.Map, string>>> expressionTree)
 		{
 			IComparable[] values = value as IComparable[];
 			string[] criterionParts = new string[2];
@@ -279,7 +279,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			, StringBuilder where
 			, Dictionary<string, object> commandParameters
 			, Collection<string> joins
-			, Dictionary<Query.Expression, Pair<string, Dictionary<Schema.Map, string>>> expressionTree)
+			, Dictionary<Query.Expression, Pair<string, Dictionary<Persistence.Schema.Map, string>>> expressionTree)
 		{
 			StringBuilder left = new StringBuilder();
 			StringBuilder right = new StringBuilder();
@@ -305,8 +305,8 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			}
 
 			var commandParameters1 = new Dictionary<string, object>();
-			Dictionary<Schema.Map, string> leftExpMap;
-			Dictionary<Schema.Map, string> rightExpMap;
+			Dictionary<Persistence.Schema.Map, string> leftExpMap;
+			Dictionary<Persistence.Schema.Map, string> rightExpMap;
 
 			//Catch if the left lhs is already processed
 			var leftLhs = expression.LeftHandSide;
@@ -385,7 +385,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			Helper.CombineWhereParts(expression, where, ref left, ref right);
 		}
 
-		private void ExpandWhereForTransience(Query.Expression expression, StringBuilder where, Dictionary<string, object> commandParameters, Dictionary<Query.Expression, Pair<string, Dictionary<Schema.Map, string>>> expressionTree)
+		private void ExpandWhereForTransience(Query.Expression expression, StringBuilder where, Dictionary<string, object> commandParameters, Dictionary<Query.Expression, Pair<string, Dictionary<Persistence.Schema.Map, string>>> expressionTree)
 		{
 			Query.SelectExpression selectExpression = expression as Query.SelectExpression;
 			Query.Expression leftHandSide = (selectExpression == null ? expression : selectExpression.ElementExpression);
@@ -399,29 +399,29 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 					return;
 				}
 
-				Schema.Entity transientEntity = this.Session.Schema.EntitySchema.FindEntity(leftHandSide.Builder.QueryType);
+				Persistence.Schema.Entity transientEntity = this.Session.Schema.EntitySchema.FindEntity(leftHandSide.Builder.QueryType);
 				//This is the fetch start date for the entity..
-				Schema.Member startDateMember = transientEntity.AllMembers.Find(delegate(Schema.Member member)
+				Persistence.Schema.Member startDateMember = transientEntity.AllMembers.Find(delegate(Persistence.Schema.Member member)
 				{
 					return string.Equals("StartDate", member.Alias ?? member.Name, StringComparison.OrdinalIgnoreCase);
 				});
 
-				Schema.Entity startDateEntity = startDateMember.DeclaringEntity;
-				Schema.Map startDateMap = this.Session.Schema.FindMap(startDateEntity);
+				Persistence.Schema.Entity startDateEntity = startDateMember.DeclaringEntity;
+				Persistence.Schema.Map startDateMap = this.Session.Schema.FindMap(startDateEntity);
 
-				Schema.ColumnMap startDateColumnMap = startDateMap.FindColumnMap(startDateMember);
+				Persistence.Schema.ColumnMap startDateColumnMap = startDateMap.FindColumnMap(startDateMember);
 
 				//This is the fetch end date for the entity..
-				Schema.Member endDateMember = transientEntity.AllMembers.Find(delegate(Schema.Member member)
+				Persistence.Schema.Member endDateMember = transientEntity.AllMembers.Find(delegate(Persistence.Schema.Member member)
 				{
 					return string.Equals("EndDate", member.Alias ?? member.Name, StringComparison.OrdinalIgnoreCase);
 				});
 
-				Schema.Entity endDateEntity = endDateMember.DeclaringEntity;
-				Schema.Map endDateMap = startDateEntity == endDateEntity ?
+				Persistence.Schema.Entity endDateEntity = endDateMember.DeclaringEntity;
+				Persistence.Schema.Map endDateMap = startDateEntity == endDateEntity ?
 					startDateMap : this.Session.Schema.FindMap(endDateEntity);
 
-				Schema.ColumnMap endDateColumnMap = endDateMap.FindColumnMap(endDateMember);
+				Persistence.Schema.ColumnMap endDateColumnMap = endDateMap.FindColumnMap(endDateMember);
 
 				var rootNodes = Helper.GetExpressionLeaf(expressionTree, leftHandSide).Second;
 				string startMapAlias = rootNodes[startDateMap];
@@ -513,7 +513,7 @@ and
 		/// <summary>
 		/// Variation of BuildOrderByPart specific to select expressions
 		/// </summary>
-		private void BuildOrderByPart(Query.OrderExpression orderExpression, string criterionPath, Collection<string> joins, StringBuilder columns, StringBuilder where, Dictionary<string, object> commandParameters, Dictionary<Query.Expression, Pair<string, Dictionary<Schema.Map, string>>> expressionTree)
+		private void BuildOrderByPart(Query.OrderExpression orderExpression, string criterionPath, Collection<string> joins, StringBuilder columns, StringBuilder where, Dictionary<string, object> commandParameters, Dictionary<Query.Expression, Pair<string, Dictionary<Persistence.Schema.Map, string>>> expressionTree)
 		{
 			if (orderExpression == null)
 				return;
@@ -568,7 +568,7 @@ and
 			}
 		}
 
-		private string BuildOrderByPart(Query.CriterionExpression expression, Query.OrderDirection direction, StringBuilder where, Collection<string> joins, string criterionPath, StringBuilder columns, int level, Dictionary<string, object> commandParameters, Dictionary<Query.Expression, Pair<string, Dictionary<Schema.Map, string>>> expressionTree)
+		private string BuildOrderByPart(Query.CriterionExpression expression, Query.OrderDirection direction, StringBuilder where, Collection<string> joins, string criterionPath, StringBuilder columns, int level, Dictionary<string, object> commandParameters, Dictionary<Query.Expression, Pair<string, Dictionary<Persistence.Schema.Map, string>>> expressionTree)
 		{
 			if (expression.Member == null)
 			{
@@ -585,7 +585,7 @@ and
 			return string.Format(CultureInfo.InvariantCulture, "{0}_{1}{2} {3}", alias, columnName, level, direction == Query.OrderDirection.Ascending ? "asc" : "desc");
 		}
 
-		private string BuildOrderByPart(Query.FunctionExpression expression, Query.OrderDirection direction, StringBuilder where, Collection<string> joins, string criterionPath, StringBuilder columns, int level, Dictionary<string, object> commandParameters, Dictionary<Query.Expression, Pair<string, Dictionary<Schema.Map, string>>> expressionTree)
+		private string BuildOrderByPart(Query.FunctionExpression expression, Query.OrderDirection direction, StringBuilder where, Collection<string> joins, string criterionPath, StringBuilder columns, int level, Dictionary<string, object> commandParameters, Dictionary<Query.Expression, Pair<string, Dictionary<Persistence.Schema.Map, string>>> expressionTree)
 		{
 			object parameterValue;
 			string criterionPart;

@@ -14,7 +14,7 @@ using Welrero.CommunicationCentre.Foundation.Persistence.Schema;
 using Welrero.CommunicationCentre.Foundation.Persistence.Sql.Schema;
 using Welrero.CommunicationCentre.Foundation.Properties;
 using Welrero.CommunicationCentre.Foundation.Query;
-using Welrero.CommunicationCentre.Foundation.Resources;
+using InvalidExpressionException = Welrero.CommunicationCentre.Foundation.Query.InvalidExpressionException;
 #endregion
 
 namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
@@ -133,7 +133,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 				parameterName = currentParameterName + commandParameters.Keys.Count(p => p.StartsWith(currentParameterName, StringComparison.OrdinalIgnoreCase)).ToString();
 			}
 			
-			if (column.ColumnType == ColumnType.String && value is Double)
+			if (column.ColumnType == DbType.String && value is Double)
 			{
 				criterionPart = String.Format(CultureInfo.InvariantCulture, "cast(replace([{0}].[{1}], ',', '.') as decimal)", alias, column.Name);
 				return;

@@ -11,7 +11,6 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 	using Welrero.CommunicationCentre.Foundation.Persistence.Schema;
 	using Welrero.CommunicationCentre.Foundation.Persistence.Sql.Schema;
 	using Welrero.CommunicationCentre.Foundation.Query;
-	using Welrero.CommunicationCentre.Foundation.Utilities;
 	using System.Xml.XPath;
 
 
