@@ -16,7 +16,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
   /// Represents a constant value.
   /// </summary>
   [Serializable]
-  [XmlRoot(ElementName = "Query", Namespace = "http://www.expression-schemas.example/schemas/expression/2007")]
+  [XmlRoot(ElementName = "Query", Namespace = "http://www.welrero.nl/schemas/expression/2007")]
   public class ConstantExpression : Expression, IEquatable<ConstantExpression>
   {
     private object _value;

@@ -24,7 +24,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
     /// Represents an expression that represents a function on a collection 
     /// </summary> 
     [Serializable]
-    [XmlRoot(ElementName = "Query", Namespace = "http://www.vendor.example/schemas/expression/2007")]
+    [XmlRoot(ElementName = "Query", Namespace = "http://www.welrero.nl/schemas/expression/2007")]
     public class FunctionExpression : Expression, System.IEquatable<FunctionExpression>,
         IFunctionExpressionBase, IRelationExpressionBase {
 

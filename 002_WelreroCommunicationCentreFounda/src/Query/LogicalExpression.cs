@@ -12,7 +12,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
     /// A logical expression.
     /// </summary>
     [Serializable]
-    [XmlRoot(ElementName = "Query", Namespace = "http://www.vendor.example/schemas/expression/2007")]
+    [XmlRoot(ElementName = "Query", Namespace = "http://www.welrero.nl/schemas/expression/2007")]
     public class LogicalExpression : CompoundExpression, IEquatable<LogicalExpression>, ILogicalExpressionBase, IOrderExpressionBase
     {
         /// <summary>

@@ -57,7 +57,7 @@ namespace Welrero.CommunicationCentre.Foundation.Security
             using (var context = new TalvoLixDataContext(connection: ConnectionString))
             {
                 var allRoles = from roles in context.TalvoLixRoleProviderUsers
-                               where roles.RoleName == roleName ||
+                               where roles.RoleName == roleName &&
                                      roles.UserName == usernameToMatch
                                select roles;
 
@@ -166,7 +166,7 @@ namespace Welrero.CommunicationCentre.Foundation.Security
 
             using (var context = new TalvoLixDataContext(connection: ConnectionString))
             {
-                var roleExists = from roles in context.TalvoLixRoleProviderUsers
+                var roleExists = from roles in context.TalvoLixRoleProviderRoles
                                  where roles.RoleName == roleName
                                  select roles;
 

@@ -241,8 +241,9 @@ namespace Welrero.CommunicationCentre.Foundation.Security
 
                 var retval = new MembershipUserCollection();
                 var userMap = new Collection<string>();
-                var takeTo = Math.Min(principals.Count, pageIndex * pageSize + pageSize);
-                for (var i = pageIndex * pageSize; i < takeTo; i++)
+                // The views above already hold only the requested page.
+                var takeTo = Math.Min(principals.Count, pageSize);
+                for (var i = 0; i < takeTo; i++)
                 {
                     if (!userMap.Contains(principals[i].UserId))
                     {

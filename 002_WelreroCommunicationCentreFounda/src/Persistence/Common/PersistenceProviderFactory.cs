@@ -48,7 +48,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
         {
             #region parameter validations
 
-            string defaultConnectionStringKey = HelperMethods.RetrieveDefaultConnection();
+            string defaultConnectionStringKey = ConfigurationManager.ConnectionStrings[SqlHelper.DefaultConnectionStringName]?.ConnectionString;
 
             if (String.IsNullOrEmpty(connectionStringName))
             {
@@ -62,6 +62,10 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
 
             // This is the data source string from the application's .config file
             ConnectionStringSettings connStringSetting = ConfigurationManager.ConnectionStrings[connectionStringName];
+            if (connStringSetting == null)
+            {
+                throw new ConfigurationErrorsException(Resources.CSF_MissingDatabaseConnectionString);
+            }
 
             #endregion
 

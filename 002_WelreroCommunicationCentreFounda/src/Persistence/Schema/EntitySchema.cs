@@ -82,7 +82,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Schema
                     }
                 }
             }
-            return _entitiesForTypes[type.FullName];
+            return _entitiesForTypes.ContainsKey(type.FullName) ? _entitiesForTypes[type.FullName] : null;
         }
         #endregion
     }
