@@ -465,11 +465,11 @@ namespace Welrero.CommunicationCentre.Foundation.Query {
 					throw new System.Xml.XmlException(string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.CSF_Query_ElementMissingAttributeValue, betweenRelationExpressionNodeName, "Operator"));
 				case compareRelationExpressionNodeName:
 					this.ReadXml(xpathNavigator, namespaceManager, builder, builder);
-					// Accepts any operator from GreaterThan to LessThan in declaration order,
-					// including the null checks.
+					// Accepts the operators WriteXml writes as a compare relation, GreaterThan to
+					// NotLike in declaration order, including the null checks.
 					if (((this.Operator != null) 
 								&& ((this.Operator.Operator >= Welrero.CommunicationCentre.Foundation.Query.ExpressionOperators.GreaterThan) 
-								&& (this.Operator.Operator <= Welrero.CommunicationCentre.Foundation.Query.ExpressionOperators.LessThan)))) {
+								&& (this.Operator.Operator <= Welrero.CommunicationCentre.Foundation.Query.ExpressionOperators.NotLike)))) {
 						return;
 					}
 					throw new System.Xml.XmlException(string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.CSF_Query_ElementMissingAttributeValue, compareRelationExpressionNodeName, "Operator"));
