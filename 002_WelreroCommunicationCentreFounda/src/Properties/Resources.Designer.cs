@@ -1059,7 +1059,7 @@ namespace Welrero.CommunicationCentre.Foundation.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The column for {0} does not allow null values..
+        ///   Looks up a localized string similar to The parameter {0} is null, but its column does not allow null values..
         /// </summary>
         internal static string NullNotAllowed {
             get {

@@ -64,7 +64,8 @@ namespace Welrero.CommunicationCentre.Foundation.Query
             XPathNavigator node = doc.CreateNavigator();
             XmlNamespaceManager manager = new XmlNamespaceManager(doc.NameTable);
             manager.AddNamespace("ns0", "http://www.welrero.nl/schemas/expression/2007");
-            XPathNavigator exprNode = node.SelectSingleNode("/ns0:Query/*[contains(local-name(), 'Expression')]", manager);
+            // A builder without an expression has only its view: the first ViewExpression stands for it.
+            XPathNavigator exprNode = node.SelectSingleNode("/ns0:Query/*[contains(local-name(), 'Expression')] | /ns0:Query/ns0:View/ns0:ViewExpression", manager);
             if (exprNode == null)
             {
                 throw new ArgumentException(Resources.ExpressionConverter_InvalidXml, "value");
