@@ -15,6 +15,12 @@ namespace Welrero.CommunicationCentre.Foundation.Query
 		None = 0x0000,
 	
 		/// <summary>
+		/// Identifies that only the in-memory cache is considered (a query read with QueryLocalOnly="true"); the same as <see cref="Cache"/>,
+		/// declared first so that the value keeps the name Cache when written.
+		/// </summary>
+		Local = Cache,
+
+		/// <summary>
 		/// Identifies that the in-memory cache should be one of the locations considered when executing a query.
 		/// </summary>
 		Cache = 0x0001,
@@ -24,11 +30,6 @@ namespace Welrero.CommunicationCentre.Foundation.Query
 		/// </summary>
 		DataStore = 0x0002,
 		
-		/// <summary>
-		/// Identifies that only the in-memory cache is considered (a query read with QueryLocalOnly="true"); the same as <see cref="Cache"/>.
-		/// </summary>
-		Local = Cache,
-
 		/// <summary>
 		/// Identifies both the in-memory cache and persitent data store should be considered when executing a query.
 		/// </summary>
