@@ -1524,8 +1524,8 @@ namespace Welrero.CommunicationCentre.Foundation
 					if(Directory.Exists(temp)) {
 						path = temp;
 					}
-					else if(ApplicationDeployment.IsNetworkDeployed) {
-						temp = Path.Combine(ApplicationDeployment.CurrentDeployment.DataDirectory, path2);
+					else if(ClickOnceDeployment.IsNetworkDeployed) {
+						temp = Path.Combine(ClickOnceDeployment.DataDirectory, path2);
 						if(Directory.Exists(temp)) {
 							path = temp;
 						}
@@ -1554,8 +1554,8 @@ namespace Welrero.CommunicationCentre.Foundation
 						path = path2;
 					}
 				}
-				else if(ApplicationDeployment.IsNetworkDeployed) {
-					temp = Path.Combine(ApplicationDeployment.CurrentDeployment.DataDirectory, path2);
+				else if(ClickOnceDeployment.IsNetworkDeployed) {
+					temp = Path.Combine(ClickOnceDeployment.DataDirectory, path2);
 					if(Directory.Exists(temp)) {
 						path = temp;
 					}
@@ -1687,8 +1687,8 @@ namespace Welrero.CommunicationCentre.Foundation
 								xmlSchemaMappingPath = temp;
 								fileFound = true;
 							}
-							else if(ApplicationDeployment.IsNetworkDeployed) {
-								temp = Path.Combine(ApplicationDeployment.CurrentDeployment.DataDirectory, xmlSchemaMappingPath);
+							else if(ClickOnceDeployment.IsNetworkDeployed) {
+								temp = Path.Combine(ClickOnceDeployment.DataDirectory, xmlSchemaMappingPath);
 								if(File.Exists(temp)) {
 									xmlSchemaMappingPath = temp;
 									fileFound = true;

@@ -1,11 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Data.Common;
-using System.IO;
-using System.Reflection;
-using System.Xml.XPath;
 using Welrero.CommunicationCentre.Foundation;
-using Welrero.CommunicationCentre.Foundation.Persistence.Schema;
 using Welrero.CommunicationCentre.Foundation.Query;
 
 namespace FoundationExample
@@ -25,10 +21,9 @@ namespace FoundationExample
                 //    string Welrero.CommunicationCentre.Settings.Database.
                 Console.WriteLine("Provider: " + session.PersistenceProvider.GetType().FullName);
 
-                // 2. The mapping of Contact over the provider's schema.
-                var mapping = new MappingSchema(session.PersistenceProvider.RelationalSchema);
-                mapping.Read(new XPathDocument(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MappingSchema.xml")));
-                UseMapping(session, mapping);
+                // 2. The mapping of Contact over the provider's schema, read from the file
+                //    StaticResources.MappingSchemaPath names (MappingSchema.xml beside the program).
+                Console.WriteLine("Mapped entities: " + session.Schema.EntitySchema.Entities.Count);
 
                 using (var builder = new ExpressionBuilder(typeof(Contact)))
                 {
@@ -56,19 +51,6 @@ namespace FoundationExample
                     Print("Fetch", session.PersistenceProvider.CreateFetchAllCommand(readBack));
                 }
             }
-        }
-
-        /// <summary>
-        /// Makes the session use the given mapping. A Session reads its mapping itself, through the
-        /// internal MappingSchema.GetSchema, from the file StaticResources.MappingSchemaPath names or
-        /// else from the mapping embedded in the Foundation; that method also asks ClickOnce for its
-        /// data folder, which Mono does not have, so under Mono it cannot run. The mapping read above is
-        /// put where GetSchema would put it: MappingSchema.Current and the session's schema.
-        /// </summary>
-        private static void UseMapping(Session session, MappingSchema mapping)
-        {
-            typeof(MappingSchema).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, mapping);
-            typeof(Session).GetField("_schema", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(session, mapping);
         }
 
         private static void Print(string title, DbCommand command)

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.XPath;
@@ -129,13 +128,13 @@ namespace TalvoLix.Foundation.Tests
     }
 
     /// <summary>
-    /// Sessions over the tests' mapping (TestMapping.xml).
+    /// Sessions over the tests' mapping (MappingSchema.xml).
     /// </summary>
     internal static class TestSession
     {
         public static string MappingPath
         {
-            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestMapping.xml"); }
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MappingSchema.xml"); }
         }
 
         public static MappingSchema ReadMapping()
@@ -149,26 +148,12 @@ namespace TalvoLix.Foundation.Tests
         /// A session without a current user (the public constructor asks ASP.NET Membership for the
         /// user, and under Mono that swaps the application's configuration for the web
         /// configuration, so the tests' App.config would be lost). It takes its provider from the
-        /// configuration and uses the tests' mapping: a Session reads its mapping through the
-        /// internal MappingSchema.GetSchema, which also asks ClickOnce for its data folder; Mono has
-        /// no ClickOnce, so that method cannot run here. The mapping is read through
-        /// MappingSchema.Read and put where GetSchema puts it.
+        /// configuration and its mapping from MappingSchema.xml beside the tests, the file
+        /// StaticResources.MappingSchemaPath names.
         /// </summary>
         public static Session Create()
         {
-            var session = new Session(false);
-            typeof(Session).GetField("_schema", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(session, Mapping.Value);
-            return session;
+            return new Session(false);
         }
-
-        /// <summary>
-        /// One mapping for all sessions, as GetSchema keeps one.
-        /// </summary>
-        private static readonly Lazy<MappingSchema> Mapping = new Lazy<MappingSchema>(() =>
-        {
-            MappingSchema mapping = ReadMapping();
-            typeof(MappingSchema).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, mapping);
-            return mapping;
-        });
     }
 }

@@ -253,9 +253,9 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Schema
                                         mappingSchemaPath = path;
                                         useResource = false;
                                     }
-                                    else if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
+                                    else if (ClickOnceDeployment.IsNetworkDeployed)
                                     {
-                                        path = Path.Combine(System.Deployment.Application.ApplicationDeployment.CurrentDeployment.DataDirectory, mappingSchemaPath);
+                                        path = Path.Combine(ClickOnceDeployment.DataDirectory, mappingSchemaPath);
                                         if (File.Exists(path))
                                         {
                                             mappingSchemaPath = path;
