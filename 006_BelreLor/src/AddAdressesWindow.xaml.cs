@@ -60,7 +60,7 @@ namespace BelreLor
         {
             get
             {
-                return this.siteCollectionUrl + Welrero.CommunicationCentre.Settings.Default.IntegrationUrl + "/DistributionService.svc";
+                return this.siteCollectionUrl + Welrero.CommunicationCentre.StaticResources.IntegrationUrl + "/DistributionService.svc";
             }
         }
 

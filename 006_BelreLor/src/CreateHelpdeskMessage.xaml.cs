@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Welrero.CommunicationCentre.Foundation.Query;
+using Expression = Welrero.CommunicationCentre.Foundation.Query.Expression;
 using Welrero.CommunicationCentre.WebClients;
 
 namespace BelreLor
@@ -146,7 +147,7 @@ namespace BelreLor
                     {
                         var messageTypes = new List<Dictionary<string, object>>();
 
-                        var query = AdministrationIdToFilter == Guid.Empty ? ef["Id"].IsNotNull() : ef["Administration"]["Id"].IsNull().Or(ef["Administration"]["Id"].Is(AdministrationIdToFilter));
+                        Expression query = AdministrationIdToFilter == Guid.Empty ? ef["Id"].IsNotNull() : ef["Administration"]["Id"].IsNull().Or(ef["Administration"]["Id"].Is(AdministrationIdToFilter));
                         query = (query as IOrderExpressionBase).OrderBy(ef["Name"]);
                         ExpressionBuilderHelper.Add(ef.View, ef["Id"]);
                         ExpressionBuilderHelper.Add(ef.View, ef["Name"]);
@@ -213,7 +214,7 @@ namespace BelreLor
                     {
                         var messageTypes = new List<Dictionary<string, object>>();
 
-                        var query = AdministrationIdToFilter == Guid.Empty ? ef["Id"].IsNotNull() : ef["Administration"]["Id"].IsNull().Or(ef["Administration"]["Id"].Is(AdministrationIdToFilter));
+                        Expression query = AdministrationIdToFilter == Guid.Empty ? ef["Id"].IsNotNull() : ef["Administration"]["Id"].IsNull().Or(ef["Administration"]["Id"].Is(AdministrationIdToFilter));
                         query = (query as IOrderExpressionBase).OrderBy(ef["Name"]);
                         ExpressionBuilderHelper.Add(ef.View, ef["Id"]);
                         ExpressionBuilderHelper.Add(ef.View, ef["Name"]);
@@ -425,7 +426,7 @@ namespace BelreLor
                                         {
                                             using (var ef2 = new ExpressionBuilder())
                                             {
-                                                var departmentsQuery = ef["Organization"]["Id"].Is(new Guid(foundEmployee["Organization"] as string));
+                                                Expression departmentsQuery = ef["Organization"]["Id"].Is(new Guid(foundEmployee["Organization"] as string));
 
                                                 ef.Transience = Transience.Transient;
 
@@ -613,7 +614,7 @@ namespace BelreLor
                 {
                     using (var ef2 = new ExpressionBuilder())
                     {
-                        var employeesQuery = ef["Department"]["Id"].Is(departmentId);
+                        Expression employeesQuery = ef["Department"]["Id"].Is(departmentId);
 
                         ef.Transience = Transience.Transient;
 
@@ -643,7 +644,7 @@ namespace BelreLor
             {
                 using (var ef2 = new ExpressionBuilder())
                 {
-                    var employeesQuery = ef["Organization"]["Id"].Is(organizationId);
+                    Expression employeesQuery = ef["Organization"]["Id"].Is(organizationId);
 
                     ef.Transience = Transience.Transient;
 
@@ -695,7 +696,7 @@ namespace BelreLor
                                         senderOrganization = partyFound;
                                         organizationContentLabel.Content = senderOrganization["Name"].ToString();
 
-                                        var query = ef["Organization"]["Id"].Is(new Guid(senderOrganization["Id"].ToString()));
+                                        Expression query = ef["Organization"]["Id"].Is(new Guid(senderOrganization["Id"].ToString()));
 
                                         ef.Transience = Transience.Transient;
 
@@ -718,7 +719,7 @@ namespace BelreLor
                                         {
                                             senderEmployee = partyFound;
 
-                                            var query = ef["Employees"].Exists(ef3["Id"].Is(new Guid(partyFound["Id"].ToString())));
+                                            Expression query = ef["Employees"].Exists(ef3["Id"].Is(new Guid(partyFound["Id"].ToString())));
 
                                             ef.Transience = Transience.Transient;
 
@@ -828,9 +829,9 @@ namespace BelreLor
                             {
                                 using (var ef3 = new ExpressionBuilder())
                                 {
-                                    var query = ef["Employees"].Exists(ef2["Id"].Is(new Guid(party["Id"].ToString())));
+                                    Expression query = ef["Employees"].Exists(ef2["Id"].Is(new Guid(party["Id"].ToString())));
                                     if (AdministrationIdToFilter != Guid.Empty)
-                                        (query as ILogicalExpressionBase).And(ef["Administrations"].Exists(ef3["Id"].Is(AdministrationIdToFilter)));
+                                        query = (query as ILogicalExpressionBase).And(ef["Administrations"].Exists(ef3["Id"].Is(AdministrationIdToFilter)));
 
                                     ExpressionBuilderHelper.Add(ef.View, ef["Id"]);
                                     ExpressionBuilderHelper.Add(ef.View, ef["Name"]);
@@ -852,12 +853,12 @@ namespace BelreLor
                         using (var ef2 = new ExpressionBuilder())
                         {
 
-                            var query = ef["Organization"]["Id"].Is(new Guid(org["Id"].ToString()));
+                            Expression query = ef["Organization"]["Id"].Is(new Guid(org["Id"].ToString()));
 
                             ef.Transience = Transience.Transient;
 
                             if (AdministrationIdToFilter != Guid.Empty)
-                                (query as ILogicalExpressionBase).And(ef["Administrations"].Exists(ef2["Id"].Is(AdministrationIdToFilter)));
+                                query = (query as ILogicalExpressionBase).And(ef["Administrations"].Exists(ef2["Id"].Is(AdministrationIdToFilter)));
 
                             query = (query as IOrderExpressionBase).OrderBy(ef["Person"]["ObjectName"]);
                             ExpressionBuilderHelper.Add(ef.View, ef["Id"]);
@@ -1366,7 +1367,7 @@ namespace BelreLor
                 {
                     using (var ef = new ExpressionBuilder())
                     {
-                        var query = ef["Subject"].IsNotNull().And(ef["Parent"].IsNull()).
+                        Expression query = ef["Subject"].IsNotNull().And(ef["Parent"].IsNull()).
                             And(ef["Sent"].GreaterThan(startDate)).And(ef["Sent"].LessThanOrEqual(endDate));
 
 

@@ -6,6 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
+using Microsoft.IdentityModel.Clients.ActiveDirectory;
+using Welrero.CommunicationCentre.Foundation.Query;
 using Welrero.CommunicationCentre.WebClients;
 
 namespace BelreLor

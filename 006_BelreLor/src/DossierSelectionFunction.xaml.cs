@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Welrero.CommunicationCentre.Foundation;
 using Welrero.CommunicationCentre.Foundation.Presentation.WpfControls;
-using Welrero.CommunicationCentre.Settings;
 using Welrero.CommunicationCentre.WebClients;
 
 namespace BelreLor

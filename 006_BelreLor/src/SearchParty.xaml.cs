@@ -8,14 +8,11 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using System.Windows.Interop;
 using System.Threading;
-using Welrero.CommunicationCentre.Application.BusinessObjects;
-using BelreLor.TalvoLix_Op_PartyService;
 using Welrero.CommunicationCentre.Foundation.Query;
+using Expression = Welrero.CommunicationCentre.Foundation.Query.Expression;
 using System.Xml.Linq;
 using Welrero.CommunicationCentre.WebClients;
 using Welrero.CommunicationCentre.WebClients.CoreServiceWS;
-using OfficeHelper;
-using OfficeHelper.AuthBroker;
 
 namespace BelreLor
 {

@@ -13,6 +13,7 @@ using Welrero.CommunicationCentre;
 using Welrero.CommunicationCentre.WebClients;
 using Welrero.CommunicationCentre.WebClients.DistributionServiceWS;
 using Welrero.CommunicationCentre.WebClients.ExportServiceWS;
+using Administration = Welrero.CommunicationCentre.WebClients.DistributionServiceWS.Administration;
 using Action = System.Action;
 using CheckBox = System.Windows.Controls.CheckBox;
 using DataTable = System.Data.DataTable;
@@ -220,7 +221,7 @@ namespace BelreLor
 
             if (NoOfPreviousSelectedDistributionLists > 0)
             {
-                ExceptionWindow.ShowException(Properties.Resources.DossierSelectionPF_ListAlreadyAdded);
+                ExceptionWindow.ShowMessage(Properties.Resources.DossierSelectionPF_ListAlreadyAdded);
                 if (this.Mailitem != null)
                 {
                     Mailitem.To = Mailitem.CC = Mailitem.BCC = "";

@@ -18,7 +18,7 @@ namespace BelreLor {
 
         private void SearchButton_Click(Object sender, RoutedEventArgs e) {
             var openDialog = new OpenFileDialog();
-            openDialog.Filter = Resources.SelectFileWindow_FileFilter;
+            openDialog.Filter = Properties.Resources.SelectFileWindow_FileFilter;
             openDialog.FilterIndex = 7;
             if (openDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
                 FilePath = openDialog.FileName;
@@ -52,11 +52,11 @@ namespace BelreLor {
         }
 
         private void InitGUI() {
-            headerLabel.Content = Resources.SelectFileWindow_headerLabel;
-            descriptionTextBlock.Text = Resources.SelectFileWindow_descriptionTextBlock;
-            searchButton.Content = Resources.SelectFileWindow_searchButton;
-            cancelButton.Content = Resources.CancelButton;
-            okButton.Content = Resources.OkButton;
+            headerLabel.Content = Properties.Resources.SelectFileWindow_headerLabel;
+            descriptionTextBlock.Text = Properties.Resources.SelectFileWindow_descriptionTextBlock;
+            searchButton.Content = Properties.Resources.SelectFileWindow_searchButton;
+            cancelButton.Content = Properties.Resources.CancelButton;
+            okButton.Content = Properties.Resources.OkButton;
         }
 
         #endregion

@@ -13,8 +13,8 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Welrero.CommunicationCentre.Foundation.Presentation.WpfControls;
 using Welrero.CommunicationCentre.WebClients.MeetingServiceWS;
+using Administration = Welrero.CommunicationCentre.WebClients.MeetingServiceWS.Administration;
 using Welrero.CommunicationCentre.WebClients.ExportServiceWS;
-using Welrero.CommunicationCentre.Foundation.ClientLogging;
 using System.Windows.Markup;
 
 namespace BelreLor

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Welrero.CommunicationCentre.Foundation;
-using Welrero.CommunicationCentre.WebClients.OutlookAddinWS;
 
 namespace BelreLor
 {

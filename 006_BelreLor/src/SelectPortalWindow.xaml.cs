@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using Welrero.CommunicationCentre.Foundation;
-using Welrero.CommunicationCentre.WebClients.OutlookAddinWS;
 
 namespace BelreLor
 {

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Welrero.CommunicationCentre.Foundation.Presentation.WpfControls;
-using Welrero.CommunicationCentre.Settings;
 using Welrero.CommunicationCentre.WebClients;
 using Welrero.CommunicationCentre.WebClients.ExportServiceWS;
 

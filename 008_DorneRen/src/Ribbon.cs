@@ -517,10 +517,10 @@ namespace DorneRen
                         // compared instead.
                         if (!activeDocument.Path.ToLower().Equals(Globals.ThisAddIn.ActiveRibbon.SiteCollectionUrl.ToLower()))
                         {
-                            // Set through ref when no site collection can be found for the path;
+                            // Set through out when no site collection can be found for the path;
                             // in that case the current portal is kept.
                             bool siteCollectionUrlIsUnknown = false;
-                            var documentSiteCollectionUrl = BelreLor.Utils.DetermineSiteCollectionUrl(activeDocument.Path, ref siteCollectionUrlIsUnknown);
+                            var documentSiteCollectionUrl = BelreLor.Utils.DetermineSiteCollectionUrl(activeDocument.Path, out siteCollectionUrlIsUnknown);
                             if (!siteCollectionUrlIsUnknown && !documentSiteCollectionUrl.ToLower().Equals(Globals.ThisAddIn.ActiveRibbon.SiteCollectionUrl.ToLower()))
                             {
                                 BelreLor.PerformanceLogging.LogMessage("Ribbon Sjabloon toepassen: start Laad de server settings");
@@ -754,9 +754,9 @@ namespace DorneRen
                                 }
                                 saveWindow.SiteCollectionUrl = this.SiteCollectionUrl;
                                 saveWindow.SelectedPortal = this.SelectedPortal;
-                                // The save window opens in its SaveTravelTemplate mode and also
+                                // The save window opens in its SaveWordDocument mode and also
                                 // receives the displayed portal.
-                                saveWindow.WindowNavigationAction = BelreLor.SaveWindow.NavigationAction.SaveTravelTemplate;
+                                saveWindow.WindowNavigationAction = BelreLor.SaveWindow.NavigationAction.SaveWordDocument;
                                 saveWindow.MultiAdministration = Properties.Settings.Default.MultiAdministration;
                                 saveWindow.ShowDialog();
                             }

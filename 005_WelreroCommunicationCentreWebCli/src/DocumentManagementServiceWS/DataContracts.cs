@@ -10,6 +10,12 @@ namespace Welrero.CommunicationCentre.WebClients.DocumentManagementServiceWS {
 
     [DataContract(Name="Cookie", Namespace="http://schemas.datacontract.org/2004/07/System.Net")]
     public partial class Cookie {
+
+        [DataMember(Name="m_name")]
+        public string Name { get; set; }
+
+        [DataMember(Name="m_value")]
+        public string Value { get; set; }
     }
 
     [DataContract(Name="TemplateSettings", Namespace="http://schemas.datacontract.org/2004/07/Welrero.CommunicationCentre.Core.Integration")]

@@ -1907,9 +1907,21 @@ namespace BelreLor.Properties {
             }
         }
         
+        public static string SaveMail_DatasourceNotFound {
+            get {
+                return ResourceManager.GetString("SaveMail_DatasourceNotFound", resourceCulture);
+            }
+        }
+        
         public static string SaveMail_DavPathError {
             get {
                 return ResourceManager.GetString("SaveMail_DavPathError", resourceCulture);
+            }
+        }
+        
+        public static string SaveMail_ErrorDefault {
+            get {
+                return ResourceManager.GetString("SaveMail_ErrorDefault", resourceCulture);
             }
         }
         
@@ -1928,6 +1940,12 @@ namespace BelreLor.Properties {
         public static string SaveMail_ErrorMeetingDistribution {
             get {
                 return ResourceManager.GetString("SaveMail_ErrorMeetingDistribution", resourceCulture);
+            }
+        }
+        
+        public static string SaveMail_ErrorMerging {
+            get {
+                return ResourceManager.GetString("SaveMail_ErrorMerging", resourceCulture);
             }
         }
         

@@ -154,7 +154,7 @@ namespace MelviRio
                 bool predifinedUrlRuleHitWithMultipleResults = false;
                 try
                 {
-                    siteCollectionUrl = BelreLor.Utils.DetermineSiteCollectionUrl(sourcePortal, ref predifinedUrlRuleHitWithMultipleResults, null);
+                    siteCollectionUrl = BelreLor.Utils.DetermineSiteCollectionUrl(sourcePortal, out predifinedUrlRuleHitWithMultipleResults, null);
                     if (!predifinedUrlRuleHitWithMultipleResults)
                     {
                         // cache the siteCollectionurl, at next accesses you don't need to call the ws every time to determine the same value

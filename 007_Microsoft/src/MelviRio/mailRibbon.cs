@@ -601,7 +601,7 @@ namespace MelviRio
 
                 if (!selectionContainsSentItems)
                 {
-                    w.WindowNavigationAction = SaveWindow.NavigationAction.SelectMoveCopyMail;
+                    w.WindowNavigationAction = SaveWindow.NavigationAction.SaveMailItem;
                     w.SiteCollectionUrl = Globals.ThisAddIn.SiteCollectionUrl;
                     w.SelectedPortal = Globals.ThisAddIn.SelectedPortal;
                     w.AdministrationIdToFilter = Globals.ThisAddIn.SelectedAdministrationId;
@@ -1097,7 +1097,7 @@ namespace MelviRio
                         w.AdministrationIdToFilter = Globals.ThisAddIn.SelectedAdministrationId;
                         w.SiteCollectionUrl = Globals.ThisAddIn.SiteCollectionUrl;
                         w.SelectedPortal = Globals.ThisAddIn.SelectedPortal;
-                        w.WindowNavigationAction = SaveWindow.NavigationAction.SendMail;
+                        w.WindowNavigationAction = SaveWindow.NavigationAction.CreateContactAndSend;
                         w.MultiAdministration = MelviRio.Properties.Settings.Default.MultiAdministration;
 
                         var result = w.ShowDialog();
