@@ -170,8 +170,7 @@ namespace MelviRio
                     // do not cache this value, to allow access for the next mails
                     siteCollectionUrl = string.Empty;
 
-                    ExceptionWindow window = new ExceptionWindow(string.Format(MelviRio.Properties.Resources.UnableToDetermineSiteCollectionUrl, sourcePortal, ex.Message), ex);
-                    window.ShowDialog();
+                    ShowExceptionWindow(string.Format(MelviRio.Properties.Resources.UnableToDetermineSiteCollectionUrl, sourcePortal, ex.Message), ex);
                 }
 
                 try
@@ -190,15 +189,13 @@ namespace MelviRio
                         }
                         else
                         {
-                            AddAdressesWindow addAdressesWindow = new AddAdressesWindow(mailItem, criteriaTemplateId, siteCollectionUrl);
-                            addAdressesWindow.ShowDialog();
+                            ShowAddAdressesWindow(mailItem, criteriaTemplateId, siteCollectionUrl);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    ExceptionWindow window = new ExceptionWindow(ex.Message, ex);
-                    window.ShowDialog();
+                    ShowExceptionWindow(ex.Message, ex);
                 }
             }
 
@@ -243,9 +240,12 @@ namespace MelviRio
         public void Reset()
         {
             InitializeProperties();
-            MailItem.To = string.Empty;
-            MailItem.BCC = string.Empty;
-            MailItem.CC = string.Empty;
+            if (MailItem != null)
+            {
+                MailItem.To = string.Empty;
+                MailItem.BCC = string.Empty;
+                MailItem.CC = string.Empty;
+            }
         }
 
         private void InitializeProperties()

@@ -57,6 +57,11 @@ namespace MelviRio
 			set {
 				this._selectedAdministrationId = value;
 				this.manageCommonSettings.UpdateSettingValue("SelectedAdministrationId", value.ToString(), true);
+				if (value.Equals(global::System.Guid.Empty))
+				{
+					this._selectedAdministrationName = string.Empty;
+					this._selectedAdministrationSubjectDossierUri = string.Empty;
+				}
 			}
 		}
 
@@ -320,15 +325,14 @@ namespace MelviRio
 			global::MelviRio.OutlookInspector _outlookInspector = this.FindOutlookInspector(_inspector);
 			if (_outlookInspector == null)
 			{
-				global::Microsoft.Office.Interop.Outlook.Inspector _activeInspector = global::MelviRio.Globals.ThisAddIn.Application.ActiveInspector();
-
-				if (_activeInspector != null)
+				// only an inspector the add-in has not seen yet gets wrapped; an explorer context has none
+				if (_inspector != null)
 				{
-					if (_activeInspector.CurrentItem is global::Microsoft.Office.Interop.Outlook.MailItem || _activeInspector.CurrentItem is global::Microsoft.Office.Interop.Outlook.AppointmentItem)
+					if (_inspector.CurrentItem is global::Microsoft.Office.Interop.Outlook.MailItem || _inspector.CurrentItem is global::Microsoft.Office.Interop.Outlook.AppointmentItem)
 					{
-						global::MelviRio.OutlookInspector _activeOutlookInspector = new MelviRio.OutlookInspector(_activeInspector);
-						_activeOutlookInspector.Close += new System.EventHandler(WrappedInspectorWindow_Close);
-						InspectorWindows.Add(_activeOutlookInspector);
+						_outlookInspector = new MelviRio.OutlookInspector(_inspector);
+						_outlookInspector.Close += new System.EventHandler(WrappedInspectorWindow_Close);
+						InspectorWindows.Add(_outlookInspector);
 					}
 				}
 			}

@@ -26,7 +26,6 @@ namespace MelviRio
         private ManageCommonSettings manageCommonSettings;
         private Guid uniqueMailItemId;
         private Items sentItems;
-        private WaitWindow waitWindow;
         private string typeOfDistribution;
 
         #region Constructor
@@ -215,7 +214,7 @@ namespace MelviRio
                     {
                         returnValue = DisplaySelectedView(returnValue, existingInspectorWindow);
                     }
-                    else if (existingInspectorWindow.IsServerDistribution || (!String.IsNullOrEmpty(existingInspectorWindow.SelectedView) && !existingInspectorWindow.SelectedSelectionId.Equals(Guid.Empty)))
+                    else if (existingInspectorWindow != null && (existingInspectorWindow.IsServerDistribution || (!String.IsNullOrEmpty(existingInspectorWindow.SelectedView) && !existingInspectorWindow.SelectedSelectionId.Equals(Guid.Empty))))
                     {
                         returnValue = "View: -";
                     }
@@ -294,8 +293,11 @@ namespace MelviRio
                 else
                 {
                        var viewName = existingWindow.SelectedView.Substring(3);
-                       var version = viewName.Substring(viewName.LastIndexOf("_") + 1);
-                       viewName = viewName.Substring(0, viewName.LastIndexOf("_")) + " (" + version + ")";
+                       if (viewName.LastIndexOf("_") >= 0)
+                       {
+                           var version = viewName.Substring(viewName.LastIndexOf("_") + 1);
+                           viewName = viewName.Substring(0, viewName.LastIndexOf("_")) + " (" + version + ")";
+                       }
                        returnValue = "View: " + viewName;
                 }
             }
@@ -472,10 +474,10 @@ namespace MelviRio
                     returnValue = (MelviRio.Properties.Settings.Default.Ribbon_ShowMailGroup && (existingInspectorWindow == null || existingInspectorWindow.AppointmentItem == null));
                     break;
                 case "groupMeeting":
-                    returnValue = MelviRio.Properties.Settings.Default.Ribbon_ShowMeetingGroup && inspectorIsMailItem && existingInspectorWindow.AppointmentItem == null;
+                    returnValue = MelviRio.Properties.Settings.Default.Ribbon_ShowMeetingGroup && inspectorIsMailItem && existingInspectorWindow != null && existingInspectorWindow.AppointmentItem == null;
                     break;
                 case "groupInvoice":
-                    returnValue = MelviRio.Properties.Settings.Default.Ribbon_ShowInvoiceGroup && inspectorIsMailItem && existingInspectorWindow.AppointmentItem == null;
+                    returnValue = MelviRio.Properties.Settings.Default.Ribbon_ShowInvoiceGroup && inspectorIsMailItem && existingInspectorWindow != null && existingInspectorWindow.AppointmentItem == null;
                     break;
                 case "groupDistributionList":
                     returnValue = MelviRio.Properties.Settings.Default.Ribbon_ShowDistributionGroup && (inspectorIsMailItem || existingInspectorWindow.AppointmentItem != null);
@@ -485,14 +487,14 @@ namespace MelviRio
                     returnValue = existingInspectorWindow != null && existingInspectorWindow.AppointmentItem == null;
                     break;
                 case "groupHelpdeskFunctions":
-                    returnValue = MelviRio.Properties.Settings.Default.Ribbon_ShowHelpdeskGroup && existingInspectorWindow.AppointmentItem == null;
+                    returnValue = MelviRio.Properties.Settings.Default.Ribbon_ShowHelpdeskGroup && existingInspectorWindow != null && existingInspectorWindow.AppointmentItem == null;
                     break;
                 case "selectionButton":
                 case "selectionValueLabel":
                 case "selectionLabel":
                 case "separator2":
                 case "separator3":
-                    returnValue = existingInspectorWindow.AppointmentItem == null;
+                    returnValue = existingInspectorWindow != null && existingInspectorWindow.AppointmentItem == null;
                     break;
                 case "createContactButton":
                 case "saveButton":
@@ -520,7 +522,7 @@ namespace MelviRio
                     break;
 
                 case "attachButton":
-                    returnValue = Properties.Settings.Default.AllowSPDocumentsAsAttachments && (existingInspectorWindow.AppointmentItem != null || (existingInspectorWindow.MailItem != null && !existingInspectorWindow.MailItem.Sent));
+                    returnValue = Properties.Settings.Default.AllowSPDocumentsAsAttachments && existingInspectorWindow != null && (existingInspectorWindow.AppointmentItem != null || (existingInspectorWindow.MailItem != null && !existingInspectorWindow.MailItem.Sent));
                     break;
 
                 default:
@@ -610,6 +612,94 @@ namespace MelviRio
                     w.MultiAdministration = MelviRio.Properties.Settings.Default.MultiAdministration;
 
                     w.ShowDialog();
+                }
+            }
+        }
+
+        public void SendSaveButton_Click(Microsoft.Office.Core.IRibbonControl control)
+        {
+            var existingInspectorWindow = Globals.ThisAddIn.FindOutlookInspector(control);
+            if (existingInspectorWindow != null)
+            {
+                if (!Globals.ThisAddIn.SiteCollectionUrlIsKnown)
+                {
+                    OptionallyShowPortalSelectionAndSetProperties(true, true);
+                }
+
+                if (Globals.ThisAddIn.SiteCollectionUrlIsKnown && OptionallyShowAdminSelectionAndSetProperties())
+                {
+                    SaveWindow w = new SaveWindow(existingInspectorWindow.MailItem);
+                    w.WindowNavigationAction = SaveWindow.NavigationAction.SendAndSaveMailItem;
+                    w.SiteCollectionUrl = Globals.ThisAddIn.SiteCollectionUrl;
+                    w.SelectedPortal = Globals.ThisAddIn.SelectedPortal;
+                    w.AdministrationIdToFilter = Globals.ThisAddIn.SelectedAdministrationId;
+                    w.AdministrationSubjectDossierUri = Globals.ThisAddIn.SelectedAdministrationSubjectDossierUri;
+                    w.AdministrationNameToFilter = Globals.ThisAddIn.SelectedAdministrationName;
+                    w.MultiAdministration = MelviRio.Properties.Settings.Default.MultiAdministration;
+                    w.MailFromExport = existingInspectorWindow.IsMailFromExport;
+
+                    var result = w.ShowDialog();
+                    if (result.HasValue && result.Value)
+                    {
+                        // The mail is saved once it is sent: the choices wait on the window's state until
+                        // the sent mail, marked with its unique key, arrives in Sent Items.
+                        this.uniqueMailItemId = Guid.NewGuid();
+                        existingInspectorWindow.UniqueMailItemId = this.uniqueMailItemId;
+                        existingInspectorWindow.SendMail = true;
+                        existingInspectorWindow.FileName = w.FileName;
+                        existingInspectorWindow.SaveDestinations = w.SaveDestinations;
+                        existingInspectorWindow.RegisterDistribution = w.RegisterDistribution;
+                        existingInspectorWindow.NavigateToDossier = w.NavigateToDossier;
+                        existingInspectorWindow.NavigateToProperties = w.NavigateToProperties;
+                        Globals.ThisAddIn.Credentials = w.Credentials;
+
+                        existingInspectorWindow.MailItem.UserProperties.Add("uniqueKey", OlUserPropertyType.olText).Value = this.uniqueMailItemId.ToString();
+
+                        if (this.sentItems == null)
+                        {
+                            this.sentItems = Globals.ThisAddIn.Application.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderSentMail).Items;
+                            this.sentItems.ItemAdd += new ItemsEvents_ItemAddEventHandler(SentItems_ItemAdd);
+                        }
+
+                        try
+                        {
+                            existingInspectorWindow.MailItem.Send();
+                        }
+                        catch (System.Exception e)
+                        {
+                            existingInspectorWindow.SendMail = false;
+                            var ew = new ExceptionWindow(Properties.Resources.UnexpectedMailError, e);
+                            ew.Show();
+                        }
+                    }
+                }
+            }
+        }
+
+        private void SentItems_ItemAdd(object item)
+        {
+            var sentMailItem = item as MailItem;
+            if (sentMailItem != null && sentMailItem.UserProperties["uniqueKey"] != null)
+            {
+                var existingInspectorWindow = Globals.ThisAddIn.FindOutlookInspectorByUniqueId(new Guid(sentMailItem.UserProperties["uniqueKey"].Value.ToString()));
+                if (existingInspectorWindow != null && existingInspectorWindow.SendMail)
+                {
+                    SaveWindow w = new SaveWindow(sentMailItem);
+                    w.WindowNavigationAction = SaveWindow.NavigationAction.SendAndSaveMailItemSave;
+                    w.SiteCollectionUrl = Globals.ThisAddIn.SiteCollectionUrl;
+                    w.SelectedPortal = Globals.ThisAddIn.SelectedPortal;
+                    w.Credentials = Globals.ThisAddIn.Credentials;
+                    w.FileName = existingInspectorWindow.FileName;
+                    w.SaveDestinations = existingInspectorWindow.SaveDestinations;
+                    w.RegisterDistribution = existingInspectorWindow.RegisterDistribution;
+                    w.NavigateToDossier = existingInspectorWindow.NavigateToDossier;
+                    w.NavigateToProperties = existingInspectorWindow.NavigateToProperties;
+                    w.MailFromExport = existingInspectorWindow.IsMailFromExport;
+                    w.ShowDialog();
+
+                    // the window the mail was sent from closed when it was sent; its state goes now
+                    existingInspectorWindow.SendMail = false;
+                    existingInspectorWindow.Dispose();
                 }
             }
         }
@@ -929,6 +1019,26 @@ namespace MelviRio
             if (existingInspectorWindow != null)
             {
                 existingInspectorWindow.AddFieldToSubject = pressed;
+            }
+        }
+
+        public void AddWccFieldButton_Click(Microsoft.Office.Core.IRibbonControl control)
+        {
+            var existingInspectorWindow = Globals.ThisAddIn.FindOutlookInspector(control);
+            if (existingInspectorWindow != null && !string.IsNullOrEmpty(existingInspectorWindow.SelectedWccField))
+            {
+                // the server replaces {field} with the member's value of that field (Utils.ExtractFields finds them)
+                var field = "{" + existingInspectorWindow.SelectedWccField + "}";
+                if (existingInspectorWindow.AddFieldToSubject)
+                {
+                    existingInspectorWindow.MailItem.Subject += field;
+                }
+                else
+                {
+                    // the mail's body is a Word document: the field goes in at its cursor
+                    Microsoft.Office.Interop.Word.Windows windows = ((dynamic)existingInspectorWindow.Inspector.WordEditor).Windows;
+                    windows[1].Selection.InsertAfter(field);
+                }
             }
         }
 

@@ -1,14 +1,17 @@
 // Stands in for a running Outlook: the application with its main (explorer) window and the
-// selection in it, the inspector windows items are opened in, and the signed-in user.
+// selection in it, the inspector windows items are opened in (with the Word editor of a mail's
+// body), the Sent Items folder and the signed-in user.
 //
 //   var outlook = new OutlookApplication { CurrentUser = new OutlookRecipient(new OutlookAddressEntry("Me", "me@example.org")) };
 //   outlook.Explorer.Select(mail1, mail2);             // raises SelectionChange
 //   OutlookInspector window = outlook.Open(mail1);     // raises NewInspector; the active inspector
 //   window.Close();                                    // raises Close
+//   mail1.Send();                                      // raises ItemAdd of outlook.SentMail.Items
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using Microsoft.Office.Interop.Outlook;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace OfficeStandIn
 {
@@ -20,6 +23,7 @@ namespace OfficeStandIn
         {
             this.Explorer = new OutlookExplorer();
             this.Inspectors = new OutlookInspectors();
+            this.SentMail = new OutlookFolder();
             Running = this;
         }
 
@@ -29,6 +33,9 @@ namespace OfficeStandIn
         public OutlookExplorer Explorer { get; private set; }
 
         public OutlookInspectors Inspectors { get; private set; }
+
+        // The Sent Items folder: a mail that is sent arrives there.
+        public OutlookFolder SentMail { get; private set; }
 
         // The signed-in user (NameSpace.CurrentUser of the "MAPI" namespace).
         public Recipient CurrentUser { get; set; }
@@ -64,6 +71,11 @@ namespace OfficeStandIn
                 throw new ArgumentException("Outlook only knows the MAPI namespace.", "Type");
             }
             return this;
+        }
+
+        public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType)
+        {
+            return this.SentMail;
         }
     }
 
@@ -191,11 +203,122 @@ namespace OfficeStandIn
 
         public object CurrentItem { get; private set; }
 
+        // The body of a mail is edited in Word.
+        public object WordEditor
+        {
+            get
+            {
+                OutlookMailItem mail = this.CurrentItem as OutlookMailItem;
+                return mail == null ? null : new OutlookWordEditor(mail);
+            }
+        }
+
         // The user closes the window.
         public void Close()
         {
             this.openInspectors.Remove(this);
             this.close?.Invoke();
+        }
+    }
+
+    public sealed class OutlookFolder : MAPIFolder
+    {
+        public OutlookFolder()
+        {
+            this.Items = new OutlookItems();
+        }
+
+        public OutlookItems Items { get; private set; }
+
+        Items MAPIFolder.Items
+        {
+            get { return this.Items; }
+        }
+    }
+
+    public sealed class OutlookItems : Items
+    {
+        private readonly List<object> items = new List<object>();
+
+        public event ItemsEvents_ItemAddEventHandler ItemAdd;
+
+        public int Count
+        {
+            get { return this.items.Count; }
+        }
+
+        // An item arrives in the folder.
+        public void Add(object item)
+        {
+            this.items.Add(item);
+            this.ItemAdd?.Invoke(item);
+        }
+    }
+
+    // The Word editor of a mail's body (Inspector.WordEditor, a Word document): one window, whose
+    // selection stands at the end of the body's text (before </body> of an HTML body).
+    public sealed class OutlookWordEditor
+    {
+        internal OutlookWordEditor(OutlookMailItem mail)
+        {
+            this.Windows = new OutlookWordEditorWindows(new OutlookWordEditorWindow(new OutlookWordEditorSelection(mail)));
+        }
+
+        public Word.Windows Windows { get; private set; }
+    }
+
+    public sealed class OutlookWordEditorWindows : Word.Windows
+    {
+        private readonly OutlookWordEditorWindow window;
+
+        internal OutlookWordEditorWindows(OutlookWordEditorWindow window)
+        {
+            this.window = window;
+        }
+
+        // Word counts from 1.
+        public Word.Window this[object Index]
+        {
+            get { return new[] { this.window }[(int)Index - 1]; }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return new[] { this.window }.GetEnumerator();
+        }
+    }
+
+    public sealed class OutlookWordEditorWindow : Word.Window
+    {
+        internal OutlookWordEditorWindow(Word.Selection selection)
+        {
+            this.Selection = selection;
+        }
+
+        public Word.Selection Selection { get; private set; }
+
+        public string Caption { get; set; }
+    }
+
+    public sealed class OutlookWordEditorSelection : Word.Selection
+    {
+        private readonly OutlookMailItem mail;
+
+        internal OutlookWordEditorSelection(OutlookMailItem mail)
+        {
+            this.mail = mail;
+            this.Text = string.Empty;
+        }
+
+        public string Text { get; set; }
+
+        // Puts the text into the body at the selection's end; the selection then takes it in.
+        public void InsertAfter(string Text)
+        {
+            string body = this.mail.HTMLBody ?? string.Empty;
+            int end = body.LastIndexOf("</body>", StringComparison.OrdinalIgnoreCase);
+            this.mail.HTMLBody = end < 0 ? body + Text : body.Insert(end, Text);
+            this.Text += Text;
         }
     }
 }

@@ -151,10 +151,12 @@ namespace OfficeStandIn
             this.SavedAs.Add(Path);
         }
 
+        // A sent mail arrives in the Sent Items of the running Outlook.
         public void Send()
         {
             this.Sent = true;
             this.SentOn = DateTime.Now;
+            OutlookApplication.Running?.SentMail.Items.Add(this);
         }
     }
 
@@ -418,6 +420,11 @@ namespace OfficeStandIn
             OutlookUserProperty property = new OutlookUserProperty(name) { Value = value };
             this.properties.Add(property);
             return property;
+        }
+
+        UserProperty UserProperties.Add(string Name, OlUserPropertyType Type, object AddToFolderFields, object DisplayFormat)
+        {
+            return this.Add(Name, null);
         }
     }
 

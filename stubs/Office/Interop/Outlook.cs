@@ -20,6 +20,12 @@ namespace Microsoft.Office.Interop.Outlook
     public interface NameSpace
     {
         Recipient CurrentUser { get; }
+        MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
+    }
+
+    public interface MAPIFolder
+    {
+        Items Items { get; }
     }
 
     public interface Explorer
@@ -37,6 +43,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Inspector
     {
         object CurrentItem { get; }
+        object WordEditor { get; }
         event InspectorEvents_CloseEventHandler Close;
     }
 
@@ -155,6 +162,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface UserProperties
     {
         UserProperty this[object Index] { get; }
+        UserProperty Add(string Name, OlUserPropertyType Type, [Optional] object AddToFolderFields, [Optional] object DisplayFormat);
     }
 
     public interface UserProperty
@@ -181,6 +189,16 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlMeetingRecipientType
     {
         olOptional = 2
+    }
+
+    public enum OlDefaultFolders
+    {
+        olFolderSentMail = 5
+    }
+
+    public enum OlUserPropertyType
+    {
+        olText = 1
     }
 
     public enum OlMeetingStatus
