@@ -22,7 +22,6 @@ using ShimComponentModel = System.ComponentModel;
 using Microsoft.Office.Core;
 using Microsoft.Office.Tools.Ribbon;
 using Microsoft.Office.Interop.Word;
-using TalvoLix.WebClients;
 using Welrero.CommunicationCentre.WebClients.MeetingServiceWS;
 using Utils = BelreLor.Utils;
 
@@ -79,12 +78,17 @@ namespace DorneRen
         /// <summary>
         /// Settings loads start out threaded, and the settings store is created here because
         /// SelectedAdministrationId, OnLoad and InitializeAdminUI read or write it before any
-        /// button is pressed.
+        /// button is pressed. Exceptions no action catches are shown in a message box; the
+        /// handler is hooked once, here.
         /// </summary>
         public Ribbon()
         {
             LoadSettingsInThread = true;
             manageCommonSettings = new BelreLor.ManageCommonSettings();
+            AppDomain.CurrentDomain.UnhandledException += delegate(object sender, UnhandledExceptionEventArgs e)
+            {
+                System.Windows.Forms.MessageBox.Show("Unhandled exception: " + e.ExceptionObject);
+            };
         }
 
         #endregion Constructors 
@@ -246,8 +250,8 @@ namespace DorneRen
         public bool OverruleFilterDenyDuplicateMemberMailing { get; set; }
 
         /// <summary>
-        /// Path of the file last attached by the distribution list, selection or file action; the
-        /// distribution windows receive it as their source location.
+        /// Path of the file last attached by the distribution list, selection, file or meeting
+        /// action; the distribution windows receive it as their source location.
         /// </summary>
         public string DataSourceLocation { get; set; }
 
@@ -477,10 +481,6 @@ namespace DorneRen
         /// <param name="control">The control that is responsible for calling the operation</param>
         public void OnAction(IRibbonControl control)
         {
-            AppDomain.CurrentDomain.UnhandledException += delegate(object sender, UnhandledExceptionEventArgs e)
-            {
-                System.Windows.Forms.MessageBox.Show("Unhandled exception: " + e.ExceptionObject);
-            };
             // Every action runs inside this try, so any exception from a dialog, Word interop or a
             // settings load is shown in a message box instead of reaching Office.
             try
@@ -580,6 +580,7 @@ namespace DorneRen
                                     {
                                         BelreLor.ExceptionWindow exceptionWindow = new BelreLor.ExceptionWindow(DorneRen.Properties.Resources.FileDoesNotExist);
                                         exceptionWindow.ShowDialog();
+                                        break;
                                     }
                                     this.DataSourceLocation = sourceFile;
                                     // Attaching the data source replaces any merge source already
@@ -613,6 +614,7 @@ namespace DorneRen
                                 {
                                     BelreLor.ExceptionWindow exceptionWindow = new BelreLor.ExceptionWindow(DorneRen.Properties.Resources.FileDoesNotExist);
                                     exceptionWindow.ShowDialog();
+                                    break;
                                 }
 
                                 this.DataSourceLocation = sourceFilePath;
@@ -660,6 +662,7 @@ namespace DorneRen
                                     {
                                         BelreLor.ExceptionWindow exceptionWindow = new BelreLor.ExceptionWindow(DorneRen.Properties.Resources.FileDoesNotExist);
                                         exceptionWindow.ShowDialog();
+                                        break;
                                     }
                                     this.DataSourceLocation = sourceFile;
                                     Globals.ThisAddIn.Application.ActiveDocument.MailMerge.OpenDataSource(this.DataSourceLocation, ref missing, ref readOnly, ref readOnly, ref readOnly, ref visible, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref query, ref missing, ref missing, ref missing);
@@ -794,7 +797,8 @@ namespace DorneRen
                                 {
                                     object query = "select * from [MergeData$]";
                                     // The meeting's merge file is attached with the same MergeData
-                                    // query, but its location is not kept in DataSourceLocation.
+                                    // query and kept in DataSourceLocation for meeting distribution.
+                                    this.DataSourceLocation = selectionWindow.FileLocation;
                                     Globals.ThisAddIn.Application.ActiveDocument.MailMerge.OpenDataSource(selectionWindow.FileLocation, ref missing, ref readOnly, ref readOnly, ref readOnly, ref visible, ref missing, ref missing,ref missing, ref missing, ref missing, ref missing, ref query, ref missing, ref missing, ref missing);
                                     Globals.ThisAddIn.Application.ActiveDocument.MailMerge.ViewMailMergeFieldCodes = 0;
                                     // Meeting id, mail type and the participant flag are stored
@@ -872,10 +876,11 @@ namespace DorneRen
                                 // set.
                                 this.SelectedAdministrationId = Guid.Empty;
                                 this.SelectedPortal = portalMngmntWindow.SelectedPortal;
-                                // Runs the portal selection helper right after the choice; its
-                                // callback sets SiteCollectionUrl, which starts the settings load
-                                // for the new portal.
-                                this.OptionallyShowPortalSelectionAndSetProperties(true);
+                                // Runs the portal selection helper right after the choice, without
+                                // offering the portal dialog again; its callback sets
+                                // SiteCollectionUrl, which starts the settings load for the new
+                                // portal.
+                                this.OptionallyShowPortalSelectionAndSetProperties(true, false);
                                 ribbon.InvalidateControl("selectedPortalValueLabel");
                             }
                         }
@@ -937,7 +942,7 @@ namespace DorneRen
             BelreLor.Utils.LoadAddInSettings(this.SiteCollectionUrl, this.LoadSettingsInThread, callback, System.Windows.Threading.Dispatcher.CurrentDispatcher, (System.Configuration.ApplicationSettingsBase)Properties.Settings.Default);
         }
 
-        public bool OptionallyShowPortalSelectionAndSetProperties(bool showErrorMessage)
+        public bool OptionallyShowPortalSelectionAndSetProperties(bool showErrorMessage, bool showPortalSelectionWindow = true)
         {
             // Loads triggered by the url callback run with threading off while the portal helper
             // runs, and threading is switched back on afterwards.
@@ -945,7 +950,7 @@ namespace DorneRen
             // Callback order matters: clearing the administration id comes before setting the url,
             // so the administration of the old portal is gone before settings for the new one
             // load.
-            bool portalWindowIsDisplayed = BelreLor.Utils.OptionallyShowPortalSelection(true, showErrorMessage, this.manageCommonSettings, (value) => { this.SelectedAdministrationId = value; }, (value) => { this.SiteCollectionUrl = value; });
+            bool portalWindowIsDisplayed = BelreLor.Utils.OptionallyShowPortalSelection(showPortalSelectionWindow, showErrorMessage, this.manageCommonSettings, (value) => { this.SelectedAdministrationId = value; }, (value) => { this.SiteCollectionUrl = value; });
             this.LoadSettingsInThread = true;
             return portalWindowIsDisplayed;
         }
