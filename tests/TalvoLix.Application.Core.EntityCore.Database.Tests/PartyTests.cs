@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
+using Welrero.CommunicationCentre.Core.EntityCore.Facade;
+using Welrero.CommunicationCentre.Core.EntityCore.Models;
+using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO;
+using Xunit;
+
+namespace TalvoLix.Application.Core.EntityCore.Database.Tests
+{
+    /// <summary>
+    /// PersonFacade and PartyFacade: logins (created and changed), look-ups by number, SID, user id and e-mail address,
+    /// and the updates of a party's administrations and characteristic values.
+    /// </summary>
+    public class PartyTests
+    {
+        public PartyTests()
+        {
+            Database.Start();
+        }
+
+        private static async Task<PersonDTO> AddPerson(string surname)
+        {
+            var person = new PersonDTO { Id = Guid.NewGuid(), Surname = surname };
+            await new PersonFacade().Add(person);
+            return person;
+        }
+
+        [Fact]
+        public async Task CreatesALoginAndChangesItsPassword()
+        {
+            PersonDTO person = await AddPerson("Bakker");
+            string userId = Database.Unique("bakker");
+
+            await new PersonFacade().CreateLogin(new CredentialsDTO { PersonId = person.Id, UserId = userId, Password = "Geheim123" });
+            PersonDTO withLogin = await new PersonFacade().GetById(person.Id);
+            await new PersonFacade().ChangePassword(new PersonPasswordDTO { UserId = userId, Password = "Nieuw456", RepeatPassword = "Nieuw456" });
+            PersonDTO changed = await new PersonFacade().GetById(person.Id);
+
+            Assert.Equal(userId, withLogin.UserId);
+            Assert.True(withLogin.ComparePasswords("Geheim123"));
+            Assert.True(changed.ComparePasswords("Nieuw456"));
+            Assert.False(changed.ComparePasswords("Geheim123"));
+        }
+
+        [Fact]
+        public async Task RefusesLoginsItCannotMatch()
+        {
+            PersonDTO withoutLogin = await AddPerson("Smit");
+
+            Exception mismatch = await Assert.ThrowsAsync<Exception>(() => new PersonFacade().ChangePassword(new PersonPasswordDTO { UserId = "smit", Password = "Nieuw456", RepeatPassword = "Nieuw457" }));
+            Assert.Equal("The supplied passwords do not match", mismatch.Message);
+            Exception unknownPerson = await Assert.ThrowsAsync<Exception>(() => new PersonFacade().CreateLogin(new CredentialsDTO { PersonId = Guid.NewGuid(), UserId = "x", Password = "y" }));
+            Assert.Equal("Could not set Login credentials", unknownPerson.Message);
+            Exception unknownUser = await Assert.ThrowsAsync<Exception>(() => new PersonFacade().ChangePassword(new PersonPasswordDTO { UserId = Database.Unique("niemand"), Password = "a", RepeatPassword = "a" }));
+            Assert.Equal("Could not set Login credentials", unknownUser.Message);
+            Assert.Equal(withoutLogin.Id, (await new PersonFacade().GetById(withoutLogin.Id)).Id);
+        }
+
+        [Fact]
+        public async Task FindsAPartyByNumberSidUserIdAndEmailAddress()
+        {
+            int number = new Random().Next(1000000, int.MaxValue);
+            string sid = Database.Unique("S-1-5-21"), userId = Database.Unique("jansen"), email = Database.Unique("jansen") + "@example.org";
+            var person = new Person { Id = Guid.NewGuid(), Surname = "Jansen", Type = "Person", Number = number, SecurityIdentifier = sid, UserId = userId };
+            await Database.Save(person);
+            AddressType emailType = await Database.Save(new AddressType { Id = Guid.NewGuid(), Name = "E-mail" });
+            await Database.Save(new Address { Id = Guid.NewGuid(), AddressTypeId = emailType.Id, PartyId = person.Id, ObjectName = email });
+
+            Assert.Equal(person.Id, (await new PersonFacade().GetByNumber(number)).Id);
+            Assert.Equal(person.Id, (await new PersonFacade().GetBySID(sid)).Id);
+            Assert.Equal(person.Id, new PersonFacade().GetByUserId(userId).Id);
+            Assert.Equal(person.Id, new PersonFacade().GetByEmailAddress(email).Id);
+            Assert.Null(new PersonFacade().GetByEmailAddress(Database.Unique("niemand") + "@example.org"));
+        }
+
+        [Fact]
+        public async Task AddsAnAdministrationAndCharacteristicValuesToAParty()
+        {
+            PersonDTO person = await AddPerson("Visser");
+            Administration administration = await Database.SaveAdministration();
+            CharacteristicDefinition colour = await Database.Save(new CharacteristicDefinition { Id = Guid.NewGuid(), Name = "Kleur", CharacteristicType = "Text" });
+            var definition = new CharacteristicDefinitionDTO { Id = colour.Id };
+
+            await new PersonFacade().UpdateAdministration(person, new AdministrationDTO { Id = administration.Id });
+            await new PersonFacade().UpdateCharacteristicValues(person, new List<CharacteristicValueDTO> { new CharacteristicValueDTO { ActualValue = "Blauw", Definition = definition } });
+            await new PersonFacade().UpdateCharacteristicValues(person, new List<CharacteristicValueDTO> { new CharacteristicValueDTO { ActualValue = "Groen", Definition = definition } });
+
+            var parameters = new Dictionary<string, object> { { "partyId", person.Id } };
+            Assert.Equal(administration.Id.ToString(), Assert.Single(SqlHelper.GetSqlResultList("select AdministrationId from PartyAdministration where PartyId = @partyId", parameters))["AdministrationId"]);
+            Dictionary<string, string> value = Assert.Single(SqlHelper.GetSqlResultList("select ActualValue, CreatedOn from CharacteristicValue where PartyId = @partyId", parameters));
+            Assert.Equal("Groen", value["ActualValue"]);
+            Assert.NotNull(value["CreatedOn"]);
+        }
+    }
+}
