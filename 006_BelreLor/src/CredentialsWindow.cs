@@ -58,7 +58,7 @@ namespace BelreLor
             get => _selectedPortal;
             set
             {
-                if (!value.StartsWith("http")) { value = "https://" + value; }
+                if (!string.IsNullOrEmpty(value) && !value.StartsWith("http")) { value = "https://" + value; }
                 if (value.EndsWith("/")) { value = value.TrimEnd('/'); }
                 _selectedPortal = value;
                 if (!string.IsNullOrEmpty(value))

@@ -29,7 +29,7 @@ namespace BelreLor
                     string subject = mail.Subject ?? "";
                     string parsed;
 
-                    if (subject.EndsWith("]") && subject.LastIndexOf('[') != -1 && int.TryParse((parsed = subject.Substring(Math.Max(subject.LastIndexOf('[') + 1, subject.LastIndexOf(',') + 2), subject.Length - Math.Max(subject.LastIndexOf('[') + 1, subject.LastIndexOf(',') + 2 ) - 1)), out _))
+                    if (subject.EndsWith("]") && subject.LastIndexOf('[') != -1 && long.TryParse((parsed = subject.Substring(Math.Max(subject.LastIndexOf('[') + 1, subject.LastIndexOf(',') + 2), subject.Length - Math.Max(subject.LastIndexOf('[') + 1, subject.LastIndexOf(',') + 2 ) - 1)), out _))
                         subject = subject.Insert(subject.Length - 1, ", " + docNumber);
                     else
                         subject += " [" + docNumber + "]";

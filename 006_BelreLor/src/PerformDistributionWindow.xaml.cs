@@ -550,12 +550,12 @@ namespace BelreLor
 						{
 							if (DistributionListIds != null && DistributionListIds.Count > 0)
 							{
+								partiesWithDossier = new List<Guid>();
 								foreach (Guid distributionlistId in DistributionListIds)
 								{
 									String communicationchannelname = Welrero.CommunicationCentre.StaticResources.PostCommunicationChannelName;
 									if (!String.IsNullOrEmpty(communicationchannelname))
 									{
-										partiesWithDossier = new List<Guid>();
 										foreach(var pId in webClient.DistributionService.GetPartyIdsFromDistributionlistWithDossier(distributionlistId, communicationchannelname, AdministrationIdToFilter).ToList())
 										{
 											if (!partiesWithDossier.Contains(pId))

@@ -774,7 +774,7 @@ namespace BelreLor
 
                         if (ActiveWorksheet == null && !File.Exists(FileLocation))
                         {
-                            Dispatcher.Invoke(GlobalResources.ShowMessage, loadingGrid, Properties.Resources.SelectMeetingWindow_UnknownError);
+                            Dispatcher.Invoke(GlobalResources.ShowError, loadingGrid, Properties.Resources.SelectMeetingWindow_UnknownError, null);
                         }
 
                         Dispatcher.Invoke(onReturn, new object[] { true });
