@@ -130,7 +130,7 @@ namespace BelreLor
         private static string LogIn(string url, Dispatcher dispatcher, out bool userCancelled)
         {
             CredentialsWindow credentialsWindow = null;
-            dispatcher.Invoke(new Action(() => { credentialsWindow = new CredentialsWindow(); }));
+            dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { credentialsWindow = new CredentialsWindow(); }));
             string cookie, user;
             CredentialsWindow.ShowCredentialWindow(url, url, credentialsWindow, out userCancelled, out cookie, out user);
             return cookie;
@@ -252,9 +252,10 @@ namespace BelreLor
                         foreach (KeyValuePair<string, string> setting in client.CoreService.GetSettingsForNameSpace(settings.GetType().Namespace))
                         {
                             SettingsProperty property = settings.Properties[setting.Key];
-                            if (property != null)
+                            TypeConverter converter = property == null ? null : TypeDescriptor.GetConverter(property.PropertyType);
+                            if (converter != null && converter.CanConvertFrom(typeof(string)))
                             {
-                                settings[setting.Key] = TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(setting.Value);
+                                settings[setting.Key] = converter.ConvertFromInvariantString(setting.Value);
                             }
                         }
                     }
@@ -266,7 +267,7 @@ namespace BelreLor
 
                 if (loadInThread && dispatcher != null)
                 {
-                    dispatcher.Invoke(onLoaded);
+                    dispatcher.Invoke(DispatcherPriority.Normal, onLoaded);
                 }
                 else
                 {
@@ -611,12 +612,12 @@ namespace BelreLor
         /// </summary>
         public static void AddDataExcel(Dispatcher dispatcher, Action<string> setText, DataTable data, Excel.Worksheet worksheet, string name, string text)
         {
-            dispatcher.Invoke(setText, text + " " + name + ": " + Resources.DownloadingData_Step2);
+            dispatcher.Invoke(DispatcherPriority.Normal, setText, text + " " + name + ": " + Resources.DownloadingData_Step2);
             for (int column = 0; column < data.Columns.Count; column++)
             {
                 worksheet.Cells[1, column + 1] = data.Columns[column].ColumnName;
             }
-            dispatcher.Invoke(setText, text + " " + name + ": " + Resources.DownloadingData_Step3);
+            dispatcher.Invoke(DispatcherPriority.Normal, setText, text + " " + name + ": " + Resources.DownloadingData_Step3);
             for (int row = 0; row < data.Rows.Count; row++)
             {
                 for (int column = 0; column < data.Columns.Count; column++)
@@ -643,13 +644,13 @@ namespace BelreLor
             using (var connection = new OleDbConnection("Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + path + ";Extended Properties=\"Excel 12.0 Xml;HDR=YES\""))
             {
                 connection.Open();
-                dispatcher.Invoke(setText, text + " " + name + ": " + Resources.DownloadingData_Step2);
+                dispatcher.Invoke(DispatcherPriority.Normal, setText, text + " " + name + ": " + Resources.DownloadingData_Step2);
                 using (var create = new OleDbCommand("CREATE TABLE [MergeData] (" + string.Join(", ", columns.Select(c => c + " LongText")) + ")", connection))
                 {
                     create.ExecuteNonQuery();
                 }
 
-                dispatcher.Invoke(setText, text + " " + name + ": " + Resources.DownloadingData_Step3);
+                dispatcher.Invoke(DispatcherPriority.Normal, setText, text + " " + name + ": " + Resources.DownloadingData_Step3);
                 using (var insert = new OleDbCommand("INSERT INTO [MergeData] (" + string.Join(", ", columns) + ") VALUES (" + string.Join(", ", columns.Select(c => "?")) + ")", connection))
                 {
                     foreach (DataColumn column in data.Columns)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BelreLor;
 using OfficeStandIn;
 using Xunit;
@@ -31,6 +32,54 @@ namespace BelreLor.Tests
 
             Assert.Equal("", Utils.DetermineSiteCollectionUrl("", out unknown));
             Assert.True(unknown);
+        }
+
+        [Fact]
+        public void TheServerOfADocumentNamesItsSiteCollection()
+        {
+            using (var portal = new FakeService("<GetSiteCollectionResponse xmlns=\"http://tempuri.org/\"><GetSiteCollectionResult>{url}/sites/leden/</GetSiteCollectionResult></GetSiteCollectionResponse>"))
+            {
+                bool unknown;
+                string siteCollectionUrl = Utils.DetermineSiteCollectionUrl(portal.Url + "/sites/leden/Gedeelde documenten/", out unknown);
+
+                Assert.False(unknown);
+                Assert.Equal(portal.Url + "/sites/leden", siteCollectionUrl);
+                Assert.Contains("ICoreService/GetSiteCollection", portal.Requests.Single());
+                Assert.Contains("<siteUrl>" + portal.Url + "/sites/leden/Gedeelde documenten</siteUrl>", portal.Requests.Single());
+            }
+        }
+
+        [Fact]
+        public void TheServerSettingsOfTheAddInReplaceItsDefaults()
+        {
+            using (var portal = new FakeService("<GetSettingsForNameSpaceResponse xmlns=\"http://tempuri.org/\"><GetSettingsForNameSpaceResult xmlns:a=\"http://schemas.microsoft.com/2003/10/Serialization/Arrays\">" +
+                "<a:KeyValueOfstringstring><a:Key>MaxResults</a:Key><a:Value>25</a:Value></a:KeyValueOfstringstring>" +
+                "<a:KeyValueOfstringstring><a:Key>AllowSpecialCharactersInSubjectMail</a:Key><a:Value>True</a:Value></a:KeyValueOfstringstring>" +
+                "<a:KeyValueOfstringstring><a:Key>NotASetting</a:Key><a:Value>x</a:Value></a:KeyValueOfstringstring>" +
+                "</GetSettingsForNameSpaceResult></GetSettingsForNameSpaceResponse>"))
+            {
+                var settings = new BelreLor.Properties.Settings();
+                bool loaded = false;
+
+                Utils.LoadAddInSettings(portal.Url, false, () => loaded = true, null, settings);
+
+                Assert.True(loaded);
+                Assert.Equal(25, settings.MaxResults);
+                Assert.True(settings.AllowSpecialCharactersInSubjectMail);
+                Assert.Contains("<nameSpace>BelreLor.Properties</nameSpace>", portal.Requests.Single());
+            }
+        }
+
+        [Fact]
+        public void WithoutAnAnswerTheAddInKeepsItsSettingsAndGoesOn()
+        {
+            var settings = new BelreLor.Properties.Settings();
+            bool loaded = false;
+
+            Utils.LoadAddInSettings("http://localhost:1", false, () => loaded = true, null, settings);
+
+            Assert.True(loaded);
+            Assert.Equal(100, settings.MaxResults);
         }
 
         [Fact]
