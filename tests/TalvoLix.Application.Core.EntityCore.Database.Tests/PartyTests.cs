@@ -78,9 +78,9 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
         [Fact]
         public async Task AddsAnAdministrationAndCharacteristicValuesToAParty()
         {
-            PersonDTO person = await AddPerson("Visser");
+            PersonDTO person = await AddPerson("Vermeer");
             Administration administration = await Database.SaveAdministration();
-            CharacteristicDefinition colour = await Database.Save(new CharacteristicDefinition { Id = Guid.NewGuid(), Name = "Kleur", CharacteristicType = "Text" });
+            CharacteristicDefinition colour = await Database.Save(new CharacteristicDefinition { Id = Guid.NewGuid(), Name = "Kleur", CharacteristicType = "String" });
             var definition = new CharacteristicDefinitionDTO { Id = colour.Id };
 
             await new PersonFacade().UpdateAdministration(person, new AdministrationDTO { Id = administration.Id });
