@@ -1,0 +1,69 @@
+// Stand-in for the product's web services (a server that is not in the repo): WCF hosts on
+// 127.0.0.1 that serve each service contract at {site}{IntegrationUrl}/{Name}Service.svc, the
+// addresses WebClient composes, for the server root and for each site collection of the Store.
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using Welrero.CommunicationCentre;
+using Welrero.CommunicationCentre.WebClients.AuthenticationServiceWS;
+using Welrero.CommunicationCentre.WebClients.CoreServiceWS;
+using Welrero.CommunicationCentre.WebClients.DistributionServiceWS;
+using Welrero.CommunicationCentre.WebClients.DocumentManagementServiceWS;
+using Welrero.CommunicationCentre.WebClients.ExportServiceWS;
+using Welrero.CommunicationCentre.WebClients.MeetingServiceWS;
+using Welrero.CommunicationCentre.WebClients.WccLoggingService;
+
+namespace WebServicesStandIn
+{
+    public sealed class ServiceStandIn : IDisposable
+    {
+        private readonly List<ServiceHost> hosts = new List<ServiceHost>();
+
+        /// <param name="port">The port on 127.0.0.1 to serve on.</param>
+        /// <param name="siteCollectionPaths">The site collections to serve, as paths on the server (e.g. "/sites/members").</param>
+        public ServiceStandIn(int port, params string[] siteCollectionPaths)
+        {
+            ServerUrl = "http://127.0.0.1:" + port;
+            var sites = new List<string> { ServerUrl };
+            foreach (string path in siteCollectionPaths)
+            {
+                string siteCollectionUrl = ServerUrl + "/" + path.Trim('/');
+                Store.AddSiteCollection(siteCollectionUrl);
+                sites.Add(siteCollectionUrl);
+            }
+            Open(new CoreService(Store), typeof(ICoreService), "Core", sites);
+            Open(new DistributionService(Store), typeof(IDistributionService), "Distribution", sites);
+            Open(new DocumentManagementService(), typeof(IDocumentManagementService), "DocumentManagement", sites);
+            Open(new ExportService(), typeof(IExportService), "Export", sites);
+            Open(new MeetingService(), typeof(IMeetingService), "Meeting", sites);
+            Open(new AuthenticationServiceStandIn(), typeof(AuthenticationService), "Authentication", sites);
+            Open(new LoggingService(Store), typeof(ILoggingService), "Logging", sites);
+        }
+
+        /// <summary>
+        /// http://127.0.0.1:{port}, the server's root.
+        /// </summary>
+        public string ServerUrl { get; }
+
+        public Store Store { get; } = new Store();
+
+        private void Open(object service, Type contract, string name, IEnumerable<string> sites)
+        {
+            var host = new ServiceHost(service);
+            foreach (string site in sites)
+            {
+                host.AddServiceEndpoint(contract, new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue }, site + StaticResources.IntegrationUrl + "/" + name + "Service.svc");
+            }
+            host.Open();
+            hosts.Add(host);
+        }
+
+        public void Dispose()
+        {
+            foreach (ServiceHost host in hosts)
+            {
+                host.Close();
+            }
+        }
+    }
+}
