@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using OfficeStandIn;
+using WebServicesStandIn;
+using Welrero.CommunicationCentre.WebClients.DistributionServiceWS;
 
 namespace OutlookExample
 {
@@ -11,26 +13,42 @@ namespace OutlookExample
     /// the explorer's selection (or, with --open, opens it in a window of its own) and then calls the
     /// ribbon callbacks named on the command line, printing what they return.
     ///
-    ///   OutlookExample.exe [--portal url] [--subject text] [--open] callback controlId [callback controlId ...]
+    ///   OutlookExample.exe [--services-port port] [--portal url] [--subject text] [--open] callback controlId [callback controlId ...]
     ///
     /// A callback is the markup's attribute: getLabel, getSupertip, getEnabled, getVisible, onAction, ...
     /// --portal is the portal the user chose before (the add-in's "RecentPortal"). A subject
     /// "portal;message id" is a mail an export of the portal made: opened, the add-in fills it from
-    /// the portal's distribution service.
+    /// the portal's distribution service. --services-port starts the web-service stand-in on
+    /// 127.0.0.1:port with the site collection /sites/portal, the add-in's server settings and a
+    /// message an export made; the mail's subject then names that message unless --subject is given.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
             var arguments = args.ToList();
+            string servicesPort = Option(arguments, "--services-port");
             string portal = Option(arguments, "--portal");
-            string subject = Option(arguments, "--subject") ?? "Offer";
+            string subject = Option(arguments, "--subject");
             bool open = arguments.Remove("--open");
             if (arguments.Count % 2 != 0)
             {
-                Console.Error.WriteLine("usage: OutlookExample.exe [--portal url] [--subject text] [--open] callback controlId [callback controlId ...]");
+                Console.Error.WriteLine("usage: OutlookExample.exe [--services-port port] [--portal url] [--subject text] [--open] callback controlId [callback controlId ...]");
                 return 1;
             }
+
+            ServiceStandIn services = null;
+            if (servicesPort != null)
+            {
+                services = new ServiceStandIn(int.Parse(servicesPort), "/sites/portal");
+                string siteCollectionUrl = services.ServerUrl + "/sites/portal";
+                services.Store.SetSetting("MelviRio.Properties", "MultiAdministration", "Multiple");
+                var messageId = Guid.NewGuid();
+                services.Store.AddMessage(messageId, new Message { Subject = "Newsletter March", Body = "<html><body>Dear member,</body></html>", SenderEmailAddress = "secretary@example.org" });
+                Console.WriteLine("Web-service stand-in: {0}, message {1}", siteCollectionUrl, messageId);
+                subject = subject ?? siteCollectionUrl + ";" + messageId;
+            }
+            subject = subject ?? "Offer";
 
             if (portal != null)
             {
@@ -69,6 +87,7 @@ namespace OutlookExample
 
             Console.WriteLine("Mail: \"{0}\" to {1}, body {2}{3}", mail.Subject, mail.To, mail.HTMLBody, mail.Sent ? ", sent" : string.Empty);
             host.Shutdown();
+            services?.Dispose();
             return 0;
         }
 

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Xml.Linq;
 using DorneRen;
 using OfficeStandIn;
+using WebServicesStandIn;
+using Welrero.CommunicationCentre.WebClients.CoreServiceWS;
 
 namespace WordExample
 {
@@ -13,11 +15,14 @@ namespace WordExample
     /// OnLoad) and then runs the ribbon callbacks named on the command line, printing what they
     /// return.
     ///
-    ///   WordExample.exe [--document path-or-address] [--site site-collection-url] [callback:controlId ...]
+    ///   WordExample.exe [--services-port port] [--document path-or-address] [--site site-collection-url] [callback:controlId ...]
     ///
     /// e.g. getLabel:setPortalButton getEnabled:buttonLoadTemplate getVisible:groupAdministration
     /// onAction:buttonAbout. Without a document a new, unsaved one is active. A site collection url
     /// is set on the add-in's ribbon as a chosen portal would be, which loads the portal's settings.
+    /// --services-port starts the web-service stand-in on 127.0.0.1:port with the site collection
+    /// /sites/communication (the site unless --site is given), the add-in's server settings and an
+    /// administration of this user, chosen before.
     /// </summary>
     public static class Program
     {
@@ -25,17 +30,32 @@ namespace WordExample
         {
             string document = null;
             string siteCollectionUrl = null;
+            string servicesPort = null;
             var callbacks = new List<string>();
             for (int i = 0; i < args.Length; i++)
             {
-                if (args[i] == "--document" && i + 1 < args.Length) document = args[++i];
+                if (args[i] == "--services-port" && i + 1 < args.Length) servicesPort = args[++i];
+                else if (args[i] == "--document" && i + 1 < args.Length) document = args[++i];
                 else if (args[i] == "--site" && i + 1 < args.Length) siteCollectionUrl = args[++i];
                 else if (args[i].Contains(":")) callbacks.Add(args[i]);
                 else
                 {
-                    Console.Error.WriteLine("usage: WordExample.exe [--document path] [--site url] [callback:controlId ...]");
+                    Console.Error.WriteLine("usage: WordExample.exe [--services-port port] [--document path] [--site url] [callback:controlId ...]");
                     return 2;
                 }
+            }
+
+            ServiceStandIn services = null;
+            if (servicesPort != null)
+            {
+                services = new ServiceStandIn(int.Parse(servicesPort), "/sites/communication");
+                siteCollectionUrl = siteCollectionUrl ?? services.ServerUrl + "/sites/communication";
+                services.Store.SetSetting("DorneRen.Properties", "MultiAdministration", "Multiple");
+                var administration = new Administration { Id = Guid.NewGuid(), Name = "Members", SubjectDossierUri = siteCollectionUrl + "/Members" };
+                services.Store.CurrentUser = Environment.UserName;
+                services.Store.AddAdministration(administration, Environment.UserName);
+                new BelreLor.ManageCommonSettings().UpdateSettingValue("SelectedAdministrationId", administration.Id.ToString(), true);
+                Console.WriteLine("Web-service stand-in: " + siteCollectionUrl + ", administration " + administration.Name);
             }
 
             // Word with its active document.
@@ -85,6 +105,7 @@ namespace WordExample
 
             Console.WriteLine("Ribbon invalidated: " + host.RibbonUI.Invalidations + " time(s); controls: " + string.Join(", ", host.RibbonUI.InvalidatedControls));
             host.Shutdown();
+            services?.Dispose();
             return 0;
         }
     }

@@ -3,6 +3,8 @@
 // addresses WebClient composes, for the server root and for each site collection of the Store.
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel;
 using Welrero.CommunicationCentre;
 using Welrero.CommunicationCentre.WebClients.AuthenticationServiceWS;
@@ -46,6 +48,18 @@ namespace WebServicesStandIn
         public string ServerUrl { get; }
 
         public Store Store { get; } = new Store();
+
+        /// <summary>
+        /// A port on 127.0.0.1 that nothing listens on now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         private void Open(object service, Type contract, string name, IEnumerable<string> sites)
         {

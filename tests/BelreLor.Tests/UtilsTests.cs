@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BelreLor;
 using OfficeStandIn;
+using WebServicesStandIn;
 using Xunit;
 
 namespace BelreLor.Tests
@@ -37,36 +38,37 @@ namespace BelreLor.Tests
         [Fact]
         public void TheServerOfADocumentNamesItsSiteCollection()
         {
-            using (var portal = new FakeService("<GetSiteCollectionResponse xmlns=\"http://tempuri.org/\"><GetSiteCollectionResult>{url}/sites/leden/</GetSiteCollectionResult></GetSiteCollectionResponse>"))
+            using (var services = new ServiceStandIn(ServiceStandIn.FreePort(), "/sites/leden", "/sites/leden/afdelingen"))
             {
                 bool unknown;
-                string siteCollectionUrl = Utils.DetermineSiteCollectionUrl(portal.Url + "/sites/leden/Gedeelde documenten/", out unknown);
+                string siteCollectionUrl = Utils.DetermineSiteCollectionUrl(services.ServerUrl + "/sites/leden/Gedeelde documenten/", out unknown);
 
                 Assert.False(unknown);
-                Assert.Equal(portal.Url + "/sites/leden", siteCollectionUrl);
-                Assert.Contains("ICoreService/GetSiteCollection", portal.Requests.Single());
-                Assert.Contains("<siteUrl>" + portal.Url + "/sites/leden/Gedeelde documenten</siteUrl>", portal.Requests.Single());
+                Assert.Equal(services.ServerUrl + "/sites/leden", siteCollectionUrl);
+
+                Utils.DetermineSiteCollectionUrl(services.ServerUrl + "/Gedeelde documenten/", out unknown);
+                Assert.True(unknown);
             }
         }
 
         [Fact]
         public void TheServerSettingsOfTheAddInReplaceItsDefaults()
         {
-            using (var portal = new FakeService("<GetSettingsForNameSpaceResponse xmlns=\"http://tempuri.org/\"><GetSettingsForNameSpaceResult xmlns:a=\"http://schemas.microsoft.com/2003/10/Serialization/Arrays\">" +
-                "<a:KeyValueOfstringstring><a:Key>MaxResults</a:Key><a:Value>25</a:Value></a:KeyValueOfstringstring>" +
-                "<a:KeyValueOfstringstring><a:Key>AllowSpecialCharactersInSubjectMail</a:Key><a:Value>True</a:Value></a:KeyValueOfstringstring>" +
-                "<a:KeyValueOfstringstring><a:Key>NotASetting</a:Key><a:Value>x</a:Value></a:KeyValueOfstringstring>" +
-                "</GetSettingsForNameSpaceResult></GetSettingsForNameSpaceResponse>"))
+            using (var services = new ServiceStandIn(ServiceStandIn.FreePort()))
             {
+                services.Store.SetSetting("BelreLor.Properties", "MaxResults", "25");
+                services.Store.SetSetting("BelreLor.Properties", "AllowSpecialCharactersInSubjectMail", "True");
+                services.Store.SetSetting("BelreLor.Properties", "NotASetting", "x");
+                services.Store.SetSetting("MelviRio.Properties", "DefaultDomain", "example.org");
                 var settings = new BelreLor.Properties.Settings();
                 bool loaded = false;
 
-                Utils.LoadAddInSettings(portal.Url, false, () => loaded = true, null, settings);
+                Utils.LoadAddInSettings(services.ServerUrl, false, () => loaded = true, null, settings);
 
                 Assert.True(loaded);
                 Assert.Equal(25, settings.MaxResults);
                 Assert.True(settings.AllowSpecialCharactersInSubjectMail);
-                Assert.Contains("<nameSpace>BelreLor.Properties</nameSpace>", portal.Requests.Single());
+                Assert.Equal("", settings.DefaultDomain);
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using WebServicesStandIn;
+using Welrero.CommunicationCentre.WebClients.CoreServiceWS;
 using Xunit;
 
 namespace DorneRen.Tests
@@ -16,30 +18,31 @@ namespace DorneRen.Tests
         [Fact]
         public void ANewSiteCollectionLoadsItsSettingsAndRestoresTheStoredAdministration()
         {
-            using (var site = new CoreServiceSite())
+            using (var services = new ServiceStandIn(ServiceStandIn.FreePort(), "/sites/communication"))
             using (var word = new WordAddIn())
             {
+                string siteCollectionUrl = services.ServerUrl + "/sites/communication";
                 Guid administrationId = Guid.NewGuid();
-                site.Settings["MultiAdministration"] = "Multiple";
-                site.Administrations.Add(Tuple.Create(administrationId, "Noord", site.Url + "/Noord"));
+                services.Store.SetSetting("DorneRen.Properties", "MultiAdministration", "Multiple");
+                services.Store.CurrentUser = "jan";
+                services.Store.AddAdministration(new Administration { Id = administrationId, Name = "Noord", SubjectDossierUri = siteCollectionUrl + "/Noord" }, "jan");
                 word.CommonSettings.UpdateSettingValue("SelectedAdministrationId", administrationId.ToString(), true);
                 word.Start();
                 word.Ribbon.LoadSettingsInThread = false;
 
-                word.Ribbon.SiteCollectionUrl = site.Url;
+                word.Ribbon.SiteCollectionUrl = siteCollectionUrl;
 
-                Assert.Contains(site.Requests, r => r.Item1.EndsWith("/GetSettingsForNameSpace") && r.Item2.Contains(">DorneRen.Properties<"));
                 Assert.True((bool)word.Call("groupAdministration", "getVisible"));
                 Assert.Equal(administrationId, word.Ribbon.SelectedAdministrationId);
                 Assert.Equal("Noord", word.Call("selectedAdminValueLabel", "getLabel"));
-                Assert.Equal(site.Url + "/Noord", word.Ribbon.SelectedAdministrationSubjectDossierUri);
-                Assert.Equal(site.Url, word.Ribbon.SelectedPortal);
+                Assert.Equal(siteCollectionUrl + "/Noord", word.Ribbon.SelectedAdministrationSubjectDossierUri);
+                Assert.Equal(siteCollectionUrl, word.Ribbon.SelectedPortal);
                 Assert.Equal(1, word.Host.RibbonUI.Invalidations);
 
                 // The same url again loads nothing.
-                int requests = site.Requests.Count;
-                word.Ribbon.SiteCollectionUrl = site.Url;
-                Assert.Equal(requests, site.Requests.Count);
+                services.Store.SetSetting("DorneRen.Properties", "MultiAdministration", "None");
+                word.Ribbon.SiteCollectionUrl = siteCollectionUrl;
+                Assert.True((bool)word.Call("groupAdministration", "getVisible"));
                 Assert.Equal(1, word.Host.RibbonUI.Invalidations);
             }
         }
@@ -47,18 +50,20 @@ namespace DorneRen.Tests
         [Fact]
         public void WithoutAdministrationFilteringTheStoredAdministrationIsNotRestored()
         {
-            using (var site = new CoreServiceSite())
+            using (var services = new ServiceStandIn(ServiceStandIn.FreePort(), "/sites/communication"))
             using (var word = new WordAddIn())
             {
-                site.Settings["MultiAdministration"] = "None";
-                word.CommonSettings.UpdateSettingValue("SelectedAdministrationId", Guid.NewGuid().ToString(), true);
+                Guid administrationId = Guid.NewGuid();
+                services.Store.SetSetting("DorneRen.Properties", "MultiAdministration", "None");
+                services.Store.CurrentUser = "jan";
+                services.Store.AddAdministration(new Administration { Id = administrationId, Name = "Noord" }, "jan");
+                word.CommonSettings.UpdateSettingValue("SelectedAdministrationId", administrationId.ToString(), true);
                 word.Start();
                 word.Ribbon.LoadSettingsInThread = false;
 
-                word.Ribbon.SiteCollectionUrl = site.Url;
+                word.Ribbon.SiteCollectionUrl = services.ServerUrl + "/sites/communication";
 
                 Assert.Equal(Guid.Empty, word.Ribbon.SelectedAdministrationId);
-                Assert.DoesNotContain(site.Requests, r => r.Item1.EndsWith("/GetAdministrationsFromCurrentUser"));
                 Assert.Equal(1, word.Host.RibbonUI.Invalidations);
             }
         }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using OfficeStandIn;
+using WebServicesStandIn;
+using Welrero.CommunicationCentre.WebClients.DistributionServiceWS;
 using Xunit;
 
 namespace MelviRio.Tests
@@ -104,6 +106,34 @@ namespace MelviRio.Tests
                 Assert.Equal(string.Empty, mailState.SelectedView);
                 Assert.Empty(mailState.WccFields);
                 Assert.False(appointmentState.IsServerDistribution);
+            }
+        }
+
+        [Fact]
+        public void AMailFromAnExportIsFilledFromThePortalsDistributionService()
+        {
+            using (var services = new ServiceStandIn(ServiceStandIn.FreePort(), "/sites/portal"))
+            using (var session = new StartedAddIn())
+            {
+                string siteCollectionUrl = services.ServerUrl + "/sites/portal";
+                services.Store.SetSetting("MelviRio.Properties", "MultiAdministration", "Multiple");
+                Guid newsletter = Guid.NewGuid(), reminder = Guid.NewGuid();
+                services.Store.AddMessage(newsletter, new Message { Subject = "Newsletter", Body = "<p>Dear member</p>", SenderEmailAddress = "secretary@example.org" });
+                services.Store.AddMessage(reminder, new Message { Subject = "Reminder", Body = "<p>Please pay</p>" });
+                var fromExport = new OutlookMailItem { Subject = siteCollectionUrl + "/Lists/Export;" + newsletter };
+                var withoutSender = new OutlookMailItem { Subject = siteCollectionUrl + ";" + reminder, To = "jan@example.org" };
+
+                OutlookInspector state = session.StateOf(session.Outlook.Open(fromExport));
+                session.Outlook.Open(withoutSender);
+
+                Assert.True(state.IsMailFromExport);
+                Assert.Equal("secretary@example.org", fromExport.To);
+                Assert.Equal("Newsletter", fromExport.Subject);
+                Assert.Equal("<p>Dear member</p>", fromExport.HTMLBody);
+                Assert.Equal(siteCollectionUrl, session.AddIn.SiteCollectionUrl);
+                Assert.Equal("Multiple", Properties.Settings.Default.MultiAdministration);
+                Assert.Equal("jan@example.org", withoutSender.To);
+                Assert.Equal("Reminder", withoutSender.Subject);
             }
         }
 
