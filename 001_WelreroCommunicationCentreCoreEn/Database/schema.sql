@@ -1,7 +1,8 @@
 -- The database of part 001 (TalvoLixEntities and the SQL the part runs itself) for MariaDB,
 -- the stand-in for SQL Server: database `dbo`, text in utf8mb4. The tables follow the model
--- (src/Models/TestModel.ssdl, table per type for the derived classes); the tables at the end are
--- the ones only the part's own SQL names. scripts/start-db.sh loads it into a new server.
+-- (src/Models/TestModel.ssdl: table per type for the derived classes, but the Party hierarchy in the
+-- one table Party, its class in Discriminator); the tables at the end are the ones only the part's
+-- own SQL names. scripts/start-db.sh loads it into a new server.
 
 CREATE DATABASE IF NOT EXISTS dbo CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 USE dbo;
@@ -39,7 +40,54 @@ CREATE TABLE `Party`(
 	`SepaStartDate` datetime, 
 	`InvoiceEmailAddress` longtext, 
 	`UpdatedOn` datetime, 
-	`UpdatedById` longtext);
+	`UpdatedById` longtext, 
+	`RoleId` CHAR(36) BINARY, 
+	`PersonId` CHAR(36) BINARY, 
+	`OrganizationId` CHAR(36) BINARY, 
+	`DepartmentId` CHAR(36) BINARY, 
+	`Function` longtext, 
+	`InternalAddress` longtext, 
+	`Remark` longtext, 
+	`TimeReportingEmployeeDetailsId` CHAR(36) BINARY, 
+	`IsDefault` bool, 
+	`Name` longtext, 
+	`FormalName` longtext, 
+	`FinancialStatus` longtext, 
+	`ChamberOfCommerceNumber` longtext, 
+	`VatNumber` longtext, 
+	`Keywords` longtext, 
+	`EstablishmentChamberOfCommerceNumber` longtext, 
+	`SortName1` longtext, 
+	`Name1` longtext, 
+	`Targets` longtext, 
+	`NotifyMembers` bool, 
+	`TeamEnabled` bool, 
+	`TeamId` longtext, 
+	`TeamLink` longtext, 
+	`TeamName` longtext, 
+	`PartyId` CHAR(36) BINARY, 
+	`GroupId` CHAR(36) BINARY, 
+	`RoleId1` CHAR(36) BINARY, 
+	`SubstituteId` CHAR(36) BINARY, 
+	`PartyId1` CHAR(36) BINARY, 
+	`IsIntroducee` bool, 
+	`IsSubstitute` bool, 
+	`RoleId2` CHAR(36) BINARY, 
+	`MeetingId` CHAR(36) BINARY, 
+	`CommunicationEmailAddress` longtext, 
+	`Gender` longtext, 
+	`FinancialStatus1` longtext, 
+	`BirthDate` datetime, 
+	`Surname` longtext, 
+	`SurnamePrefix` longtext, 
+	`FirstName` longtext, 
+	`Initials` longtext, 
+	`Names` longtext, 
+	`BirthName` longtext, 
+	`BirthNamePrefix` longtext, 
+	`PrefixTitles` longtext, 
+	`SuffixTitles` longtext, 
+	`Discriminator` varchar(128) NOT NULL);
 
 ALTER TABLE `Party` ADD PRIMARY KEY (Id);
 
@@ -1274,88 +1322,6 @@ CREATE TABLE `PartyFlexObject`(
 ALTER TABLE `PartyFlexObject` ADD PRIMARY KEY (PartyId, FlexObjectId);
 
 
-CREATE TABLE `Employee`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`RoleId` CHAR(36) BINARY, 
-	`PersonId` CHAR(36) BINARY NOT NULL, 
-	`OrganizationId` CHAR(36) BINARY NOT NULL, 
-	`DepartmentId` CHAR(36) BINARY, 
-	`Function` longtext, 
-	`InternalAddress` longtext, 
-	`Remark` longtext, 
-	`TimeReportingEmployeeDetailsId` CHAR(36) BINARY, 
-	`IsDefault` bool NOT NULL);
-
-ALTER TABLE `Employee` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `Group`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`Name` longtext, 
-	`Targets` longtext, 
-	`NotifyMembers` bool, 
-	`TeamEnabled` bool NOT NULL, 
-	`TeamId` longtext, 
-	`TeamLink` longtext, 
-	`TeamName` longtext);
-
-ALTER TABLE `Group` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `GroupMembership`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`PartyId` CHAR(36) BINARY NOT NULL, 
-	`GroupId` CHAR(36) BINARY NOT NULL, 
-	`RoleId` CHAR(36) BINARY NOT NULL);
-
-ALTER TABLE `GroupMembership` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `Organization`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`Name` longtext, 
-	`FormalName` longtext, 
-	`FinancialStatus` longtext, 
-	`ChamberOfCommerceNumber` longtext, 
-	`VatNumber` longtext, 
-	`Keywords` longtext, 
-	`EstablishmentChamberOfCommerceNumber` longtext, 
-	`SortName1` longtext);
-
-ALTER TABLE `Organization` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `Participant`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`SubstituteId` CHAR(36) BINARY, 
-	`PartyId` CHAR(36) BINARY, 
-	`IsIntroducee` bool NOT NULL, 
-	`IsSubstitute` bool NOT NULL, 
-	`RoleId` CHAR(36) BINARY, 
-	`MeetingId` CHAR(36) BINARY, 
-	`CommunicationEmailAddress` longtext);
-
-ALTER TABLE `Participant` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `Person`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`Gender` longtext, 
-	`FinancialStatus` longtext, 
-	`BirthDate` datetime, 
-	`Surname` longtext, 
-	`SurnamePrefix` longtext, 
-	`FirstName` longtext, 
-	`Initials` longtext, 
-	`Names` longtext, 
-	`BirthName` longtext, 
-	`BirthNamePrefix` longtext, 
-	`PrefixTitles` longtext, 
-	`SuffixTitles` longtext);
-
-ALTER TABLE `Person` ADD PRIMARY KEY (Id);
-
-
 CREATE TABLE `Meeting`(
 	`Id` CHAR(36) BINARY NOT NULL, 
 	`CalendarNameGraphical` longtext, 
@@ -1573,7 +1539,7 @@ ALTER TABLE `Contract` ADD CONSTRAINT Contract_AlternateDebtor
 ALTER TABLE `Contract` ADD KEY (`ContactPersonId`);
 ALTER TABLE `Contract` ADD CONSTRAINT Contract_ContactPerson
 	 FOREIGN KEY (ContactPersonId)
-	REFERENCES `Employee` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `Contract` ADD KEY (`ContracteeId`);
@@ -1682,10 +1648,28 @@ ALTER TABLE `ExternalSupplierParty` ADD CONSTRAINT ExternalSupplierParty_Party
 	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
+ALTER TABLE `Party` ADD KEY (`GroupId`);
+ALTER TABLE `Party` ADD CONSTRAINT GroupMembership_Group
+	 FOREIGN KEY (GroupId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Party` ADD KEY (`PartyId`);
+ALTER TABLE `Party` ADD CONSTRAINT GroupMembership_Party
+	 FOREIGN KEY (PartyId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
 ALTER TABLE `PartyVerifier` ADD KEY (`PartyId`);
 ALTER TABLE `PartyVerifier` ADD CONSTRAINT PartyVerifier_Party
 	 FOREIGN KEY (PartyId)
 	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Party` ADD KEY (`RoleId1`);
+ALTER TABLE `Party` ADD CONSTRAINT GroupMembership_Role
+	 FOREIGN KEY (RoleId1)
+	REFERENCES `Role` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `MemberBenefitAction` ADD KEY (`ContractId`);
@@ -1728,6 +1712,24 @@ ALTER TABLE `MemberBenefitRecord` ADD KEY (`PartyId`);
 ALTER TABLE `MemberBenefitRecord` ADD CONSTRAINT MemberBenefitRecord_Party
 	 FOREIGN KEY (PartyId)
 	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Party` ADD KEY (`MeetingId`);
+ALTER TABLE `Party` ADD CONSTRAINT Participant_Meeting
+	 FOREIGN KEY (MeetingId)
+	REFERENCES `Meeting` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Party` ADD KEY (`PartyId1`);
+ALTER TABLE `Party` ADD CONSTRAINT Participant_RelatedParty
+	 FOREIGN KEY (PartyId1)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Party` ADD KEY (`RoleId2`);
+ALTER TABLE `Party` ADD CONSTRAINT Participant_Role
+	 FOREIGN KEY (RoleId2)
+	REFERENCES `Role` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `CharacteristicChoiceDefinition` ADD KEY (`CharacteristicDefinitionId`);
@@ -1847,13 +1849,13 @@ ALTER TABLE `Distribution` ADD CONSTRAINT Distribution_Party
 ALTER TABLE `PurchaseOrder` ADD KEY (`ContactPersonId`);
 ALTER TABLE `PurchaseOrder` ADD CONSTRAINT PurchaseOrder_Employee
 	 FOREIGN KEY (ContactPersonId)
-	REFERENCES `Employee` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `PurchaseOrder` ADD KEY (`SupplierId`);
 ALTER TABLE `PurchaseOrder` ADD CONSTRAINT PurchaseOrder_Organization
 	 FOREIGN KEY (SupplierId)
-	REFERENCES `Organization` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `Inventory` ADD KEY (`ShopProductId`);
@@ -1877,7 +1879,7 @@ ALTER TABLE `PurchaseOrder` ADD CONSTRAINT WarehouseInventory_PurchaseOrders
 ALTER TABLE `Department` ADD KEY (`OrganizationId`);
 ALTER TABLE `Department` ADD CONSTRAINT Department_Organization
 	 FOREIGN KEY (OrganizationId)
-	REFERENCES `Organization` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `Document` ADD KEY (`MessageId`);
@@ -1925,7 +1927,7 @@ ALTER TABLE `Document` ADD CONSTRAINT Document_Product
 ALTER TABLE `Product` ADD KEY (`OrganizationId`);
 ALTER TABLE `Product` ADD CONSTRAINT Product_Organization
 	 FOREIGN KEY (OrganizationId)
-	REFERENCES `Organization` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `Product` ADD KEY (`ProductCategoryId`);
@@ -1974,6 +1976,30 @@ ALTER TABLE `Contract` ADD KEY (`InvoiceEmailAddressId`);
 ALTER TABLE `Contract` ADD CONSTRAINT Contract_InvoiceEmailAddress
 	 FOREIGN KEY (InvoiceEmailAddressId)
 	REFERENCES `Address` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Party` ADD KEY (`DepartmentId`);
+ALTER TABLE `Party` ADD CONSTRAINT Employee_Department
+	 FOREIGN KEY (DepartmentId)
+	REFERENCES `Department` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Party` ADD KEY (`OrganizationId`);
+ALTER TABLE `Party` ADD CONSTRAINT Employee_Organization
+	 FOREIGN KEY (OrganizationId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Party` ADD KEY (`PersonId`);
+ALTER TABLE `Party` ADD CONSTRAINT Employee_Person
+	 FOREIGN KEY (PersonId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Party` ADD KEY (`RoleId`);
+ALTER TABLE `Party` ADD CONSTRAINT Employee_Role
+	 FOREIGN KEY (RoleId)
+	REFERENCES `Role` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `Role` ADD KEY (`TariffGroupId`);
@@ -2242,96 +2268,6 @@ ALTER TABLE `UserPageAuthorization` ADD CONSTRAINT UserPageAuthorization_SubsetD
 	REFERENCES `SubsetDefinition` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
-ALTER TABLE `Employee` ADD CONSTRAINT Employee_TypeConstraint_From_Party_To_Employee
-	 FOREIGN KEY (Id)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Employee` ADD KEY (`RoleId`);
-ALTER TABLE `Employee` ADD CONSTRAINT Employee_Role
-	 FOREIGN KEY (RoleId)
-	REFERENCES `Role` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Employee` ADD KEY (`PersonId`);
-ALTER TABLE `Employee` ADD CONSTRAINT Employee_Person
-	 FOREIGN KEY (PersonId)
-	REFERENCES `Person` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Employee` ADD KEY (`OrganizationId`);
-ALTER TABLE `Employee` ADD CONSTRAINT Employee_Organization
-	 FOREIGN KEY (OrganizationId)
-	REFERENCES `Organization` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Employee` ADD KEY (`DepartmentId`);
-ALTER TABLE `Employee` ADD CONSTRAINT Employee_Department
-	 FOREIGN KEY (DepartmentId)
-	REFERENCES `Department` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Group` ADD CONSTRAINT Group_TypeConstraint_From_Party_To_Group
-	 FOREIGN KEY (Id)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `GroupMembership` ADD CONSTRAINT GroupMembership_TypeConstraint_From_Party_To_GroupMembership
-	 FOREIGN KEY (Id)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `GroupMembership` ADD KEY (`PartyId`);
-ALTER TABLE `GroupMembership` ADD CONSTRAINT GroupMembership_Party
-	 FOREIGN KEY (PartyId)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `GroupMembership` ADD KEY (`GroupId`);
-ALTER TABLE `GroupMembership` ADD CONSTRAINT GroupMembership_Group
-	 FOREIGN KEY (GroupId)
-	REFERENCES `Group` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `GroupMembership` ADD KEY (`RoleId`);
-ALTER TABLE `GroupMembership` ADD CONSTRAINT GroupMembership_Role
-	 FOREIGN KEY (RoleId)
-	REFERENCES `Role` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Organization` ADD CONSTRAINT Organization_TypeConstraint_From_Party_To_Organization
-	 FOREIGN KEY (Id)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Participant` ADD CONSTRAINT Participant_TypeConstraint_From_Party_To_Participant
-	 FOREIGN KEY (Id)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Participant` ADD KEY (`PartyId`);
-ALTER TABLE `Participant` ADD CONSTRAINT Participant_RelatedParty
-	 FOREIGN KEY (PartyId)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Participant` ADD KEY (`RoleId`);
-ALTER TABLE `Participant` ADD CONSTRAINT Participant_Role
-	 FOREIGN KEY (RoleId)
-	REFERENCES `Role` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Participant` ADD KEY (`MeetingId`);
-ALTER TABLE `Participant` ADD CONSTRAINT Participant_Meeting
-	 FOREIGN KEY (MeetingId)
-	REFERENCES `Meeting` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Person` ADD CONSTRAINT Person_TypeConstraint_From_Party_To_Person
-	 FOREIGN KEY (Id)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
 ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_TypeConstraint_From_Product_To_Meeting
 	 FOREIGN KEY (Id)
 	REFERENCES `Product` (Id)
@@ -2340,7 +2276,7 @@ ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_TypeConstraint_From_Product_To_Meet
 ALTER TABLE `Meeting` ADD KEY (`LocationPartyId`);
 ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_LocationParty
 	 FOREIGN KEY (LocationPartyId)
-	REFERENCES `Organization` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `Meeting` ADD KEY (`OrganizingPartyId`);
@@ -2364,7 +2300,7 @@ ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_DistributionList
 ALTER TABLE `Meeting` ADD KEY (`GroupId`);
 ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_Group
 	 FOREIGN KEY (GroupId)
-	REFERENCES `Group` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_TypeConstraint_From_Product_To_ShopProduct
@@ -2375,19 +2311,19 @@ ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_TypeConstraint_From_Product
 ALTER TABLE `ShopProduct` ADD KEY (`ContactPersonId`);
 ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_ContactPerson
 	 FOREIGN KEY (ContactPersonId)
-	REFERENCES `Employee` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `ShopProduct` ADD KEY (`ManagerId`);
 ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_Manager
 	 FOREIGN KEY (ManagerId)
-	REFERENCES `Employee` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `ShopProduct` ADD KEY (`SupplierId`);
 ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_Supplier
 	 FOREIGN KEY (SupplierId)
-	REFERENCES `Organization` (Id)
+	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `ShopProduct` ADD KEY (`TariffGroupId`);

@@ -10,7 +10,7 @@ using Xunit;
 namespace TalvoLix.Application.Core.EntityCore.Database.Tests
 {
     /// <summary>
-    /// PersonFacade and PartyFacade: logins (created and changed), look-ups by number, SID, user id and e-mail address,
+    /// PersonFacade and PartyFacade: logins (created, validated and changed), look-ups by number, SID, user id and e-mail address,
     /// and the updates of a party's administrations and characteristic values.
     /// </summary>
     public class PartyTests
@@ -28,20 +28,21 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
         }
 
         [Fact]
-        public async Task CreatesALoginAndChangesItsPassword()
+        public async Task CreatesALoginValidatesItAndChangesItsPassword()
         {
             PersonDTO person = await AddPerson("Bakker");
             string userId = Database.Unique("bakker");
 
             await new PersonFacade().CreateLogin(new CredentialsDTO { PersonId = person.Id, UserId = userId, Password = "Geheim123" });
-            PersonDTO withLogin = await new PersonFacade().GetById(person.Id);
+            PartyDTO validated = await new PersonFacade().ValidateLogin(new CredentialsDTO { UserId = userId, Password = "Geheim123" });
+            Exception wrongPassword = await Assert.ThrowsAsync<Exception>(() => new PersonFacade().ValidateLogin(new CredentialsDTO { UserId = userId, Password = "Geheim124" }));
             await new PersonFacade().ChangePassword(new PersonPasswordDTO { UserId = userId, Password = "Nieuw456", RepeatPassword = "Nieuw456" });
-            PersonDTO changed = await new PersonFacade().GetById(person.Id);
+            PartyDTO changed = await new PersonFacade().ValidateLogin(new CredentialsDTO { UserId = userId, Password = "Nieuw456" });
 
-            Assert.Equal(userId, withLogin.UserId);
-            Assert.True(withLogin.ComparePasswords("Geheim123"));
-            Assert.True(changed.ComparePasswords("Nieuw456"));
-            Assert.False(changed.ComparePasswords("Geheim123"));
+            Assert.Equal(person.Id, Assert.IsType<PersonDTO>(validated).Id);
+            Assert.IsType<InvalidOperationException>(wrongPassword.InnerException);
+            Assert.Equal(person.Id, changed.Id);
+            await Assert.ThrowsAsync<Exception>(() => new PersonFacade().ValidateLogin(new CredentialsDTO { UserId = userId, Password = "Geheim123" }));
         }
 
         [Fact]
@@ -56,6 +57,7 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
             Exception unknownUser = await Assert.ThrowsAsync<Exception>(() => new PersonFacade().ChangePassword(new PersonPasswordDTO { UserId = Database.Unique("niemand"), Password = "a", RepeatPassword = "a" }));
             Assert.Equal("Could not set Login credentials", unknownUser.Message);
             Assert.Equal(withoutLogin.Id, (await new PersonFacade().GetById(withoutLogin.Id)).Id);
+            Assert.Null(await new PersonFacade().ValidateLogin(new CredentialsDTO { UserId = Database.Unique("niemand"), Password = "a" }));
         }
 
         [Fact]
