@@ -1,8 +1,9 @@
 -- The database of part 001 (TalvoLixEntities and the SQL the part runs itself) for MariaDB,
 -- the stand-in for SQL Server: database `dbo`, text in utf8mb4. The tables follow the model
--- (src/Models/TestModel.ssdl: table per type for the derived classes, but the Party hierarchy in the
--- one table Party, its class in Discriminator); the tables at the end are the ones only the part's
--- own SQL names. scripts/start-db.sh loads it into a new server.
+-- (src/Models/TestModel.ssdl: each class hierarchy - Party, Product, ContractDetail,
+-- CharacteristicDefinition - in the one table of its base class, the class in Discriminator); the
+-- tables at the end are the ones only the part's own SQL names. scripts/start-db.sh loads it into
+-- a new server.
 
 CREATE DATABASE IF NOT EXISTS dbo CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 USE dbo;
@@ -87,7 +88,7 @@ CREATE TABLE `Party`(
 	`BirthNamePrefix` longtext, 
 	`PrefixTitles` longtext, 
 	`SuffixTitles` longtext, 
-	`Discriminator` varchar(128) NOT NULL);
+	`Discriminator` varchar (128) NOT NULL);
 
 ALTER TABLE `Party` ADD PRIMARY KEY (Id);
 
@@ -419,7 +420,19 @@ CREATE TABLE `ContractDetail`(
 	`Number` longtext, 
 	`InvoiceExplanation` longtext, 
 	`UpdatedOn` datetime, 
-	`UpdatedById` longtext);
+	`UpdatedById` longtext, 
+	`RequestPaymentReceived` bool, 
+	`RequestPaymentDate` datetime, 
+	`RegisterId` CHAR(36) BINARY, 
+	`ShipmentDateMembershipCard` datetime, 
+	`DeliveredQuantity` int, 
+	`Duration` longtext, 
+	`Quantity` int, 
+	`Status` longtext, 
+	`ShopProductId` CHAR(36) BINARY, 
+	`MembershipTypeId` CHAR(36) BINARY, 
+	`StatusId` CHAR(36) BINARY, 
+	`Discriminator` varchar (128) NOT NULL);
 
 ALTER TABLE `ContractDetail` ADD PRIMARY KEY (Id);
 
@@ -558,7 +571,83 @@ CREATE TABLE `Product`(
 	`Number` int, 
 	`NextContractDetailNumber` int, 
 	`UpdatedOn` datetime, 
-	`UpdatedById` longtext);
+	`UpdatedById` longtext, 
+	`CalendarNameGraphical` longtext, 
+	`CalendarNameList` longtext, 
+	`Date` datetime, 
+	`NumberOfDays` int, 
+	`StartTime` datetime, 
+	`EndDateRegistration` datetime, 
+	`EndTime` datetime, 
+	`StartDateRegistration` datetime, 
+	`LatestSignOutDate` datetime, 
+	`ExternalRemarks` longtext, 
+	`InternalRemarks` longtext, 
+	`IntroduceeAllowed` bool, 
+	`MaximumParticipants` int, 
+	`MaximumNumberOfIntroducees` int, 
+	`SubstitutionAllowed` bool, 
+	`Portal` longtext, 
+	`RouteDescription` longtext, 
+	`Programme` longtext, 
+	`Status` longtext, 
+	`LocationString` longtext, 
+	`LocationPartyId` CHAR(36) BINARY, 
+	`OrganizingPartyId` CHAR(36) BINARY, 
+	`DossierId` CHAR(36) BINARY, 
+	`ParentId` CHAR(36) BINARY, 
+	`DistributionListId` CHAR(36) BINARY, 
+	`CalendarVisibility` longtext, 
+	`ShowOnParticipationList` longtext, 
+	`ConfirmationMail` longtext, 
+	`EndDateMeeting` datetime, 
+	`IsMeetingBase` bool, 
+	`MinimumParticipants` int, 
+	`ParticipationMode` longtext, 
+	`ShowCosts` bool, 
+	`VariantEmailAddress` bool, 
+	`Type` longtext, 
+	`QueueKind` longtext, 
+	`Locked` bool, 
+	`GroupId` CHAR(36) BINARY, 
+	`ShowInGroupPortal` bool, 
+	`AllowAssessmentPeriodsRespite` bool, 
+	`AssessmentPeriodFrequency` int, 
+	`AssessmentPeriodRequirementsInAdvance` int, 
+	`RegisterType` longtext, 
+	`SynchronizeAssessmentPeriods` bool, 
+	`UseAssessmentPeriods` bool, 
+	`EmailNotificationText` longtext, 
+	`AssessmentPeriodPassScore` decimal( 18, 2 ) , 
+	`EmailNotificationSubject` longtext, 
+	`MaximumScoreShortage` int, 
+	`MaximumCompensationScore` int, 
+	`EndDateFirstPeriod` datetime, 
+	`Action` longtext, 
+	`ActionDate` datetime, 
+	`Author` longtext, 
+	`ContactPersonId` CHAR(36) BINARY, 
+	`DeliveryPeriod` decimal( 18, 2 ) , 
+	`DevelopmentCosts` decimal( 18, 2 ) , 
+	`DeliveryFrequency` longtext, 
+	`Image` longblob, 
+	`ISBN` decimal( 18, 2 ) , 
+	`ISSN` decimal( 18, 2 ) , 
+	`Kind` longtext, 
+	`LanguageId` CHAR(36) BINARY, 
+	`ManagerId` CHAR(36) BINARY, 
+	`MinimalMonths` int, 
+	`ShopProductNumber` int, 
+	`Type1` longtext, 
+	`PurchaseCosts` decimal( 18, 2 ) , 
+	`SupplierId` CHAR(36) BINARY, 
+	`TariffGroupId` CHAR(36) BINARY, 
+	`TermOfNotice` int, 
+	`TermOfNoticeEndOfYear` bool, 
+	`UsesInventory` bool, 
+	`ArticleCode` longtext, 
+	`Intro` longtext, 
+	`Discriminator` varchar (128) NOT NULL);
 
 ALTER TABLE `Product` ADD PRIMARY KEY (Id);
 
@@ -819,7 +908,10 @@ CREATE TABLE `CharacteristicDefinition`(
 	`MaximumOccurencesCount` int, 
 	`ChoicePresentationChangeThreshold` int NOT NULL, 
 	`ShowCheckBoxListInPopup` bool NOT NULL, 
-	`MultipleCheckBoxListValues` bool NOT NULL);
+	`MultipleCheckBoxListValues` bool NOT NULL, 
+	`RegisterId` CHAR(36) BINARY, 
+	`RegisterCharacteristicType` longtext, 
+	`Discriminator` varchar (128) NOT NULL);
 
 ALTER TABLE `CharacteristicDefinition` ADD PRIMARY KEY (Id);
 
@@ -1322,142 +1414,6 @@ CREATE TABLE `PartyFlexObject`(
 ALTER TABLE `PartyFlexObject` ADD PRIMARY KEY (PartyId, FlexObjectId);
 
 
-CREATE TABLE `Meeting`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`CalendarNameGraphical` longtext, 
-	`CalendarNameList` longtext, 
-	`Date` datetime, 
-	`NumberOfDays` int, 
-	`StartTime` datetime, 
-	`EndDateRegistration` datetime, 
-	`EndTime` datetime, 
-	`StartDateRegistration` datetime, 
-	`LatestSignOutDate` datetime, 
-	`ExternalRemarks` longtext, 
-	`InternalRemarks` longtext, 
-	`IntroduceeAllowed` bool NOT NULL, 
-	`MaximumParticipants` int, 
-	`MaximumNumberOfIntroducees` int, 
-	`SubstitutionAllowed` bool NOT NULL, 
-	`Portal` longtext, 
-	`RouteDescription` longtext, 
-	`Programme` longtext, 
-	`Status` longtext, 
-	`LocationString` longtext, 
-	`LocationPartyId` CHAR(36) BINARY, 
-	`OrganizingPartyId` CHAR(36) BINARY, 
-	`DossierId` CHAR(36) BINARY, 
-	`ParentId` CHAR(36) BINARY, 
-	`DistributionListId` CHAR(36) BINARY, 
-	`CalendarVisibility` longtext, 
-	`ShowOnParticipationList` longtext, 
-	`ConfirmationMail` longtext, 
-	`EndDateMeeting` datetime, 
-	`IsMeetingBase` bool, 
-	`MinimumParticipants` int, 
-	`ParticipationMode` longtext, 
-	`ShowCosts` bool NOT NULL, 
-	`VariantEmailAddress` bool NOT NULL, 
-	`Type` longtext, 
-	`QueueKind` longtext, 
-	`Locked` bool NOT NULL, 
-	`GroupId` CHAR(36) BINARY, 
-	`ShowInGroupPortal` bool);
-
-ALTER TABLE `Meeting` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `ShopProduct`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`Action` longtext, 
-	`ActionDate` datetime, 
-	`Author` longtext, 
-	`ContactPersonId` CHAR(36) BINARY, 
-	`DeliveryPeriod` decimal( 18, 2 ) , 
-	`DevelopmentCosts` decimal( 18, 2 ) , 
-	`DeliveryFrequency` longtext, 
-	`Image` longblob, 
-	`ISBN` decimal( 18, 2 ) , 
-	`ISSN` decimal( 18, 2 ) , 
-	`Kind` longtext, 
-	`LanguageId` CHAR(36) BINARY, 
-	`ManagerId` CHAR(36) BINARY, 
-	`MinimalMonths` int, 
-	`ShopProductNumber` int NOT NULL, 
-	`Type` longtext, 
-	`PurchaseCosts` decimal( 18, 2 ) , 
-	`SupplierId` CHAR(36) BINARY, 
-	`TariffGroupId` CHAR(36) BINARY, 
-	`TermOfNotice` int, 
-	`TermOfNoticeEndOfYear` bool, 
-	`UsesInventory` bool, 
-	`ArticleCode` longtext, 
-	`Intro` longtext);
-
-ALTER TABLE `ShopProduct` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `MembershipType`(
-	`Id` CHAR(36) BINARY NOT NULL);
-
-ALTER TABLE `MembershipType` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `Register`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`AllowAssessmentPeriodsRespite` bool NOT NULL, 
-	`AssessmentPeriodFrequency` int, 
-	`AssessmentPeriodRequirementsInAdvance` int, 
-	`RegisterType` longtext, 
-	`SynchronizeAssessmentPeriods` bool NOT NULL, 
-	`UseAssessmentPeriods` bool NOT NULL, 
-	`EmailNotificationText` longtext, 
-	`AssessmentPeriodPassScore` decimal( 18, 2 ) , 
-	`EmailNotificationSubject` longtext, 
-	`MaximumScoreShortage` int, 
-	`MaximumCompensationScore` int, 
-	`EndDateFirstPeriod` datetime);
-
-ALTER TABLE `Register` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `Membership`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`MembershipTypeId` CHAR(36) BINARY, 
-	`StatusId` CHAR(36) BINARY);
-
-ALTER TABLE `Membership` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `RegisterSubscription`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`RequestPaymentReceived` bool NOT NULL, 
-	`RequestPaymentDate` datetime, 
-	`RegisterId` CHAR(36) BINARY NOT NULL, 
-	`ShipmentDateMembershipCard` datetime);
-
-ALTER TABLE `RegisterSubscription` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `ShopOrderDetail`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`DeliveredQuantity` int, 
-	`Duration` longtext, 
-	`Quantity` int, 
-	`Status` longtext, 
-	`ShopProductId` CHAR(36) BINARY);
-
-ALTER TABLE `ShopOrderDetail` ADD PRIMARY KEY (Id);
-
-
-CREATE TABLE `RegisterCharacteristic`(
-	`Id` CHAR(36) BINARY NOT NULL, 
-	`RegisterId` CHAR(36) BINARY, 
-	`RegisterCharacteristicType` longtext);
-
-ALTER TABLE `RegisterCharacteristic` ADD PRIMARY KEY (Id);
-
-
 ALTER TABLE `Address` ADD KEY (`AddressTypeId`);
 ALTER TABLE `Address` ADD CONSTRAINT Address_AddressType
 	 FOREIGN KEY (AddressTypeId)
@@ -1621,13 +1577,19 @@ ALTER TABLE `Distribution` ADD CONSTRAINT Distribution_DistributionList
 ALTER TABLE `CharacteristicValue` ADD KEY (`MeetingId`);
 ALTER TABLE `CharacteristicValue` ADD CONSTRAINT Meeting_CharacteristicValues
 	 FOREIGN KEY (MeetingId)
-	REFERENCES `Meeting` (Id)
+	REFERENCES `Product` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Product` ADD KEY (`DistributionListId`);
+ALTER TABLE `Product` ADD CONSTRAINT Meeting_DistributionList
+	 FOREIGN KEY (DistributionListId)
+	REFERENCES `DistributionList` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `Distribution` ADD KEY (`MeetingId`);
 ALTER TABLE `Distribution` ADD CONSTRAINT Meeting_Distributions
 	 FOREIGN KEY (MeetingId)
-	REFERENCES `Meeting` (Id)
+	REFERENCES `Product` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `Dossier` ADD KEY (`AssociatedParty`);
@@ -1672,6 +1634,18 @@ ALTER TABLE `Party` ADD CONSTRAINT GroupMembership_Role
 	REFERENCES `Role` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
+ALTER TABLE `Product` ADD KEY (`GroupId`);
+ALTER TABLE `Product` ADD CONSTRAINT Meeting_Group
+	 FOREIGN KEY (GroupId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Product` ADD KEY (`LocationPartyId`);
+ALTER TABLE `Product` ADD CONSTRAINT Meeting_LocationParty
+	 FOREIGN KEY (LocationPartyId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
 ALTER TABLE `MemberBenefitAction` ADD KEY (`ContractId`);
 ALTER TABLE `MemberBenefitAction` ADD CONSTRAINT MemberBenefitAction_Contract
 	 FOREIGN KEY (ContractId)
@@ -1714,10 +1688,22 @@ ALTER TABLE `MemberBenefitRecord` ADD CONSTRAINT MemberBenefitRecord_Party
 	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
+ALTER TABLE `Product` ADD KEY (`OrganizingPartyId`);
+ALTER TABLE `Product` ADD CONSTRAINT Meeting_OrganizingParty
+	 FOREIGN KEY (OrganizingPartyId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Product` ADD KEY (`ParentId`);
+ALTER TABLE `Product` ADD CONSTRAINT Meeting_ParentMeeting
+	 FOREIGN KEY (ParentId)
+	REFERENCES `Product` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
 ALTER TABLE `Party` ADD KEY (`MeetingId`);
 ALTER TABLE `Party` ADD CONSTRAINT Participant_Meeting
 	 FOREIGN KEY (MeetingId)
-	REFERENCES `Meeting` (Id)
+	REFERENCES `Product` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `Party` ADD KEY (`PartyId1`);
@@ -1762,16 +1748,22 @@ ALTER TABLE `TariffRule` ADD CONSTRAINT CharacteristicDefinition_TariffRules
 	REFERENCES `CharacteristicDefinition` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
+ALTER TABLE `CharacteristicDefinition` ADD KEY (`RegisterId`);
+ALTER TABLE `CharacteristicDefinition` ADD CONSTRAINT Register_RegisterCharacteristics
+	 FOREIGN KEY (RegisterId)
+	REFERENCES `Product` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
 ALTER TABLE `AssessmentPeriod` ADD KEY (`RegisterSubscriptionId`);
 ALTER TABLE `AssessmentPeriod` ADD CONSTRAINT RegisterSubscription_AssessmentPeriods
 	 FOREIGN KEY (RegisterSubscriptionId)
-	REFERENCES `RegisterSubscription` (Id)
+	REFERENCES `ContractDetail` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `AssignedStatus` ADD KEY (`RegisterSubscriptionId`);
 ALTER TABLE `AssignedStatus` ADD CONSTRAINT RegisterSubscription_AssignedStatus
 	 FOREIGN KEY (RegisterSubscriptionId)
-	REFERENCES `RegisterSubscription` (Id)
+	REFERENCES `ContractDetail` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `InvoiceDetail` ADD KEY (`ContractDetailId`);
@@ -1802,6 +1794,12 @@ ALTER TABLE `InvoiceDetail` ADD KEY (`InvoiceId`);
 ALTER TABLE `InvoiceDetail` ADD CONSTRAINT Invoice_InvoiceDetails
 	 FOREIGN KEY (InvoiceId)
 	REFERENCES `Invoice` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `ContractDetail` ADD KEY (`RegisterId`);
+ALTER TABLE `ContractDetail` ADD CONSTRAINT RegisterSubscription_Register
+	 FOREIGN KEY (RegisterId)
+	REFERENCES `Product` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `TariffTable` ADD KEY (`AdministrationId`);
@@ -1858,10 +1856,40 @@ ALTER TABLE `PurchaseOrder` ADD CONSTRAINT PurchaseOrder_Organization
 	REFERENCES `Party` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
+ALTER TABLE `Product` ADD KEY (`ContactPersonId`);
+ALTER TABLE `Product` ADD CONSTRAINT ShopProduct_ContactPerson
+	 FOREIGN KEY (ContactPersonId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
 ALTER TABLE `Inventory` ADD KEY (`ShopProductId`);
 ALTER TABLE `Inventory` ADD CONSTRAINT ShopProduct_Inventories
 	 FOREIGN KEY (ShopProductId)
-	REFERENCES `ShopProduct` (Id)
+	REFERENCES `Product` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Product` ADD KEY (`ManagerId`);
+ALTER TABLE `Product` ADD CONSTRAINT ShopProduct_Manager
+	 FOREIGN KEY (ManagerId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `ContractDetail` ADD KEY (`ShopProductId`);
+ALTER TABLE `ContractDetail` ADD CONSTRAINT ShopOrderDetail_ShopProduct
+	 FOREIGN KEY (ShopProductId)
+	REFERENCES `Product` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Product` ADD KEY (`SupplierId`);
+ALTER TABLE `Product` ADD CONSTRAINT ShopProduct_Supplier
+	 FOREIGN KEY (SupplierId)
+	REFERENCES `Party` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `Product` ADD KEY (`TariffGroupId`);
+ALTER TABLE `Product` ADD CONSTRAINT ShopProduct_TariffGroup
+	 FOREIGN KEY (TariffGroupId)
+	REFERENCES `TariffGroup` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `WarehouseInventory` ADD KEY (`InventoryId`);
@@ -1936,6 +1964,12 @@ ALTER TABLE `Product` ADD CONSTRAINT Product_ProductCategory
 	REFERENCES `ProductCategory` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
+ALTER TABLE `ContractDetail` ADD KEY (`MembershipTypeId`);
+ALTER TABLE `ContractDetail` ADD CONSTRAINT Membership_MembershipType
+	 FOREIGN KEY (MembershipTypeId)
+	REFERENCES `Product` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
 ALTER TABLE `Status` ADD KEY (`AdministrationId`);
 ALTER TABLE `Status` ADD CONSTRAINT Status_Administration
 	 FOREIGN KEY (AdministrationId)
@@ -1944,6 +1978,12 @@ ALTER TABLE `Status` ADD CONSTRAINT Status_Administration
 
 ALTER TABLE `AssignedStatus` ADD KEY (`StatusId`);
 ALTER TABLE `AssignedStatus` ADD CONSTRAINT Status_AssignedStatus
+	 FOREIGN KEY (StatusId)
+	REFERENCES `Status` (Id)
+ ON DELETE NO ACTION ON UPDATE NO ACTION;
+
+ALTER TABLE `ContractDetail` ADD KEY (`StatusId`);
+ALTER TABLE `ContractDetail` ADD CONSTRAINT Status_Memberships
 	 FOREIGN KEY (StatusId)
 	REFERENCES `Status` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
@@ -2167,7 +2207,7 @@ ALTER TABLE `DistributionListSelection` ADD CONSTRAINT DistributionListSelection
 ALTER TABLE `DistributionList` ADD KEY (`MeetingId`);
 ALTER TABLE `DistributionList` ADD CONSTRAINT DistributionList_Meeting
 	 FOREIGN KEY (MeetingId)
-	REFERENCES `Meeting` (Id)
+	REFERENCES `Product` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 ALTER TABLE `DistributionListMember` ADD KEY (`EmailAddressToSentId`);
@@ -2266,130 +2306,6 @@ ALTER TABLE `UserPageAuthorization` ADD KEY (`SubsetDefinitionId`);
 ALTER TABLE `UserPageAuthorization` ADD CONSTRAINT UserPageAuthorization_SubsetDefinition
 	 FOREIGN KEY (SubsetDefinitionId)
 	REFERENCES `SubsetDefinition` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_TypeConstraint_From_Product_To_Meeting
-	 FOREIGN KEY (Id)
-	REFERENCES `Product` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Meeting` ADD KEY (`LocationPartyId`);
-ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_LocationParty
-	 FOREIGN KEY (LocationPartyId)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Meeting` ADD KEY (`OrganizingPartyId`);
-ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_OrganizingParty
-	 FOREIGN KEY (OrganizingPartyId)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Meeting` ADD KEY (`ParentId`);
-ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_ParentMeeting
-	 FOREIGN KEY (ParentId)
-	REFERENCES `Meeting` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Meeting` ADD KEY (`DistributionListId`);
-ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_DistributionList
-	 FOREIGN KEY (DistributionListId)
-	REFERENCES `DistributionList` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Meeting` ADD KEY (`GroupId`);
-ALTER TABLE `Meeting` ADD CONSTRAINT Meeting_Group
-	 FOREIGN KEY (GroupId)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_TypeConstraint_From_Product_To_ShopProduct
-	 FOREIGN KEY (Id)
-	REFERENCES `Product` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `ShopProduct` ADD KEY (`ContactPersonId`);
-ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_ContactPerson
-	 FOREIGN KEY (ContactPersonId)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `ShopProduct` ADD KEY (`ManagerId`);
-ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_Manager
-	 FOREIGN KEY (ManagerId)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `ShopProduct` ADD KEY (`SupplierId`);
-ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_Supplier
-	 FOREIGN KEY (SupplierId)
-	REFERENCES `Party` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `ShopProduct` ADD KEY (`TariffGroupId`);
-ALTER TABLE `ShopProduct` ADD CONSTRAINT ShopProduct_TariffGroup
-	 FOREIGN KEY (TariffGroupId)
-	REFERENCES `TariffGroup` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `MembershipType` ADD CONSTRAINT MembershipType_TypeConstraint_From_Product_To_MembershipType
-	 FOREIGN KEY (Id)
-	REFERENCES `Product` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Register` ADD CONSTRAINT Register_TypeConstraint_From_Product_To_Register
-	 FOREIGN KEY (Id)
-	REFERENCES `Product` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Membership` ADD CONSTRAINT Membership_TypeConstraint_From_ContractDetail_To_Membership
-	 FOREIGN KEY (Id)
-	REFERENCES `ContractDetail` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Membership` ADD KEY (`MembershipTypeId`);
-ALTER TABLE `Membership` ADD CONSTRAINT Membership_MembershipType
-	 FOREIGN KEY (MembershipTypeId)
-	REFERENCES `MembershipType` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `Membership` ADD KEY (`StatusId`);
-ALTER TABLE `Membership` ADD CONSTRAINT Status_Memberships
-	 FOREIGN KEY (StatusId)
-	REFERENCES `Status` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `RegisterSubscription` ADD CONSTRAINT RegisterSubscription_ContractDetail
-	 FOREIGN KEY (Id)
-	REFERENCES `ContractDetail` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `RegisterSubscription` ADD KEY (`RegisterId`);
-ALTER TABLE `RegisterSubscription` ADD CONSTRAINT RegisterSubscription_Register
-	 FOREIGN KEY (RegisterId)
-	REFERENCES `Register` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `ShopOrderDetail` ADD CONSTRAINT ShopOrderDetail_ContractDetail
-	 FOREIGN KEY (Id)
-	REFERENCES `ContractDetail` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `ShopOrderDetail` ADD KEY (`ShopProductId`);
-ALTER TABLE `ShopOrderDetail` ADD CONSTRAINT ShopOrderDetail_ShopProduct
-	 FOREIGN KEY (ShopProductId)
-	REFERENCES `ShopProduct` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `RegisterCharacteristic` ADD CONSTRAINT RegisterCharacteristic_CharacteristicDefinition
-	 FOREIGN KEY (Id)
-	REFERENCES `CharacteristicDefinition` (Id)
- ON DELETE NO ACTION ON UPDATE NO ACTION;
-
-ALTER TABLE `RegisterCharacteristic` ADD KEY (`RegisterId`);
-ALTER TABLE `RegisterCharacteristic` ADD CONSTRAINT Register_RegisterCharacteristics
-	 FOREIGN KEY (RegisterId)
-	REFERENCES `Register` (Id)
  ON DELETE NO ACTION ON UPDATE NO ACTION;
 
 -- Named by the part's own SQL only.

@@ -28,7 +28,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
         {
             return Mapper.Map<List<CharacteristicValueDTO>>
                 (characteristicDefinitionRepository.SearchNoTracking(cd => cd.Id == characteristicDefinitionId).
-                Select(cd => cd.CharacteristicValues));
+                SelectMany(cd => cd.CharacteristicValues));
         }
 
         public async Task<List<CharacteristicGroupDTO>> GetCharacteristicGroupById(Guid characteristicGroupId)
