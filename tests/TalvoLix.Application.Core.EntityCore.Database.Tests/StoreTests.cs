@@ -49,7 +49,7 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
         }
 
         [Fact]
-        public async Task ReadsSettingsOfEachStoredTypeAndWritesAChangedOne()
+        public async Task ReadsSettingsOfEachStoredTypeAndWritesChangedAndNewOnes()
         {
             string prefix = Database.Unique("Test");
             foreach (var (name, type, value) in new[] { ("Tekst", "System.String", "Delft"), ("Aan", "System.Boolean", "True"), ("Sleutel", "System.Guid", "0f8fad5b-d9cb-469f-a165-70867728950e"), ("Lijst", "System.String[]", "a;#b") })
@@ -57,7 +57,7 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
                 await Database.Save(new ApplicationSetting { Id = Guid.NewGuid(), Name = prefix + name, Type = type, Value = value });
             }
             var properties = new SettingsPropertyCollection();
-            foreach (SettingsProperty property in new[] { Property(prefix + "Tekst", typeof(string)), Property(prefix + "Aan", typeof(bool)), Property(prefix + "Sleutel", typeof(Guid)), Property(prefix + "Lijst", typeof(StringCollection)), Property(prefix + "Ontbreekt", typeof(int), "7") })
+            foreach (SettingsProperty property in new[] { Property(prefix + "Tekst", typeof(string)), Property(prefix + "Aan", typeof(bool)), Property(prefix + "Sleutel", typeof(Guid)), Property(prefix + "Lijst", typeof(StringCollection)), Property(prefix + "Ontbreekt", typeof(int), "7"), Property(prefix + "Nieuw", typeof(string)) })
             {
                 properties.Add(property);
             }
@@ -71,9 +71,13 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
             Assert.Equal(7, values[prefix + "Ontbreekt"].PropertyValue);
 
             values[prefix + "Tekst"].PropertyValue = "Leiden";
+            values[prefix + "Ontbreekt"].PropertyValue = 8;
+            values[prefix + "Nieuw"].PropertyValue = "Haarlem";
             new DBSettingsProvider().SetPropertyValues(new SettingsContext(), values);
             SettingsPropertyValueCollection reread = new DBSettingsProvider().GetPropertyValues(new SettingsContext(), properties);
             Assert.Equal("Leiden", reread[prefix + "Tekst"].PropertyValue);
+            Assert.Equal(8, reread[prefix + "Ontbreekt"].PropertyValue);
+            Assert.Equal("Haarlem", reread[prefix + "Nieuw"].PropertyValue);
         }
 
         private static async Task<Guid> SaveWidget(string viewSql, string sortColumn)

@@ -164,11 +164,14 @@ where
                         {
                             applicationSetting = new ApplicationSetting()
                             {
+                                Id = Guid.NewGuid(),
                                 Name = sett.Name,
                                 Type = sett.Property.PropertyType.FullName,
                                 DefaultValue = sett.Property.DefaultValue.ToString(),
                                 Value = sett.PropertyValue.ToString(),
-                                UsedInIntelliSense = false
+                                UsedInIntelliSense = false,
+                                CreatedOn = DateTime.Now,
+                                LastModifiedOn = DateTime.Now
                             };
 
                             context_NEW.ApplicationSettings.Add(applicationSetting);
