@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts the MariaDB server that stands in for SQL Server (part 001's database) on 127.0.0.1,
 # with its data in .db/ of the checkout, and loads 001_.../Database/schema.sql into a new
-# database `dbo`. Port: first argument, else $TALVOLIX_DB_PORT, else 3307.
+# database `dbo` (anew, dropping the old one, when the schema has changed since it was loaded).
+# Port: first argument, else $TALVOLIX_DB_PORT, else 3307.
 # User talvolix, password talvolix (the app.config files of the example and the tests).
 # Stop it with scripts/stop-db.sh (or: kill "$(cat .db/mariadb.pid)").
 set -euo pipefail
@@ -47,11 +48,15 @@ done
 mariadb-admin --no-defaults --socket="$socket" -uroot ping >/dev/null
 
 sql() { mariadb --no-defaults --socket="$socket" -uroot "$@"; }
-if [ -z "$(sql -N -e "show databases like 'dbo'")" ]; then
-    if ! sql < 001_WelreroCommunicationCentreCoreEn/Database/schema.sql; then
+schema=001_WelreroCommunicationCentreCoreEn/Database/schema.sql
+loaded="$(sha1sum "$schema" | cut -d' ' -f1)"
+if [ -z "$(sql -N -e "show databases like 'dbo'")" ] || [ "$(cat "$root/schema.sha1" 2>/dev/null)" != "$loaded" ]; then
+    sql -e "drop database if exists dbo"
+    if ! sql < "$schema"; then
         sql -e "drop database if exists dbo"
         exit 1
     fi
+    echo "$loaded" > "$root/schema.sha1"
 fi
 sql -e "create user if not exists 'talvolix'@'127.0.0.1' identified by 'talvolix';
         grant all on dbo.* to 'talvolix'@'127.0.0.1';"
