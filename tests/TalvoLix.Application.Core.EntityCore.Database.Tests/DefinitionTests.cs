@@ -58,13 +58,16 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
         }
 
         [Fact]
-        public async Task FindsClassificationsByParentNameAndCurrentSelfService()
+        public async Task FindsClassificationsByParentNameCurrentSelfServiceAndUser()
         {
             string name = Database.Unique("Sector");
             Classification parent = await Database.Save(new Classification { Id = Guid.NewGuid(), Name = name });
             Classification current = await Database.Save(new Classification { Id = Guid.NewGuid(), Name = name + "-zorg", ParentId = parent.Id, SelfService = true, Targets = "None" });
             Classification ended = await Database.Save(new Classification { Id = Guid.NewGuid(), Name = name + "-mijnbouw", ParentId = parent.Id, SelfService = true, Targets = "None", EndDate = DateTime.Today.AddDays(-1) });
             Classification internalOnly = await Database.Save(new Classification { Id = Guid.NewGuid(), Name = name + "-intern", SelfService = false, Targets = "None" });
+            string userId = Database.Unique("zorgverlener");
+            Person person = await Database.Save(new Person { Id = Guid.NewGuid(), Surname = "Zorg", Type = "Person", UserId = userId });
+            await Database.Save(new BusinessObjectClassification { Id = Guid.NewGuid(), ClassificationId = current.Id, PartyId = person.Id });
 
             List<ClassificationDTO> selfService = new ClassificationFacade().GetAllSelfServiceByTarget("None");
 
@@ -72,6 +75,7 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
             Assert.Equal(4, new ClassificationFacade().GetByName(name).Count);
             Assert.Contains(selfService, c => c.Id == current.Id);
             Assert.DoesNotContain(selfService, c => c.Id == ended.Id || c.Id == internalOnly.Id);
+            Assert.Equal(current.Id, Assert.Single(await new ClassificationFacade().GetClassificationsByUserId(userId)).Id);
         }
 
         [Fact]
