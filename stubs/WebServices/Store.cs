@@ -29,7 +29,7 @@ namespace WebServicesStandIn
             get { lock (sync) { return loggedErrors.ToArray(); } }
         }
 
-        public void AddSiteCollection(string siteCollectionUrl)
+        internal void AddSiteCollection(string siteCollectionUrl)
         {
             lock (sync) { siteCollections.Add(siteCollectionUrl.TrimEnd('/')); }
         }

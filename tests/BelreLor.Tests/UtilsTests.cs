@@ -73,15 +73,20 @@ namespace BelreLor.Tests
         }
 
         [Fact]
-        public void WithoutAnAnswerTheAddInKeepsItsSettingsAndGoesOn()
+        public void ASettingThatDoesNotConvertIsLoggedAndTheAddInGoesOn()
         {
-            var settings = new BelreLor.Properties.Settings();
-            bool loaded = false;
+            using (var services = new ServiceStandIn(ServiceStandIn.FreePort()))
+            {
+                services.Store.SetSetting("BelreLor.Properties", "MaxResults", "many");
+                var settings = new BelreLor.Properties.Settings();
+                bool loaded = false;
 
-            Utils.LoadAddInSettings("http://localhost:1", false, () => loaded = true, null, settings);
+                Utils.LoadAddInSettings(services.ServerUrl, false, () => loaded = true, null, settings);
 
-            Assert.True(loaded);
-            Assert.Equal(100, settings.MaxResults);
+                Assert.True(loaded);
+                Assert.Equal(100, settings.MaxResults);
+                Assert.Contains(services.Store.LoggedErrors, error => error.StartsWith("Utils: ") && error.Contains("LoadAddInSettings"));
+            }
         }
 
         [Fact]
