@@ -5,11 +5,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Welrero.CommunicationCentre.Core.EntityCore;
 using Welrero.CommunicationCentre.Core.EntityCore.Models;
 using Welrero.CommunicationCentre.Core.EntityCore.Repository;
-using Xunit;
-
-// The test classes run one after another: Mono's loader, met by several classes that start the
-// back end at once, has crashed the test host.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace TalvoLix.Application.Core.EntityCore.Database.Tests
 {

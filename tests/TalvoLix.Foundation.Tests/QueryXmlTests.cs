@@ -15,6 +15,12 @@ namespace TalvoLix.Foundation.Tests
     {
         private readonly Session _session = TestSession.Create();
 
+        public QueryXmlTests()
+        {
+            // The builders find their entities in the current mapping schema, which the session loads.
+            _ = _session.Schema;
+        }
+
         public void Dispose()
         {
             _session.Dispose();
