@@ -1,7 +1,8 @@
 /*
  * Error logging for the controls: the message and its exception go to the logging web service of
  * the site collection, at {site}{IntegrationUrl}/LoggingService.svc as WebClient builds its
- * addresses. A failure to log is swallowed, so it never hides the error being reported.
+ * addresses. A failure to log is swallowed, so it never hides the error being reported. The add-ins
+ * (BelreLor.Utils) log through it as well.
  */
 using System;
 using System.ServiceModel;
@@ -9,7 +10,7 @@ using Welrero.CommunicationCentre.WebClients.WccLoggingService;
 
 namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
 {
-    internal static class Utils
+    public static class Utils
     {
         public static void LogMessage(string site, string user, string source, string message, Exception e)
         {

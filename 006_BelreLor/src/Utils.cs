@@ -24,7 +24,6 @@ using BelreLor.Properties;
 using Welrero.CommunicationCentre;
 using Welrero.CommunicationCentre.WebClients.CoreServiceWS;
 using Welrero.CommunicationCentre.WebClients.DocumentManagementServiceWS;
-using Welrero.CommunicationCentre.WebClients.WccLoggingService;
 using Cookie = Welrero.CommunicationCentre.WebClients.DocumentManagementServiceWS.Cookie;
 using Expression = Welrero.CommunicationCentre.Foundation.Query.Expression;
 using ExpressionBuilder = Welrero.CommunicationCentre.Foundation.Query.ExpressionBuilder;
@@ -51,24 +50,7 @@ namespace BelreLor
         /// </summary>
         public static void LogMessage(string siteCollectionUrl, string user, string source, string message, Exception exception)
         {
-            ChannelFactory<ILoggingService> factory = null;
-            try
-            {
-                bool secure = siteCollectionUrl.StartsWith(Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase);
-                var binding = new BasicHttpBinding(secure ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None);
-                var address = new EndpointAddress(siteCollectionUrl.TrimEnd('/') + StaticResources.IntegrationUrl + "/LoggingService.svc");
-                factory = new ChannelFactory<ILoggingService>(binding, address);
-                factory.CreateChannel().LogException(DateTime.Now, siteCollectionUrl, user, source, string.Empty, siteCollectionUrl, message,
-                    exception != null ? exception.Message : string.Empty, exception != null ? exception.ToString() : string.Empty);
-                factory.Close();
-            }
-            catch
-            {
-                if (factory != null)
-                {
-                    factory.Abort();
-                }
-            }
+            Welrero.CommunicationCentre.Foundation.Presentation.WpfControls.Utils.LogMessage(siteCollectionUrl, user, source, message, exception);
         }
 
         #endregion
