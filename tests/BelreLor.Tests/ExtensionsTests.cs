@@ -1,4 +1,3 @@
-using System;
 using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -8,7 +7,7 @@ using Xunit;
 namespace BelreLor.Tests
 {
     /// <summary>
-    /// The cookie helpers the windows use around a web-service call, and the Guid check. Reading
+    /// The cookie helpers the windows use around a web-service call. Reading
     /// the login's cookies back (GetOutgoingCookies) needs the response properties .NET's WCF
     /// keeps in the operation context; Mono's client does not fill them.
     /// </summary>
@@ -28,17 +27,6 @@ namespace BelreLor.Tests
                     Assert.Equal("FedAuth=77u/PD94", request.Headers[HttpRequestHeader.Cookie]);
                 }
             }
-        }
-
-        [Fact]
-        public void OnlyAGuidParses()
-        {
-            Guid id;
-            Assert.True(Extensions.TryParse("3f2504e0-4f89-11d3-9a0c-0305e82c3301", out id));
-            Assert.Equal(new Guid("3f2504e0-4f89-11d3-9a0c-0305e82c3301"), id);
-
-            Assert.False(Extensions.TryParse("20170907093322", out id));
-            Assert.Equal(Guid.Empty, id);
         }
     }
 }

@@ -23,20 +23,11 @@ namespace BelreLor.Tests
         }
 
         [Fact]
-        public void AValueWrittenIsReadBackByANewInstance()
-        {
-            new ManageCommonSettings().UpdateSettingValue("RecentPortal", "https://portal.example.org/sites/leden", true);
-
-            var settings = new ManageCommonSettings();
-            Assert.Equal("https://portal.example.org/sites/leden", settings.GetSettingValue("RecentPortal"));
-            Assert.Null(settings.GetSettingValue("SelectedAdministrationId"));
-        }
-
-        [Fact]
         public void AnOlderInstanceKeepsWhatAnotherSavedMeanwhile()
         {
             var ribbon = new ManageCommonSettings();
             var window = new ManageCommonSettings();
+            Assert.Null(window.GetSettingValue("RecentPortal"));
 
             window.UpdateSettingValue("RecentPortal", "https://portal.example.org/sites/leden", true);
             ribbon.UpdateSettingValue("SelectedAdministrationId", "3f2504e0-4f89-11d3-9a0c-0305e82c3301", true);

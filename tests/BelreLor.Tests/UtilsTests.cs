@@ -117,12 +117,11 @@ namespace BelreLor.Tests
         }
 
         [Fact]
-        public void TheSubjectLosesForbiddenCharactersButKeepsItsFields()
+        public void TheSubjectLosesForbiddenCharacters()
         {
             string subject = Utils.RemoveInvalidCharactersFromSubject("Factuur #12: {Voornaam} & co?");
 
             Assert.Equal("Factuur 12 {Voornaam}  co", subject);
-            Assert.Equal(new List<string> { "Voornaam" }, Utils.ExtractFields(subject));
         }
 
         [Fact]

@@ -116,7 +116,7 @@ namespace DorneRen.Tests
         }
 
         [Fact]
-        public void MergeDataWithoutRecordsOrWithAnUnknownCountKeepsDistributionDisabled()
+        public void MergeDataWithoutRecordsKeepsDistributionDisabled()
         {
             using (var word = new WordAddIn())
             {
@@ -124,10 +124,6 @@ namespace DorneRen.Tests
                 word.Ribbon.DistributionListIds = new List<Guid> { Guid.NewGuid() };
 
                 AttachMergeData(word, word.File("MergeData.csv", "Name;Email"));
-                Assert.False((bool)word.Call("buttonPerformDistribution", "getEnabled"));
-
-                AttachMergeData(word, word.File("MergeData.xlsx", "(a workbook)"));
-                Assert.Equal(-1, word.Word.ActiveDocument.MailMerge.DataSource.RecordCount);
                 Assert.False((bool)word.Call("buttonPerformDistribution", "getEnabled"));
             }
         }

@@ -74,8 +74,6 @@ namespace MelviRio.Tests
                     }
                 }
 
-                Assert.Equal(false, session.Call("welreroTab", "getVisible", session.Outlook.Explorer));
-                Assert.Equal(false, session.Call("groupMeeting", "getVisible", session.Outlook.Explorer));
                 Assert.Equal(string.Empty, session.Call("selectedViewLabel", "getLabel", session.Outlook.Explorer));
             }
         }

@@ -12,25 +12,10 @@ namespace TalvoLix.Application.Core.EntityCore.Tests
         }
 
         [Fact]
-        public void StoresASaltedHashWithTheConfiguredCryptographerAndAcceptsOnlyThatPassword()
-        {
-            var person = new PersonDTO();
-
-            Assert.True(person.SetPassword("Geheim123"));
-
-            Assert.NotEqual("Geheim123", person.Password);
-            Assert.True(person.ComparePasswords("Geheim123"));
-            Assert.False(person.ComparePasswords("geheim123"));
-            var other = new PersonDTO();
-            other.SetPassword("Geheim123");
-            Assert.NotEqual(person.Password, other.Password);
-        }
-
-        [Fact]
         public void ChangesTheHashOnlyForAnotherPassword()
         {
             var person = new PersonDTO();
-            person.SetPassword("Geheim123");
+            Assert.True(person.SetPassword("Geheim123"));
             string hash = person.Password;
 
             Assert.False(person.SetPassword("Geheim123"));

@@ -8,20 +8,6 @@ namespace TalvoLix.Foundation.Tests
     public class PrincipalTests
     {
         [Fact]
-        public void KeepsAHashThatOnlyThePasswordMatches()
-        {
-            var person = new Person();
-
-            person.SetPassword("Geheim123");
-
-            Assert.NotNull(person.Password);
-            Assert.DoesNotContain("Geheim123", person.Password);
-            Assert.True(person.ComparePassword("Geheim123"));
-            Assert.False(person.ComparePassword("geheim123"));
-            Assert.False(person.ComparePassword(""));
-        }
-
-        [Fact]
         public void SetPasswordChangesTheHashOnlyForAnotherPassword()
         {
             var person = new Person();
@@ -36,6 +22,8 @@ namespace TalvoLix.Foundation.Tests
 
             person.SetPassword("Anders456");
             Assert.True(person.ComparePassword("Anders456"));
+            Assert.False(person.ComparePassword("Geheim123"));
+            Assert.False(person.ComparePassword(""));
             Assert.Equal(1, changes);
 
             person.SetPassword("  ");

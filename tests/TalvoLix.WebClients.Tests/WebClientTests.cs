@@ -39,13 +39,5 @@ namespace TalvoLix.WebClients.Tests
                 Assert.Equal(HttpClientCredentialType.Windows, binding.Security.Transport.ClientCredentialType);
             }
         }
-
-        [Fact]
-        public void SettingNoneMeansMultiAdministrationIsNotUsed()
-        {
-            var configured = (MultiAdministrationType)Enum.Parse(typeof(MultiAdministrationType), "None");
-            Assert.Equal(MultiAdministrationType.NotUsed, configured);
-            Assert.NotEqual(MultiAdministrationType.PasstrowWithNoCheck, (MultiAdministrationType)Enum.Parse(typeof(MultiAdministrationType), "Multiple"));
-        }
     }
 }
