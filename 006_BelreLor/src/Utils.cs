@@ -38,7 +38,8 @@ namespace BelreLor
     public static class Utils
     {
         /// <summary>
-        /// Characters a file name in a dossier may not hold (as IllegalCharacterValidationRule).
+        /// Characters a file name in a dossier may not hold: IllegalCharacterValidationRule's, held here
+        /// too so that naming a file loads no WPF type.
         /// </summary>
         private static readonly char[] invalidFileNameCharacters = { '#', '%', '*', ':', ';', '<', '>', '?', '\\', '/', '{', '}', '|', '"', '&', '[', ']', '\t', '~', '+' };
 

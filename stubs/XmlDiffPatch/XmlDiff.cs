@@ -30,14 +30,6 @@ namespace Microsoft.XmlDiffPatch
         /// </summary>
         public bool Compare(XmlNode sourceNode, XmlNode changedNode, XmlWriter diffgramWriter)
         {
-            if (sourceNode == null)
-            {
-                throw new ArgumentNullException("sourceNode");
-            }
-            if (changedNode == null)
-            {
-                throw new ArgumentNullException("changedNode");
-            }
             var differences = new List<string[]>();
             Diff(sourceNode, changedNode, "", differences);
             if (diffgramWriter != null)

@@ -7,8 +7,6 @@ namespace Microsoft.XmlDiffPatch
     [Flags]
     public enum XmlDiffOptions
     {
-        None = 0,
-
         /// <summary>Children match in any order.</summary>
         IgnoreChildOrder = 0x1,
 

@@ -67,12 +67,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     return property.PropertyType;
                 case FieldInfo field:
                     return field.FieldType;
-                case MethodInfo method:
-                    return method.ReturnType;
-                case EventInfo eventInfo:
-                    return eventInfo.EventHandlerType;
                 default:
-                    throw new ArgumentException("Not a property, field, method or event: " + memberInfo, nameof(memberInfo));
+                    throw new ArgumentException("Not a property or field: " + memberInfo, nameof(memberInfo));
             }
         }
 
@@ -120,10 +116,6 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     return field.IsStatic;
                 case PropertyInfo property:
                     return (property.GetGetMethod(true) ?? property.GetSetMethod(true)).IsStatic;
-                case MethodBase method:
-                    return method.IsStatic;
-                case EventInfo eventInfo:
-                    return eventInfo.GetAddMethod(true).IsStatic;
                 default:
                     return false;
             }

@@ -238,19 +238,11 @@ namespace OfficeStandIn
 
     public sealed class OutlookItems : Items
     {
-        private readonly List<object> items = new List<object>();
-
         public event ItemsEvents_ItemAddEventHandler ItemAdd;
-
-        public int Count
-        {
-            get { return this.items.Count; }
-        }
 
         // An item arrives in the folder.
         public void Add(object item)
         {
-            this.items.Add(item);
             this.ItemAdd?.Invoke(item);
         }
     }

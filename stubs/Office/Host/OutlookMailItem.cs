@@ -52,12 +52,8 @@ namespace OfficeStandIn
 
         public bool Sent { get; private set; }
 
-        public bool Deleted { get; private set; }
-
-        // How often the item was saved, and the files it was saved as.
+        // How often the item was saved.
         public int Saves { get; private set; }
-
-        public List<string> SavedAs { get; } = new List<string>();
 
         // The address entry of the sender: an X.500 address for an Exchange user, else SMTP.
         public string SenderEmailAddress
@@ -120,9 +116,9 @@ namespace OfficeStandIn
             return copy;
         }
 
+        // An item held in memory only has nowhere to be removed from.
         public void Delete()
         {
-            this.Deleted = true;
         }
 
         // A reply goes to the sender.
@@ -148,7 +144,6 @@ namespace OfficeStandIn
             text.AppendLine();
             text.Append(this.HTMLBody);
             File.WriteAllText(Path, text.ToString());
-            this.SavedAs.Add(Path);
         }
 
         // A sent mail arrives in the Sent Items of the running Outlook.

@@ -1,12 +1,11 @@
 // Stands in for a running Word: the application with its open documents (the last one opened is
 // active), each document's text, sections with headers and footers, page setup, content-type
-// properties and mail merge (recording the data source opened). Text is held in memory and saved
+// properties and mail merge. Text is held in memory and saved
 // as plain text; copy and paste go through the application's clipboard.
 //
 //   var word = new WordApplication();
 //   WordDocument letter = word.Documents.Open("https://portal.example.org/sites/a/Docs/letter.docx");
 //   letter.ContentTypeProperties.Add("Relation", MsoMetaPropertyType.msoMetaPropertyTypeNumber, 12);
-//   // after the add-in opened a data source: letter.MailMerge.DataSourceName, .SQLStatement
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,7 +109,7 @@ namespace OfficeStandIn
     public sealed class WordDocument : Document
     {
         private readonly WordApplication application;
-        private object attachedTemplate = new WordTemplate("Normal.dotm");
+        private object attachedTemplate = new WordTemplate();
 
         internal WordDocument(WordApplication application, string fullName, string text)
         {
@@ -155,10 +154,6 @@ namespace OfficeStandIn
 
         public WordMetaProperties ContentTypeProperties { get; private set; }
 
-        public WdProtectionType Protection { get; private set; }
-
-        public bool Closed { get; private set; }
-
         Range Document.Content
         {
             get { return this.Content; }
@@ -192,7 +187,7 @@ namespace OfficeStandIn
         // Takes a template or the path of one.
         public void set_AttachedTemplate(ref object prop)
         {
-            this.attachedTemplate = prop as Template ?? new WordTemplate((string)prop);
+            this.attachedTemplate = prop as Template ?? new WordTemplate();
         }
 
         // Styles are not modelled; there is nothing to bring up to date.
@@ -205,9 +200,9 @@ namespace OfficeStandIn
         {
         }
 
+        // Protection is not modelled: the text stays editable.
         public void Protect(WdProtectionType Type, [Optional] ref object NoReset, [Optional] ref object Password, [Optional] ref object UseIRM, [Optional] ref object EnforceStyleLock)
         {
-            this.Protection = Type;
         }
 
         // Writes the text to the file, which becomes the document's full name.
@@ -224,18 +219,11 @@ namespace OfficeStandIn
         public void Close([Optional] ref object SaveChanges, [Optional] ref object OriginalFormat, [Optional] ref object RouteDocument)
         {
             this.application.Documents.Opened.Remove(this);
-            this.Closed = true;
         }
     }
 
     public sealed class WordTemplate : Template
     {
-        public WordTemplate(string fullName)
-        {
-            this.FullName = fullName;
-        }
-
-        public string FullName { get; private set; }
     }
 
     public sealed class WordRange : Range
@@ -269,11 +257,6 @@ namespace OfficeStandIn
         internal WordSections(WordApplication application)
         {
             this.sections = new List<WordSection> { new WordSection(application) };
-        }
-
-        public WordSection this[int index]
-        {
-            get { return this.sections[index - 1]; }
         }
 
         public IEnumerator GetEnumerator()
@@ -366,11 +349,6 @@ namespace OfficeStandIn
 
         public int ViewMailMergeFieldCodes { get; set; }
 
-        // The data source opened last: its file and the query it was opened with.
-        public string DataSourceName { get; private set; }
-
-        public string SQLStatement { get; private set; }
-
         // Opens the file as the document's data source. Records are counted in a delimited text
         // file (a header line, then one line per record); of other files the count is unknown (-1).
         public void OpenDataSource(string Name, [Optional] ref object Format, [Optional] ref object ConfirmConversions, [Optional] ref object ReadOnly,
@@ -386,8 +364,6 @@ namespace OfficeStandIn
             string extension = System.IO.Path.GetExtension(Name).ToLowerInvariant();
             int records = extension == ".csv" || extension == ".txt" ? File.ReadAllLines(Name).Count(l => l.Trim().Length > 0) - 1 : -1;
 
-            this.DataSourceName = Name;
-            this.SQLStatement = SQLStatement as string;
             this.DataSource = new WordMailMergeDataSource(WdMailMergeDataSource.wdMergeInfoFromODSO, records);
         }
     }

@@ -167,7 +167,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface UserProperty
     {
-        string Name { get; }
         object Value { get; set; }
     }
 

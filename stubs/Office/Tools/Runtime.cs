@@ -10,10 +10,7 @@ namespace Microsoft.VisualStudio.Tools.Applications.Runtime
     {
         public StartupObjectAttribute(int index)
         {
-            this.Index = index;
         }
-
-        public int Index { get; private set; }
     }
 
     public interface ICachedDataProvider
