@@ -1,8 +1,7 @@
 /*
  * Shows the subject dossiers of a portal as a tree: the web at Portal with its document libraries
  * (List, the dossiers) and their folders, as DocumentManagementService.GetPortalStructureNode
- * returns them, or the matches of a search through SearchPortalStructure. The structure is fetched
- * on a background thread and built into TreeViewItems on the UI thread. Each item's header carries
+ * returns them. The structure is fetched on a background thread and built into TreeViewItems on the UI thread. Each item's header carries
  * the node's Id, Path and WccDossierId in hidden labels and its name in a TextBlock, as
  * WccRelationDossierSelector builds them, so GetDetailsTreeViewItem reads both trees. Selecting a
  * dossier or folder sets SelectedDossier and raises DossierSelectionChanged; selecting a web
@@ -13,7 +12,6 @@ using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Linq;
@@ -62,7 +60,6 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
         {
             InitializeComponent();
             UseCustomProgressbar = true;
-            searchButton.Content = Properties.Resources.Search;
         }
 
         #region Events
@@ -84,8 +81,7 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
         /// </summary>
         public void LoadDossierSelector()
         {
-            searchTextBox.Text = string.Empty;
-            Load(string.Empty);
+            Load();
         }
 
         public void SetCulture(string culture)
@@ -93,7 +89,6 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
             try
             {
                 Properties.Resources.Culture = new CultureInfo(culture);
-                searchButton.Content = Properties.Resources.Search;
             }
             catch
             {
@@ -140,7 +135,7 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
 
         #region Loading
 
-        private void Load(string searchString)
+        private void Load()
         {
             if (loadThread != null && loadThread.IsAlive)
             {
@@ -153,19 +148,14 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
             string portal = Portal;
             string userId = UserId;
             Guid administrationId = string.IsNullOrEmpty(AdministrationIdForFiltering) ? Guid.Empty : new Guid(AdministrationIdForFiltering);
-            bool isSearch = !string.IsNullOrEmpty(searchString);
 
-            Action<XElement, bool> onLoaded = (XElement structure, bool maxExceeded) =>
+            Action<XElement> onLoaded = (XElement structure) =>
             {
                 ShowLoading(false);
                 if (structure != null)
                 {
                     // The web itself becomes the top-level item.
-                    AddTreeViewItem(structure, dossierSelector.Items, true, isSearch);
-                }
-                if (maxExceeded && PortalError != null)
-                {
-                    PortalError(this, new Exception(Properties.Resources.DossierSelector_MaxResultsExceeded));
+                    AddTreeViewItem(structure, dossierSelector.Items, true);
                 }
             };
 
@@ -186,11 +176,9 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
                     XElement structure;
                     using (var webClient = new WebClient(siteCollectionUrl, true))
                     {
-                        structure = isSearch
-                            ? webClient.DocumentManagementService.SearchPortalStructure(out maxExceeded, portal, searchString, administrationId, userId)
-                            : webClient.DocumentManagementService.GetPortalStructureNode(out maxExceeded, portal, string.Empty, administrationId, userId);
+                        structure = webClient.DocumentManagementService.GetPortalStructureNode(out maxExceeded, portal, string.Empty, administrationId, userId);
                     }
-                    Dispatcher.Invoke(DispatcherPriority.Normal, onLoaded, structure, maxExceeded);
+                    Dispatcher.Invoke(DispatcherPriority.Normal, onLoaded, structure);
                 }
                 catch (ThreadAbortException)
                 {
@@ -211,17 +199,17 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
         }
 
         /// <summary>
-        /// Adds an item for the node and, below it, for each of its child elements. Search results
-        /// are shown fully expanded, the structure with only its top item expanded.
+        /// Adds an item for the node and, below it, for each of its child elements; only the top
+        /// item is expanded.
         /// </summary>
-        private static void AddTreeViewItem(XElement node, ItemCollection items, bool expand, bool expandAll)
+        private static void AddTreeViewItem(XElement node, ItemCollection items, bool expand)
         {
             string name = (string)node.Attribute("Name") ?? string.Empty;
-            var item = new TreeViewItem { Uid = name, Header = CreateHeader(node, name), IsExpanded = expand || expandAll };
+            var item = new TreeViewItem { Uid = name, Header = CreateHeader(node, name), IsExpanded = expand };
             items.Add(item);
             foreach (XElement child in node.Elements())
             {
-                AddTreeViewItem(child, item.Items, false, expandAll);
+                AddTreeViewItem(child, item.Items, false);
             }
         }
 
@@ -314,19 +302,6 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
             if (DossierSelectionChanged != null)
             {
                 DossierSelectionChanged(this, new DossierArgs(old, selected));
-            }
-        }
-
-        private void SearchButton_Click(object sender, RoutedEventArgs e)
-        {
-            Load(searchTextBox.Text.Trim());
-        }
-
-        private void SearchTextBox_KeyUp(object sender, KeyEventArgs e)
-        {
-            if (e.Key == Key.Return)
-            {
-                Load(searchTextBox.Text.Trim());
             }
         }
 

@@ -96,7 +96,7 @@ namespace BelreLor
                     }
                     using (var authenticatedClient = new WebClient(uri.Scheme + "://" + uri.Authority, false))
                     {
-                        authenticatedClient.CoreService.GetType();
+                        var proxy = authenticatedClient.CoreService;
                         using (new OperationContextScope(authenticatedClient.CoreServiceClient.InnerChannel))
                         {
                             OperationContext.Current.SetOutgoingCookies(cookie);
@@ -486,7 +486,7 @@ namespace BelreLor
         {
             using (var client = new WebClient(siteCollectionUrl, true))
             {
-                client.DocumentManagementService.GetType();
+                var proxy = client.DocumentManagementService;
                 using (new OperationContextScope(client.DocumentManagementServiceClient.InnerChannel))
                 {
                     if (authCookie != null)

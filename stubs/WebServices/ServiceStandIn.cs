@@ -7,12 +7,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using Welrero.CommunicationCentre;
-using Welrero.CommunicationCentre.WebClients.AuthenticationServiceWS;
 using Welrero.CommunicationCentre.WebClients.CoreServiceWS;
 using Welrero.CommunicationCentre.WebClients.DistributionServiceWS;
 using Welrero.CommunicationCentre.WebClients.DocumentManagementServiceWS;
-using Welrero.CommunicationCentre.WebClients.ExportServiceWS;
-using Welrero.CommunicationCentre.WebClients.MeetingServiceWS;
 using Welrero.CommunicationCentre.WebClients.WccLoggingService;
 
 namespace WebServicesStandIn
@@ -36,9 +33,6 @@ namespace WebServicesStandIn
             Open(new CoreService(Store), typeof(ICoreService), "Core", sites);
             Open(new DistributionService(Store), typeof(IDistributionService), "Distribution", sites);
             Open(new DocumentManagementService(), typeof(IDocumentManagementService), "DocumentManagement", sites);
-            Open(new ExportService(), typeof(IExportService), "Export", sites);
-            Open(new MeetingService(), typeof(IMeetingService), "Meeting", sites);
-            Open(new AuthenticationServiceStandIn(), typeof(AuthenticationService), "Authentication", sites);
             Open(new LoggingService(Store), typeof(ILoggingService), "Logging", sites);
         }
 

@@ -18,7 +18,7 @@ namespace BelreLor.Tests
         {
             using (var webClient = new WebClient("http://localhost", false))
             {
-                webClient.CoreService.GetType();
+                var proxy = webClient.CoreService;
                 using (new OperationContextScope(webClient.CoreServiceClient.InnerChannel))
                 {
                     OperationContext.Current.SetOutgoingCookies("FedAuth=77u/PD94");

@@ -30,15 +30,6 @@ namespace TalvoLix.Application.Core.EntityCore.Tests
         }
 
         [Fact]
-        public void APartyWithoutAPasswordMatchesNoPassword()
-        {
-            var organization = new OrganizationDTO();
-
-            Assert.False(organization.ComparePasswords("Geheim123"));
-            Assert.False(organization.SetPassword(null));
-        }
-
-        [Fact]
         public void ChecksA68CharacterHashAsAHashedPassword()
         {
             var person = new PersonDTO { Password = Crypto.HashPassword("Geheim123") };

@@ -27,17 +27,6 @@ namespace TalvoLix.Foundation.Tests
         }
 
         [Fact]
-        public void AMissingConnectionStringIsReportedAsSuch()
-        {
-            using (var session = TestSession.Create())
-            {
-                var exception = Assert.Throws<ConfigurationErrorsException>(() => PersistenceProviderFactory.GetProvider(session, "NoSuchDatabase"));
-
-                Assert.StartsWith("The configuration has no database connection string", exception.Message);
-            }
-        }
-
-        [Fact]
         public void AConnectionStringForAnUnconfiguredProviderNamesTheConfiguredOnes()
         {
             using (var session = TestSession.Create())

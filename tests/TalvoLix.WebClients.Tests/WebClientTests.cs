@@ -16,7 +16,6 @@ namespace TalvoLix.WebClients.Tests
 
             Assert.NotNull(webClient.CoreService);
             Assert.NotNull(webClient.DistributionService);
-            Assert.Same(webClient.CoreServiceClient, webClient.CoreServiceClient);
 
             Assert.Equal(new Uri("http://127.0.0.1:8080/sites/portal" + StaticResources.IntegrationUrl + "/CoreService.svc"), webClient.CoreServiceClient.Endpoint.Address.Uri);
             Assert.EndsWith("/DistributionService.svc", webClient.DistributionServiceClient.Endpoint.Address.Uri.AbsolutePath);

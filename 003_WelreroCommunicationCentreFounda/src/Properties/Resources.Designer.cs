@@ -64,15 +64,6 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls.Proper
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Not all dossiers are shown because there are too many. Search to narrow the list..
-        /// </summary>
-        internal static string DossierSelector_MaxResultsExceeded {
-            get {
-                return ResourceManager.GetString("DossierSelector_MaxResultsExceeded", resourceCulture);
-            }
-        }
-
-        /// <summary>
         ///   Looks up a localized string similar to The path of the folder is too long..
         /// </summary>
         internal static string DossierSelector_UrlPathLengthError {

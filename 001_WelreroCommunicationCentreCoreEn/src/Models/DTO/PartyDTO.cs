@@ -204,11 +204,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 		public bool ComparePasswords(string receivedPassword)
 		{
 			bool arePasswordsEqual = false;
-			if (Password == null)
-			{
-				// A party without a password matches no password.
-			}
-			else if (Password.Length == 68)
+			if (Password.Length == 68)
 			{
 				arePasswordsEqual = Crypto.VerifyHashedPassword(Password, receivedPassword);
 			}

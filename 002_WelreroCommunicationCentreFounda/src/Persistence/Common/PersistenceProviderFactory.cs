@@ -62,10 +62,6 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
 
             // This is the data source string from the application's .config file
             ConnectionStringSettings connStringSetting = ConfigurationManager.ConnectionStrings[connectionStringName];
-            if (connStringSetting == null)
-            {
-                throw new ConfigurationErrorsException(Resources.CSF_MissingDatabaseConnectionString);
-            }
 
             #endregion
 
