@@ -2330,3 +2330,124 @@ CREATE TABLE `FlexObjectTypeCharacteristic`(
 
 -- SQL Server's getdate(), called as is by the part's SQL.
 CREATE FUNCTION getdate() RETURNS datetime NOT DETERMINISTIC RETURN NOW();
+
+-- The profiles that SQLFunctionHelper.GetViewByFunction reads as dbo.{kind}Profile(@id, @supplierName):
+-- the object's own row as a JSON object (its properties, not its image or password); a person's
+-- also holds the id that the external supplier named by supplierName knows it by.
+CREATE FUNCTION personProfile(objectId CHAR(36), supplierName longtext) RETURNS longtext READS SQL DATA
+RETURN (SELECT JSON_OBJECT(
+	'Id', o.`Id`, 'StartDate', o.`StartDate`, 'EndDate', o.`EndDate`, 'FlexElements', o.`FlexElements`,
+	'Number', o.`Number`, 'ExternalId', o.`ExternalId`, 'SecurityDescriptor', o.`SecurityDescriptor`,
+	'SecurityIdentifier', o.`SecurityIdentifier`, 'UserId', o.`UserId`, 'Description', o.`Description`,
+	'BankAccountNumber', o.`BankAccountNumber`, 'CreatedById', o.`CreatedById`,
+	'ModifiedById', o.`ModifiedById`, 'CreatedOn', o.`CreatedOn`, 'LastModifiedOn', o.`LastModifiedOn`,
+	'ObjectName', o.`ObjectName`, 'BlockMailing', o.`BlockMailing`, 'Type', o.`Type`,
+	'TariffGroupId', o.`TariffGroupId`, 'SortName', o.`SortName`,
+	'PartyVerifierId', o.`PartyVerifierId`, 'IBAN', o.`IBAN`, 'BIC', o.`BIC`,
+	'AnonymousCreated', o.`AnonymousCreated`, 'SwiftCode', o.`SwiftCode`,
+	'AuthorizationAttribute', o.`AuthorizationAttribute`, 'AuthorizationType', o.`AuthorizationType`,
+	'SepaStartDate', o.`SepaStartDate`, 'InvoiceEmailAddress', o.`InvoiceEmailAddress`,
+	'UpdatedOn', o.`UpdatedOn`, 'UpdatedById', o.`UpdatedById`, 'Gender', o.`Gender`,
+	'FinancialStatus', o.`FinancialStatus1`, 'BirthDate', o.`BirthDate`, 'Surname', o.`Surname`,
+	'SurnamePrefix', o.`SurnamePrefix`, 'FirstName', o.`FirstName`, 'Initials', o.`Initials`,
+	'Names', o.`Names`, 'BirthName', o.`BirthName`, 'BirthNamePrefix', o.`BirthNamePrefix`,
+	'PrefixTitles', o.`PrefixTitles`, 'SuffixTitles', o.`SuffixTitles`,
+	'SupplierExternalId', (SELECT s.ExternalId FROM ExternalSupplierParty s JOIN ExternalSupplier e ON e.Id = s.ExternalSupplierId
+		WHERE s.PartyId = o.Id AND e.Name = supplierName LIMIT 1))
+	FROM `Party` o WHERE o.Id = objectId);
+
+CREATE FUNCTION organizationProfile(objectId CHAR(36), supplierName longtext) RETURNS longtext READS SQL DATA
+RETURN (SELECT JSON_OBJECT(
+	'Id', o.`Id`, 'StartDate', o.`StartDate`, 'EndDate', o.`EndDate`, 'FlexElements', o.`FlexElements`,
+	'Number', o.`Number`, 'ExternalId', o.`ExternalId`, 'SecurityDescriptor', o.`SecurityDescriptor`,
+	'SecurityIdentifier', o.`SecurityIdentifier`, 'UserId', o.`UserId`, 'Description', o.`Description`,
+	'BankAccountNumber', o.`BankAccountNumber`, 'CreatedById', o.`CreatedById`,
+	'ModifiedById', o.`ModifiedById`, 'CreatedOn', o.`CreatedOn`, 'LastModifiedOn', o.`LastModifiedOn`,
+	'ObjectName', o.`ObjectName`, 'BlockMailing', o.`BlockMailing`, 'Type', o.`Type`,
+	'TariffGroupId', o.`TariffGroupId`, 'SortName', o.`SortName`,
+	'PartyVerifierId', o.`PartyVerifierId`, 'IBAN', o.`IBAN`, 'BIC', o.`BIC`,
+	'AnonymousCreated', o.`AnonymousCreated`, 'SwiftCode', o.`SwiftCode`,
+	'AuthorizationAttribute', o.`AuthorizationAttribute`, 'AuthorizationType', o.`AuthorizationType`,
+	'SepaStartDate', o.`SepaStartDate`, 'InvoiceEmailAddress', o.`InvoiceEmailAddress`,
+	'UpdatedOn', o.`UpdatedOn`, 'UpdatedById', o.`UpdatedById`, 'Name', o.`Name`,
+	'FormalName', o.`FormalName`, 'FinancialStatus', o.`FinancialStatus`,
+	'ChamberOfCommerceNumber', o.`ChamberOfCommerceNumber`, 'VatNumber', o.`VatNumber`,
+	'Keywords', o.`Keywords`,
+	'EstablishmentChamberOfCommerceNumber', o.`EstablishmentChamberOfCommerceNumber`,
+	'SortName1', o.`SortName1`)
+	FROM `Party` o WHERE o.Id = objectId);
+
+CREATE FUNCTION groupProfile(objectId CHAR(36), supplierName longtext) RETURNS longtext READS SQL DATA
+RETURN (SELECT JSON_OBJECT(
+	'Id', o.`Id`, 'StartDate', o.`StartDate`, 'EndDate', o.`EndDate`, 'FlexElements', o.`FlexElements`,
+	'Number', o.`Number`, 'ExternalId', o.`ExternalId`, 'SecurityDescriptor', o.`SecurityDescriptor`,
+	'SecurityIdentifier', o.`SecurityIdentifier`, 'UserId', o.`UserId`, 'Description', o.`Description`,
+	'BankAccountNumber', o.`BankAccountNumber`, 'CreatedById', o.`CreatedById`,
+	'ModifiedById', o.`ModifiedById`, 'CreatedOn', o.`CreatedOn`, 'LastModifiedOn', o.`LastModifiedOn`,
+	'ObjectName', o.`ObjectName`, 'BlockMailing', o.`BlockMailing`, 'Type', o.`Type`,
+	'TariffGroupId', o.`TariffGroupId`, 'SortName', o.`SortName`,
+	'PartyVerifierId', o.`PartyVerifierId`, 'IBAN', o.`IBAN`, 'BIC', o.`BIC`,
+	'AnonymousCreated', o.`AnonymousCreated`, 'SwiftCode', o.`SwiftCode`,
+	'AuthorizationAttribute', o.`AuthorizationAttribute`, 'AuthorizationType', o.`AuthorizationType`,
+	'SepaStartDate', o.`SepaStartDate`, 'InvoiceEmailAddress', o.`InvoiceEmailAddress`,
+	'UpdatedOn', o.`UpdatedOn`, 'UpdatedById', o.`UpdatedById`, 'Name', o.`Name1`,
+	'Targets', o.`Targets`, 'NotifyMembers', o.`NotifyMembers`, 'TeamEnabled', o.`TeamEnabled`,
+	'TeamId', o.`TeamId`, 'TeamLink', o.`TeamLink`, 'TeamName', o.`TeamName`)
+	FROM `Party` o WHERE o.Id = objectId);
+
+CREATE FUNCTION meetingProfile(objectId CHAR(36), supplierName longtext) RETURNS longtext READS SQL DATA
+RETURN (SELECT JSON_OBJECT(
+	'Id', o.`Id`, 'Name', o.`Name`, 'ProductCategoryId', o.`ProductCategoryId`,
+	'FlexElements', o.`FlexElements`, 'ExternalId', o.`ExternalId`,
+	'AdministrationId', o.`AdministrationId`, 'Description', o.`Description`,
+	'StartDate', o.`StartDate`, 'EndDate', o.`EndDate`, 'CreatedById', o.`CreatedById`,
+	'CreatedOn', o.`CreatedOn`, 'ModifiedById', o.`ModifiedById`, 'LastModifiedOn', o.`LastModifiedOn`,
+	'InvoiceDescription', o.`InvoiceDescription`, 'LedgerAccountId', o.`LedgerAccountId`,
+	'CostCenterId', o.`CostCenterId`, 'CostCarrierId', o.`CostCarrierId`, 'VatCodeId', o.`VatCodeId`,
+	'TariffTableId', o.`TariffTableId`, 'ProjectCodeId', o.`ProjectCodeId`,
+	'DefaultContractTypeId', o.`DefaultContractTypeId`, 'DefaultRoleId', o.`DefaultRoleId`,
+	'AllowAttachments', o.`AllowAttachments`, 'AttachmentUse', o.`AttachmentUse`,
+	'ShortName', o.`ShortName`, 'OrganizationId', o.`OrganizationId`, 'MultiProduct', o.`MultiProduct`,
+	'RelationType', o.`RelationType`, 'NumberAssignment', o.`NumberAssignment`,
+	'Availability', o.`Availability`, 'OrganizationAllocation', o.`OrganizationAllocation`,
+	'DependantProductType', o.`DependantProductType`,
+	'InvoiceDescriptionEntrance', o.`InvoiceDescriptionEntrance`,
+	'InvoiceExplanation', o.`InvoiceExplanation`, 'TimeProportion', o.`TimeProportion`,
+	'Number', o.`Number`, 'NextContractDetailNumber', o.`NextContractDetailNumber`,
+	'UpdatedOn', o.`UpdatedOn`, 'UpdatedById', o.`UpdatedById`,
+	'CalendarNameGraphical', o.`CalendarNameGraphical`, 'CalendarNameList', o.`CalendarNameList`,
+	'Date', o.`Date`, 'NumberOfDays', o.`NumberOfDays`, 'StartTime', o.`StartTime`,
+	'EndDateRegistration', o.`EndDateRegistration`, 'EndTime', o.`EndTime`,
+	'StartDateRegistration', o.`StartDateRegistration`, 'LatestSignOutDate', o.`LatestSignOutDate`,
+	'ExternalRemarks', o.`ExternalRemarks`, 'InternalRemarks', o.`InternalRemarks`,
+	'IntroduceeAllowed', o.`IntroduceeAllowed`, 'MaximumParticipants', o.`MaximumParticipants`,
+	'MaximumNumberOfIntroducees', o.`MaximumNumberOfIntroducees`,
+	'SubstitutionAllowed', o.`SubstitutionAllowed`, 'Portal', o.`Portal`,
+	'RouteDescription', o.`RouteDescription`, 'Programme', o.`Programme`, 'Status', o.`Status`,
+	'LocationString', o.`LocationString`, 'LocationPartyId', o.`LocationPartyId`,
+	'OrganizingPartyId', o.`OrganizingPartyId`, 'DossierId', o.`DossierId`, 'ParentId', o.`ParentId`,
+	'DistributionListId', o.`DistributionListId`, 'CalendarVisibility', o.`CalendarVisibility`,
+	'ShowOnParticipationList', o.`ShowOnParticipationList`, 'ConfirmationMail', o.`ConfirmationMail`,
+	'EndDateMeeting', o.`EndDateMeeting`, 'IsMeetingBase', o.`IsMeetingBase`,
+	'MinimumParticipants', o.`MinimumParticipants`, 'ParticipationMode', o.`ParticipationMode`,
+	'ShowCosts', o.`ShowCosts`, 'VariantEmailAddress', o.`VariantEmailAddress`, 'Type', o.`Type`,
+	'QueueKind', o.`QueueKind`, 'Locked', o.`Locked`, 'GroupId', o.`GroupId`,
+	'ShowInGroupPortal', o.`ShowInGroupPortal`)
+	FROM `Product` o WHERE o.Id = objectId);
+
+CREATE FUNCTION membershipProfile(objectId CHAR(36), supplierName longtext) RETURNS longtext READS SQL DATA
+RETURN (SELECT JSON_OBJECT(
+	'Id', o.`Id`, 'ContractId', o.`ContractId`, 'MailAddressId', o.`MailAddressId`,
+	'ReceiverId', o.`ReceiverId`, 'StartDate', o.`StartDate`, 'EndDate', o.`EndDate`,
+	'RegistrationDate', o.`RegistrationDate`, 'SignoutDate', o.`SignoutDate`,
+	'ExternalId', o.`ExternalId`, 'ContactPartyId', o.`ContactPartyId`,
+	'ReasonSignoutId', o.`ReasonSignoutId`, 'ReasonRegistrationId', o.`ReasonRegistrationId`,
+	'Description', o.`Description`, 'CreatedById', o.`CreatedById`, 'CreatedOn', o.`CreatedOn`,
+	'ModifiedById', o.`ModifiedById`, 'LastModifiedOn', o.`LastModifiedOn`,
+	'ManualTariffGroupId', o.`ManualTariffGroupId`,
+	'CalculatedTariffGroupId', o.`CalculatedTariffGroupId`, 'ReferenceCode', o.`ReferenceCode`,
+	'DepartmentId', o.`DepartmentId`, 'ObjectName', o.`ObjectName`,
+	'InvoiceDescription', o.`InvoiceDescription`, 'Type', o.`Type`, 'Number', o.`Number`,
+	'InvoiceExplanation', o.`InvoiceExplanation`, 'UpdatedOn', o.`UpdatedOn`,
+	'UpdatedById', o.`UpdatedById`, 'MembershipTypeId', o.`MembershipTypeId`, 'StatusId', o.`StatusId`)
+	FROM `ContractDetail` o WHERE o.Id = objectId);

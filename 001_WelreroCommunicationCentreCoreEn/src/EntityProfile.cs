@@ -259,7 +259,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 
 			CreateMap<MembershipDTO, Membership>().ForAllMembers(opts => opts.Condition((src, membership, srcMember) => srcMember != null));
 
-			CreateMap<MembershipType, MembershipTypeDTO>().ReverseMap();
+			CreateMap<MembershipType, MembershipTypeDTO>().ReverseMap().ForMember(d => d.ProductCategory, opt => opt.Ignore());
 
 			CreateMap<Employee, EmployeeDTO>()
 				.ForMember(d => d.PostalAddress, opt => opt.MapFrom(src => src.Addresses.SingleOrDefault(a => a.AddressType.Name == "Postadres")))

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
 using Welrero.CommunicationCentre.Core.EntityCore.Facade;
 using Welrero.CommunicationCentre.Core.EntityCore.Models;
 using Welrero.CommunicationCentre.Core.EntityCore.Models.DTO;
@@ -10,7 +13,8 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
 {
     /// <summary>
     /// The facades over contracts and products: contracts and their details, meetings with their
-    /// participants, documents and stored selections, memberships, and the invoices of a contract.
+    /// participants, documents, stored selections and profiles, memberships and their types, and the
+    /// invoices of a contract.
     /// </summary>
     public class CatalogueTests
     {
@@ -29,7 +33,7 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
         }
 
         [Fact]
-        public async Task AddsAShopOrderToAContractAndReadsItByContractAndParty()
+        public async Task AddsAShopOrderToAContractReadsItByContractAndPartyAndUpdatesIt()
         {
             Administration administration = await Database.SaveAdministration();
             Person contractee = await Database.Save(new Person { Id = Guid.NewGuid(), Surname = "Mulder", Type = "Person" });
@@ -45,6 +49,10 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
             Assert.Equal("Jaargang", Assert.Single(new ContractFacade<ContractDTO, Contract>().GetContractDetailsByContractIdPaged(contract.Id, 1, 10)).Description);
             Assert.Equal(order.Id, Assert.Single(new ContractFacade<ContractDTO, Contract>().GetContractDetailsByPartyIdPaged(contract.Id, contractee.Id, 1, 10)).Id);
             Assert.Null(new ContractFacade<ContractDTO, Contract>().GetContractDetailsByPartyIdPaged(contract.Id, other.Id, 1, 10));
+            ContractDetailDTO detail = await new ContractFacade<ContractDTO, Contract>().GetContractDetailById(order.Id);
+            detail.Description = "Jaargang 2";
+            await new ContractFacade<ContractDTO, Contract>().UpdateContractDetail(detail);
+            Assert.Equal("Jaargang 2", new ContractFacade<ContractDTO, Contract>().GetContractDetailByIdWithNoTracking(order.Id).Description);
         }
 
         [Fact]
@@ -65,6 +73,33 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
             Assert.Equal("Erelid", afterMembershipUpdate);
             Assert.Equal("Oud-lid", new ContractFacade<ContractDTO, Contract>().GetContractDetailByIdWithNoTracking(membership.Id).Description);
             Assert.Null(await new MembershipTypeFacade<MembershipTypeDTO, MembershipType>().GetMembershipById(Guid.NewGuid()));
+        }
+
+        [Fact]
+        public async Task AddsAMembershipTypeUnderItsExistingCategory()
+        {
+            Administration administration = await Database.SaveAdministration();
+            ProductCategory category = await Database.Save(new ProductCategory { Id = Guid.NewGuid(), Name = Database.Unique("Lidmaatschappen"), AdministrationId = administration.Id });
+            var type = new MembershipTypeDTO { Id = Guid.NewGuid(), Name = Database.Unique("Jeugdlid"), ProductCategoryId = category.Id, ProductCategoryName = category.Name };
+
+            await new MembershipTypeFacade<MembershipTypeDTO, MembershipType>().Add(type);
+
+            var parameters = new Dictionary<string, object> { { "id", type.Id }, { "name", category.Name } };
+            Assert.Equal(category.Id.ToString(), Assert.Single(SqlHelper.GetSqlResultList("select ProductCategoryId from Product where Id = @id", parameters))["ProductCategoryId"]);
+            Assert.Single(SqlHelper.GetSqlResultList("select Id from ProductCategory where Name = @name", parameters));
+        }
+
+        [Fact]
+        public async Task PagesTheMeetingsOfAnAdministrationWithTheirProfiles()
+        {
+            Administration administration = await Database.SaveAdministration();
+            Meeting first = await Database.Save(new Meeting { Id = Guid.NewGuid(), Name = "Ledenavond", AdministrationId = administration.Id });
+            Meeting second = await Database.Save(new Meeting { Id = Guid.NewGuid(), Name = "Excursie", AdministrationId = administration.Id });
+
+            PagedResults<MeetingPagedDTO> page = await new ProductFacade<MeetingDTO, Meeting>().GetAllPagedWithProfile(orderBy: "Name", administrationId: administration.Id);
+
+            Assert.Equal(new[] { "Excursie", "Ledenavond" }, page.Results.Select(meeting => (string)((JObject)meeting.Profile)["Name"]));
+            Assert.Equal(second.Id, (Guid)((JObject)page.Results.First().Profile)["Id"]);
         }
 
         [Fact]

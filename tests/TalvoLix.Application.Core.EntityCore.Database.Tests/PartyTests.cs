@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
 using Welrero.CommunicationCentre.Core.EntityCore.Facade;
 using Welrero.CommunicationCentre.Core.EntityCore.Models;
@@ -11,7 +12,7 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
 {
     /// <summary>
     /// PersonFacade and PartyFacade: logins (created, validated and changed), look-ups by number, SID, user id and e-mail address,
-    /// and the updates of a party's administrations and characteristic values.
+    /// a person's profile, and the updates of a party's administrations and characteristic values.
     /// </summary>
     public class PartyTests
     {
@@ -75,6 +76,25 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
             Assert.Equal(person.Id, new PersonFacade().GetByUserId(userId).Id);
             Assert.Equal(person.Id, new PersonFacade().GetByEmailAddress(email).Id);
             Assert.Null(new PersonFacade().GetByEmailAddress(Database.Unique("niemand") + "@example.org"));
+        }
+
+        [Fact]
+        public async Task ReadsAPersonByUserIdWithItsProfileAndTheIdItsSupplierKnowsItBy()
+        {
+            string userId = Database.Unique("visser"), supplierName = Database.Unique("Leverancier");
+            Person person = await Database.Save(new Person { Id = Guid.NewGuid(), Surname = "Visser", Type = "Person", UserId = userId });
+            Organization organization = await Database.Save(new Organization { Id = Guid.NewGuid(), Name = supplierName, Type = "Organization" });
+            ExternalSupplier supplier = await Database.Save(new ExternalSupplier { Name = supplierName, OrganizationId = organization.Id });
+            await Database.Save(new ExternalSupplierParty { ExternalId = "V-17", PartyId = person.Id, ExternalSupplierId = supplier.Id });
+
+            var forSupplier = (JObject)(await new PersonFacade().GetByUserId(userId, supplierName)).Profile;
+            var forNoSupplier = (JObject)(await new PersonFacade().GetByUserId(userId, "")).Profile;
+
+            Assert.Equal(person.Id, (Guid)forSupplier["Id"]);
+            Assert.Equal("Visser", (string)forSupplier["Surname"]);
+            Assert.Equal("V-17", (string)forSupplier["SupplierExternalId"]);
+            Assert.Equal(JTokenType.Null, forNoSupplier["SupplierExternalId"].Type);
+            Assert.Null(await new PersonFacade().GetByUserId(Database.Unique("niemand"), supplierName));
         }
 
         [Fact]

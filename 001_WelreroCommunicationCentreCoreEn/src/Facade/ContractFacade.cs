@@ -352,7 +352,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 				var contractDetailToUpdate = Mapper.Map<ContractDetailDTO, ContractDetail>(contractDetailDTO, contractDetailFromDb);
 
 				ContractDetail oldContractDetail =
-					(Mapper.Map<Membership>(contractDetailRepository.GetCurrentContext().ContractDetails.AsNoTracking()
+					(Mapper.Map<ContractDetail>(contractDetailRepository.GetCurrentContext().ContractDetails.AsNoTracking()
 						.FirstOrDefault(x => x.Id == contractDetailDTO.Id))); // Retrieve old, untracked, version of the ContractDetail from the database
 
 				await contractDetailRepository.Update(contractDetailToUpdate);
