@@ -158,6 +158,7 @@ namespace BelreLor
             Word.Document document = word.Documents.Open(ref fileName, ref missing, ref readOnly, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
             document.SaveAs(ref pdfFileName, ref format);
             document.Close(ref doNotSave);
+            word.Quit(ref doNotSave);
             return (string)pdfFileName;
         }
     }

@@ -54,6 +54,12 @@ namespace OfficeStandIn
         {
             return Centimeters * 72f / 2.54f;
         }
+
+        // Closes the open documents without saving them.
+        public void Quit([Optional] ref object SaveChanges, [Optional] ref object OriginalFormat, [Optional] ref object RouteDocument)
+        {
+            this.Documents.Opened.Clear();
+        }
     }
 
     public sealed class WordDocuments : Documents

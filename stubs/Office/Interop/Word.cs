@@ -16,6 +16,7 @@ namespace Microsoft.Office.Interop.Word
         bool Visible { get; set; }
         bool DisplayDocumentInformationPanel { get; set; }
         float CentimetersToPoints(float Centimeters);
+        void Quit([Optional] ref object SaveChanges, [Optional] ref object OriginalFormat, [Optional] ref object RouteDocument);
     }
 
     public interface Documents
