@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
+using Welrero.CommunicationCentre.Foundation.Serialization;
 using Xunit;
 
 namespace TalvoLix.Foundation.Tests
@@ -38,6 +39,24 @@ namespace TalvoLix.Foundation.Tests
             Assert.Equal("Welrero", copy.Organization.Name);
             Assert.Equal(person.Organization.Id, copy.Organization.Id);
             Assert.True(copy.ComparePassword("Geheim123"));
+        }
+
+        [Fact]
+        public void ABusinessObjectSerializesToXmlWithAReferenceToTheObjectItRefersTo()
+        {
+            using (var session = TestSession.Create())
+            {
+                var person = session.Create<Person>();
+                person.Name = "Jan";
+                person.Organization = session.Create<Organization>();
+                person.Organization.Name = "Welrero";
+
+                var xml = (XmlDocument)XmlSerializer.Serialize(person, true, 2);
+
+                Assert.Equal("Jan", xml.SelectSingleNode("/BusinessObjects/Person[@id='" + person.Id + "']/Name").InnerText);
+                Assert.Equal(person.Organization.Id.ToString(), xml.SelectSingleNode("/BusinessObjects/Person/Organization/Organization/@idref").Value);
+                Assert.Equal("Welrero", xml.SelectSingleNode("/BusinessObjects/Organization[@id='" + person.Organization.Id + "']/Name").InnerText);
+            }
         }
     }
 }
