@@ -2,6 +2,7 @@
 // test fills it; the services look their answers up here.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using Welrero.CommunicationCentre.WebClients.CoreServiceWS;
 using Message = Welrero.CommunicationCentre.WebClients.DistributionServiceWS.Message;
 
@@ -15,6 +16,13 @@ namespace WebServicesStandIn
         private readonly List<KeyValuePair<Administration, string[]>> administrations = new List<KeyValuePair<Administration, string[]>>();
         private readonly Dictionary<Guid, Message> messages = new Dictionary<Guid, Message>();
         private readonly List<string> loggedErrors = new List<string>();
+        private readonly Dictionary<string, string> addresses = new Dictionary<string, string>();
+        private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+
+        /// <summary>
+        /// The back end's database, where CreatePartyDossier records a party's relation dossier.
+        /// </summary>
+        public ConnectionStringSettings Database { get; set; }
 
         /// <summary>
         /// The user the server sees when a request carries no login of its own (the Windows user).
@@ -49,6 +57,19 @@ namespace WebServicesStandIn
         public void AddAdministration(Administration administration, params string[] userNames)
         {
             lock (sync) { administrations.Add(new KeyValuePair<Administration, string[]>(administration, userNames)); }
+        }
+
+        public void AddAddress(string postalCode, string streetNumber, string street, string place)
+        {
+            lock (sync) { addresses[postalCode + " " + streetNumber] = street + ";#" + postalCode + ";#" + place; }
+        }
+
+        /// <summary>
+        /// The files uploaded to document libraries: their content by "{upload path}/{file name}".
+        /// </summary>
+        public IDictionary<string, byte[]> Files
+        {
+            get { lock (sync) { return new Dictionary<string, byte[]>(files); } }
         }
 
         public void AddMessage(Guid messageId, Message message)
@@ -108,6 +129,22 @@ namespace WebServicesStandIn
             {
                 return messages.TryGetValue(messageId, out Message message) ? message : null;
             }
+        }
+
+        /// <summary>
+        /// "{street};#{postal code};#{place}" of the address, or null when it is unknown.
+        /// </summary>
+        internal string FindAddress(string postalCode, string streetNumber)
+        {
+            lock (sync)
+            {
+                return addresses.TryGetValue(postalCode + " " + streetNumber, out string address) ? address : null;
+            }
+        }
+
+        internal void AddFile(string uploadPath, string fileName, byte[] content)
+        {
+            lock (sync) { files[uploadPath.TrimEnd('/') + "/" + fileName] = content; }
         }
 
         internal void LogError(string source, string user, string error)

@@ -168,7 +168,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
                         && x.ExternalId == externalId).FirstOrDefault();
                     if(query != null)
                     {
-                        var externalIdExpression = property.PropertyEquals<TEntity, Guid>(query.PartyId);
+                        var externalIdExpression = typeof(TEntity).GetProperty("Id").PropertyEquals<TEntity, Guid>(query.PartyId);
                         result = Mapper.Map<TDTO>(repository.Search(externalIdExpression).FirstOrDefault());
                     }                    
                 }                
