@@ -25,8 +25,15 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configurationHome);
             string certificates = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
             Directory.CreateDirectory(certificates);
-            string certificate = Path.Combine(certificates, port + ".cer");
-            Run("makecert", "-r -n \"CN=127.0.0.1\" -eku 1.3.6.1.5.5.7.3.1 -sv \"" + Path.Combine(certificates, port + ".pvk") + "\" \"" + certificate + "\"");
+            string certificate = Path.Combine(certificates, port + ".cer"), key = Path.Combine(certificates, port + ".pvk");
+            // Mono's TLS server fails the handshake with a key one of whose numbers has a zero first
+            // byte (about one key in fifty): such a key is made again.
+            do
+            {
+                File.Delete(key);
+                Run("makecert", "-r -n \"CN=127.0.0.1\" -eku 1.3.6.1.5.5.7.3.1 -sv \"" + key + "\" \"" + certificate + "\"");
+            }
+            while (HasShortNumber(key));
             Run("openssl", "x509 -inform der -in \"" + certificate + "\" -out \"" + certificate + ".pem\"");
             Run("cert-sync", "--user \"" + certificate + ".pem\"");
 
@@ -41,6 +48,28 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
             StandIn.Dispose();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", userConfigurationHome);
             Directory.Delete(configurationHome, true);
+        }
+
+        /// <summary>
+        /// Whether a number of the RSA key in the PVK file (after its 24-byte header, an 8-byte blob
+        /// header and a 12-byte RSAPUBKEY: modulus, the two primes, the two exponents, the
+        /// coefficient and the private exponent, each little-endian at its full length) has a zero
+        /// most significant byte.
+        /// </summary>
+        private static bool HasShortNumber(string keyFile)
+        {
+            byte[] key = File.ReadAllBytes(keyFile);
+            int bits = BitConverter.ToInt32(key, 24 + 8 + 4);
+            int end = 24 + 8 + 12;
+            foreach (int length in new[] { bits / 8, bits / 16, bits / 16, bits / 16, bits / 16, bits / 16, bits / 8 })
+            {
+                end += length;
+                if (key[end - 1] == 0)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static void Run(string program, string arguments)
