@@ -146,8 +146,8 @@ namespace TalvoLix.Foundation.Tests
 
         /// <summary>
         /// A session without a current user (the public constructor asks ASP.NET Membership for the
-        /// user, and under Mono that swaps the application's configuration for the web
-        /// configuration, so the tests' App.config would be lost). It takes its provider from the
+        /// user, and under Mono that swaps the application's configuration for System.Web.dll.config,
+        /// the tests' settings copied). It takes its provider from the
         /// configuration and its mapping from MappingSchema.xml beside the tests, the file
         /// StaticResources.MappingSchemaPath names.
         /// </summary>
