@@ -129,9 +129,9 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 
                 return area.ToString();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return "";
+                throw new InvalidOperationException("Address elements could not be built.", ex);
             }
 
         }
@@ -182,9 +182,9 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
                 }
                 return area.ToString();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return "";
+                throw new InvalidOperationException("Address elements could not be built.", ex);
             }
 
         }
@@ -196,7 +196,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
         /// <returns>The <see cref="string"/>.</returns>
         private static string SetDigitalAddressElements(DigitalAddressDTO element)
         {
-            string address = element.Address;
+            string address = element.Address ?? "";
             XNamespace aw = "http://www.welrero.nl/schemas/2007/BusinessPropertySchema/AddressElements/" + element.DerivedAddressType;
             XDocument area = new XDocument(
                 new XElement(aw + "AddressElements",
