@@ -90,12 +90,12 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 
         private static void MapCurrentAssessmentPeriod(IMemberConfigurationExpression<RegisterSubscription, RegisterSubscriptionDTO, AssessmentPeriodDTO> opt)
         {
-            opt.MapFrom(src => src.AssessmentPeriods.FirstOrDefault(period => (period.StartDate == null || period.StartDate < DateTime.Today) && (period.EndDate == null || period.EndDate > DateTime.Today)));
+            opt.MapFrom(src => src.AssessmentPeriods.FirstOrDefault(period => (period.StartDate == null || period.StartDate <= DateTime.Today) && (period.EndDate == null || period.EndDate >= DateTime.Today)));
         }
 
         private static void MapCurrentAssignedStatus(IMemberConfigurationExpression<RegisterSubscription, RegisterSubscriptionDTO, AssignedStatusDTO> opt)
         {
-            opt.MapFrom(src => src.AssignedStatus.FirstOrDefault(status => (status.StartDate == null || status.StartDate < DateTime.Today) && (status.EndDate == null || status.EndDate > DateTime.Today)));
+            opt.MapFrom(src => src.AssignedStatus.FirstOrDefault(status => (status.StartDate == null || status.StartDate <= DateTime.Today) && (status.EndDate == null || status.EndDate >= DateTime.Today)));
         }
 
         private static void MapFlexObjectClassifications(IMemberConfigurationExpression<FlexObject, FlexObjectDTO, ICollection<ClassificationDTO>> opt)
