@@ -280,7 +280,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 				;
 
 			CreateMap<Group, GroupDTO>().ReverseMap();
-			CreateMap<GroupDTO, Group>().ReverseMap().ForAllMembers(opts => opts.Condition((src, dest, srcMember) => srcMember != null));
+			CreateMap<GroupDTO, Group>().ForAllMembers(opts => opts.Condition((src, dest, srcMember) => srcMember != null));
 
 			CreateMap<Person, PersonDTO>()
 				.ForMember(d => d.DefaultEmployment, opt => opt.MapFrom(src => GetDefaultEmployment(src)))
