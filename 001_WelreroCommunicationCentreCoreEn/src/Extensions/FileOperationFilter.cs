@@ -22,7 +22,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     type = "file"
                 });
 
-                operation.consumes.Add("application/form-data");
+                operation.consumes.Add("multipart/form-data");
             }
         }
     }
