@@ -134,7 +134,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     }
 
                     //If it's a foreign key, it will include the display text of the object
-                    if (pi.Name.EndsWith("Id") && pi.Name.Length > 2 && !pi.Name.Equals("UserId") && !pi.Name.Equals("PartyVerifierId"))
+                    if (pi.Name.EndsWith("Id") && pi.Name.Length > 2 && !pi.Name.Equals("UserId") && !pi.Name.Equals("PartyVerifierId") && typeof(T).GetProperty(pi.Name.Substring(0, pi.Name.Length - 2)) != null)
                     {
                         string sProppertyInfoName = "";
                         sProppertyInfoName = pi.Name.Substring(0, (pi.Name.Length - 2)); //Remove the Id
@@ -218,7 +218,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     var type = Nullable.GetUnderlyingType(proppertyInfo.PropertyType);
                     if (value == null && type != null && type.IsEnum)
                     {
-                        var defaultValue = proppertyInfo.GetCustomAttributes(typeof(System.ComponentModel.DefaultValueAttribute), true).Cast<System.ComponentModel.DefaultValueAttribute>().Single().Value;
+                        var defaultValue = proppertyInfo.GetCustomAttributes(typeof(System.ComponentModel.DefaultValueAttribute), true).Cast<System.ComponentModel.DefaultValueAttribute>().SingleOrDefault()?.Value;
                         if (defaultValue != null)
                         {
                             pi.SetValue(businessObjectDTO, defaultValue);
@@ -262,6 +262,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
