@@ -73,9 +73,10 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
 				// Date member.
 				Expression<Func<T, bool>> filterExpress = ApplyFilter<T, DateTime>("Date", filterOper, now);
 
-				// Ordering runs before Where, Skip and Take, and ToList runs the query so the page
+				// Where runs before ordering, Skip and Take, and ToList runs the query so the page
 				// is in memory before mapping.
-				iqueryable = queryable.OrderByPropertyOrField(orderBy, ascending).Where(filterExpress).Skip(skipAmount).Take(pageSize).ToList();
+				queryable = queryable.Where(filterExpress);
+				iqueryable = queryable.OrderByPropertyOrField(orderBy, ascending).Skip(skipAmount).Take(pageSize).ToList();
 			}
 			else
 			{
@@ -88,7 +89,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
 			}
 			IEnumerable<TReturn> mappedQueryResults = Mapper.Map<IEnumerable<TReturn>>(iqueryable);
 
-			// Counts all rows of queryable as passed in, before ordering and paging.
+			// Counts all rows of queryable, after the date filter when isCurrent is true, before
+			// ordering and paging.
 			int totalRecordCount = await queryable.CountAsync();
 			var queryResult = iqueryable.ToList();
 			int remainder = totalRecordCount % pageSize;
@@ -206,10 +208,12 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
 		public static String CreateSalt(int size)
 		{
 			//Generate a cryptographic random number 
-			RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
-			byte[] buff = new byte[size];
-			rng.GetBytes(buff);
-			return Convert.ToBase64String(buff);
+			using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+			{
+				byte[] buff = new byte[size];
+				rng.GetBytes(buff);
+				return Convert.ToBase64String(buff);
+			}
 		}
 
 
@@ -267,13 +271,15 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
 						// 230 by 150 whatever the stored size.
 						Size newSize = ((objectToMemoryStream as Bitmap).Size).ResizeKeepAspect();
 
-						var resizedImage = new Bitmap(objectToMemoryStream as System.Drawing.Bitmap, newSize);
+						using (var sourceImage = objectToMemoryStream as System.Drawing.Bitmap)
+						using (var resizedImage = new Bitmap(sourceImage, newSize))
+						{
+							var converter = new ImageConverter();
 
-						var converter = new ImageConverter();
-
-						// ImageConverter turns the resized bitmap into a byte array, which is then
-						// Base64 encoded.
-						return Convert.ToBase64String((byte[])converter.ConvertTo(resizedImage, typeof(byte[])));
+							// ImageConverter turns the resized bitmap into a byte array, which is then
+							// Base64 encoded.
+							return Convert.ToBase64String((byte[])converter.ConvertTo(resizedImage, typeof(byte[])));
+						}
 					}
 				}
 				catch
@@ -329,21 +335,26 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
 				var imageWidth = Properties.Settings.Default.UploadControl_MaximumWidth;
 
 				// Scale the image to the defined scale
-				var image = System.Drawing.Image.FromStream(new MemoryStream(binaryObject));
-				if (image.Height > imageHeight || image.Width > imageWidth)
+				using (var imageStream = new MemoryStream(binaryObject))
+				using (var originalImage = System.Drawing.Image.FromStream(imageStream))
 				{
-					// The out sizes are not needed here; the returned bitmap replaces image.
-					image = ScaleImage(imageWidth, imageHeight, image, out int scaledWidth, out int scaledHeight);
-				}
+					var image = originalImage;
+					if (image.Height > imageHeight || image.Width > imageWidth)
+					{
+						// The out sizes are not needed here; the returned bitmap replaces image.
+						image = ScaleImage(imageWidth, imageHeight, image, out int scaledWidth, out int scaledHeight);
+					}
 
-				// Convert the scaled image back to byte[]
-				using (var ms = new MemoryStream())
-				{
-					BinaryFormatter bf = new BinaryFormatter();
-					// The stored blob is a serialized Image, which ImageToBase64 later reads back
-					// with a binder that accepts only Bitmap.
-					bf.Serialize(ms, image);
-					binaryObject = ms.ToArray();
+					// Convert the scaled image back to byte[]
+					using (image != originalImage ? image : null)
+					using (var ms = new MemoryStream())
+					{
+						BinaryFormatter bf = new BinaryFormatter();
+						// The stored blob is a serialized Image, which ImageToBase64 later reads back
+						// with a binder that accepts only Bitmap.
+						bf.Serialize(ms, image);
+						binaryObject = ms.ToArray();
+					}
 				}
 
 				// Falls back to Unknown outside a request or when there is no authenticated name.
