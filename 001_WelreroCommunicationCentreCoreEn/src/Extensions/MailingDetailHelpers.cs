@@ -73,8 +73,9 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                                                                              md.MailingCaseType == mailingCaseType);
                 await Task.Run(() => SendMail(administrationId, detail, businessObjectId, mailToAddress, parameterValues, viewRequiresAdministration));
             }
-            catch
+            catch (Exception ex)
             {
+                throw new InvalidOperationException("Something went wrong while sending mail for the requested mailing case", ex);
             }
         }
 
@@ -114,7 +115,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     {
                         foreach (var key in qs.Keys)
                         {
-                            parameterValues.Add(key as string, qs[key as string]);
+                            if (key != null)
+                                parameterValues.Add(key as string, qs[key as string]);
                         }
                     }
                 }
@@ -184,6 +186,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     }
 
                     // Verzend het email..
+                    using (smt)
                     using (MailMessage mail = new MailMessage())
                     {
                         SqlHelper.ExecuteSqlCommand("insert into tbl_log(omschrijving) values ('MailingDetailHelper - craete new MailMessage')");
