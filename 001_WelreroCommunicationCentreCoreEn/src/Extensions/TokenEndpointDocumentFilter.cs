@@ -24,7 +24,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     operationId = "OAuth2TokenPost",
                     consumes = new[]
                     {
-                        "application/x-www-form-url-encoded"
+                        "application/x-www-form-urlencoded"
                     },
                     produces = new[]
                     {
