@@ -42,7 +42,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
         public async Task<List<ClassificationDTO>> GetClassificationsByUserId(string userId)
         {
             var person = Mapper.Map<PersonDTO>(await personRepository.FirstOrDefault(x => x.UserId == userId));
-            return Mapper.Map<List<ClassificationDTO>>(person.Classifications);
+            return person == null ? new List<ClassificationDTO>() : Mapper.Map<List<ClassificationDTO>>(person.Classifications);
         }
 
         public List<ClassificationDTO> GetByName(object searchTerm)
