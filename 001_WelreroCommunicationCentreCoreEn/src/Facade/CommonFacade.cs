@@ -39,7 +39,10 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
                     dictionaryParameters.Add(item.Name, item.Value.ToString());
                 }
 
-                cleanedProcedureName = cleanedProcedureName + " @" + string.Join(", @", dictionaryParameters.Keys);
+                if (dictionaryParameters.Count > 0)
+                {
+                    cleanedProcedureName = cleanedProcedureName + " @" + string.Join(", @", dictionaryParameters.Keys);
+                }
             }
             catch (Exception ex)
             {
