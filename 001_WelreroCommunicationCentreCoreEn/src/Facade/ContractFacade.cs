@@ -285,9 +285,9 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 						,null							-- [ReasonId]
 						,null							-- [RegisterSubscriptionId]
 						,null							-- [AssessmentPeriodId]
-						,'{currentUser}'				-- [CreatedById]
+						,@currentUser					-- [CreatedById]
 						,getdate()						-- [CreatedOn]
-						,'{currentUser}'				-- [ModifiedById]
+						,@currentUser					-- [ModifiedById]
 						,getdate()						-- [LastModifiedOn]
 						,''								-- [Description]
 						,null							-- [StartDate]
@@ -304,7 +304,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 					WHERE
 						AssignedStatus.Id = @newAssignedStatusId";
 
-				Dictionary<string, object> parameters = new Dictionary<string, object> { { "registerSubscriptionId", registerSubscriptionId } };
+				Dictionary<string, object> parameters = new Dictionary<string, object> { { "registerSubscriptionId", registerSubscriptionId }, { "currentUser", (object)currentUser ?? DBNull.Value } };
 
 				SqlHelper.ExecuteSqlStatement(sqlToExecute, parameters);
 			}
@@ -400,11 +400,11 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 						Address addressFromDb = null;
 						if (contractFromDb != null)
 						{
-							if (contractFromDb.InvoiceAddress != null)
+							if (addressTypeName == "Factuuradres")
 							{
 								addressFromDb = contractFromDb.InvoiceAddress;
 							}
-							else if (contractFromDb.InvoiceEmailAddress != null)
+							else if (addressTypeName == "E-mail")
 							{
 								addressFromDb = contractFromDb.InvoiceEmailAddress;
 							}
@@ -527,7 +527,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 				var currentContractDb = (Mapper.Map<Contract>(repository.GetCurrentContext().Contracts.AsNoTracking()
 					.FirstOrDefault(x => x.Id == dto.Id)));
 
-				contractToUpdate.CollectionMutations.AddRange(GenericHelpers.ProcessCollectionMutations(contractFromDb, currentContractDb));
+				currentContractDb.CollectionMutations.AddRange(GenericHelpers.ProcessCollectionMutations(contractFromDb, currentContractDb));
 
 				mutationLogger.ProcessMutationsForLogging(currentContractDb, Operation.Update, Guid.Empty.ToString(), dto.Id, null, null);
 			}
