@@ -126,7 +126,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
                     var classificationId = classificationsToRemove[i].Id;
                     var flexObjectId = flexObjectFromDb.Id;
                     var flexObjectCurrentState = await repository.GetWithIncludedCollection(p => p.Id == flexObjectId, nameof(FlexObject.Classifications));
-                    var currentClassificationRelationship = flexObjectCurrentState.Classifications.Single(p => p.Classification.Id == classificationId);
+                    var currentClassificationRelationship = flexObjectCurrentState.Classifications.SingleOrDefault(p => p.Classification.Id == classificationId);
                     if (currentClassificationRelationship != null)
                     {
                         await businessObjectClassificationRepository.DeleteById(currentClassificationRelationship.Id);
@@ -170,7 +170,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
                 var classificationId = classificationToRemove.Id;
                 var flexObjectId = flexObjectFromDb.Id;
                 var flexObjectCurrentState = await repository.GetWithIncludedCollection(fo => fo.Id == flexObjectId, nameof(FlexObject.Classifications)) as FlexObject;
-                var currentClassificationRelationship = flexObjectCurrentState.Classifications.Single(p => p.Classification.Id == classificationId);
+                var currentClassificationRelationship = flexObjectCurrentState.Classifications.SingleOrDefault(p => p.Classification.Id == classificationId);
                 if (currentClassificationRelationship != null)
                 {
                     await businessObjectClassificationRepository.DeleteById(currentClassificationRelationship.Id);
