@@ -48,13 +48,17 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 
         public async Task<PagedResults<GroupPagedDTO>> GetAllPagedWithProfile(int page = 1, int pageSize = 10, string orderBy = "Id", bool ascending = true, bool isCurrent = false, Guid? administrationId = null)
         {
-            PagedResults<GroupPagedDTO> groupDTOList = await HelperMethods.CreateMappedPagedResults<Group, GroupPagedDTO>(
-                                                                        new TalvoLixEntities().Groups,
+            PagedResults<GroupPagedDTO> groupDTOList;
+            using (TalvoLixEntities context = new TalvoLixEntities())
+            {
+                groupDTOList = await HelperMethods.CreateMappedPagedResults<Group, GroupPagedDTO>(
+                                                                        context.Groups,
                                                                         page, pageSize, orderBy, ascending, isCurrent);
+            }
             foreach (GroupPagedDTO groupDTO in groupDTOList.Results)
             {
                 SQLFunctionHelper functionHelper = new SQLFunctionHelper();
-                groupDTO.Profile = functionHelper.GetViewByFunction("membership", "", groupDTO.Id);
+                groupDTO.Profile = functionHelper.GetViewByFunction("group", "", groupDTO.Id);
             }
 
             return groupDTOList;
