@@ -109,6 +109,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
         public override void Dispose(bool disposing)
         {
             this.employeeRepository.Dispose(disposing);
+            base.Dispose(disposing);
         }
     }
 }

@@ -28,6 +28,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
       public override void Dispose(bool disposing)
       {
          groupMembershipRepository.Dispose(disposing);
+         employeeRepository.Dispose(disposing);
+         base.Dispose(disposing);
       }
    }
 }
