@@ -36,7 +36,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 
             int skip = (page - 1) * pageSize;
 
-            membershipsByMemberShipTypeIdPaged = Mapper.Map<List<MembershipDTO>>(membershipRepository.Search(x => x.MembershipTypeId == membershipTypeId).OrderBy(x => x.MembershipType.Name)
+            membershipsByMemberShipTypeIdPaged = Mapper.Map<List<MembershipDTO>>(membershipRepository.Search(x => x.MembershipTypeId == membershipTypeId).OrderBy(x => x.MembershipType.Name).ThenBy(x => x.Id)
             .Skip(skip).Take(pageSize).ToList());
 
             foreach (MembershipDTO membershipDTO in membershipsByMemberShipTypeIdPaged)
@@ -75,8 +75,12 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
           string orderBy = "Id", bool ascending = true, bool isCurrent=false, Guid? administrationId = null)
         {
             
-                var results = await HelperMethods.CreateMappedPagedResults<Membership ,MembershipPagedDTO>(new TalvoLixEntities().Memberships,
+            PagedResults<MembershipPagedDTO> results;
+            using (var context = new TalvoLixEntities())
+            {
+                results = await HelperMethods.CreateMappedPagedResults<Membership ,MembershipPagedDTO>(context.Memberships,
                 page, pageSize, orderBy, ascending, isCurrent);
+            }
 
             foreach (MembershipPagedDTO membershipPagedDTO in results.Results)
             {
