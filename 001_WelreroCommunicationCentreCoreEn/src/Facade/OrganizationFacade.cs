@@ -72,7 +72,15 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 
 
 
-            return Mapper.Map<OrganizationDTO>(entityClasses);
+            var organization = Mapper.Map<OrganizationDTO>(entityClasses);
+            if (organization != null)
+            {
+                IEnumerable<OrganizationDTO> organizations = new List<OrganizationDTO> { organization };
+                this.UpdateExternalIdsForExternalSupplier<OrganizationDTO>(ref organizations, ExternalSupplierId);
+                organization = organizations.FirstOrDefault();
+            }
+
+            return organization;
         }
 
         public List<OrganizationPagedDTO> GetByNameForTable(string searchTerm)
