@@ -155,7 +155,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
             TDTO result = null;
 
             //If the user is part of an External Supplier - pass his Id as a filter
-            Guid partyId = System.Web.HttpContext.Current.User.Identity.GetPartyId();
+            Guid partyId = System.Web.HttpContext.Current == null ? Guid.Empty : System.Web.HttpContext.Current.User.Identity.GetPartyId();
             bool externalPartySupplierFound = false;
 
             if (partyId != Guid.Empty)

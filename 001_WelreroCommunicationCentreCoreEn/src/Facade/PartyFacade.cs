@@ -45,7 +45,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 			TPartyDTO dto = null;
 
 			// Get the Id of the Party of the authenticated user (if any)
-			Guid partyId = System.Web.HttpContext.Current.User.Identity.GetPartyId();
+			Guid partyId = System.Web.HttpContext.Current == null ? Guid.Empty : System.Web.HttpContext.Current.User.Identity.GetPartyId();
 
 			bool externalSuppierFound = false;
 			if (partyId != Guid.Empty)
@@ -63,7 +63,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 							if (dto != null)
 								dto.ExternalId = externalSupplierParty.ExternalId;
 						}
-						UpdateExternalIdForExternalSupplier(ref dto, externalSupplierId);
+						if (dto != null)
+							UpdateExternalIdForExternalSupplier(ref dto, externalSupplierId);
 					}
 				}
 			}
@@ -271,8 +272,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
 						bool hasDbValue = addressFromDb != null;
 						bool hasDtoValue = !string.IsNullOrEmpty(addressTypeValuePair.Value.ToString());
 						string addressProperty = addressTypeProperties[addressTypeValuePair.Key];
-						string propertyEmployee = HttpContext.Current.Request.Form[partyFromDb.Type + "." + addressProperty];
-						if (propertyEmployee == null)
+						string propertyEmployee = partyFromDb == null ? null : HttpContext.Current.Request.Form[partyFromDb.Type + "." + addressProperty];
+						if (propertyEmployee == null && partyFromDb != null)
 						{
 							propertyEmployee = HttpContext.Current.Request.Form["Employee." + partyFromDb.Type + "." + addressProperty];
 						}
