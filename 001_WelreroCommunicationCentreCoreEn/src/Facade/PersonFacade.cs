@@ -57,9 +57,18 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
         {
             var sqlHelper = new SQLFunctionHelper();
 
-            Guid userId = Guid.Parse(sqlHelper.ExecuteSQLQuery("select isnull((select top 1 welrero_uid from UserImport where MD5 = @param),(select top 1 party.id from party where LOWER(CONVERT(VARCHAR(32), HashBytes('MD5', CONVERT(varchar(36), Party.Id)), 2)) = @param))", md5hash, false).ToString());
+            var userIdResult = sqlHelper.ExecuteSQLQuery("select isnull((select top 1 welrero_uid from UserImport where MD5 = @param),(select top 1 party.id from party where LOWER(CONVERT(VARCHAR(32), HashBytes('MD5', CONVERT(varchar(36), Party.Id)), 2)) = @param))", md5hash, false);
+            Guid userId;
+            if (!Guid.TryParse(Convert.ToString(userIdResult), out userId))
+            {
+                return null;
+            }
             var personDto = Mapper.Map<PersonDTO>(await personRepository.FirstOrDefault(x => x.Id == userId));            
             
+            if (personDto == null)
+            {
+                return null;
+            }
             personDto.Profile = sqlHelper.GetViewByFunction("person", null, personDto.Id);
             return personDto;
         }
@@ -220,7 +229,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
                 }
                 catch (Exception newErr)
                 {
-                    throw new Exception($"Error while uploading file {fileName} ({fileContents.Length} bytes) to folder {folderPath} in {existingRelationDossier.DocumentLibraryUrl} | {newErr.Message}");
+                    throw new Exception($"Error while uploading file {fileName} ({fileContents.Length} bytes) to folder {folderPath} in {existingRelationDossier?.DocumentLibraryUrl} | {newErr.Message}");
                 }
             }
         }
@@ -253,6 +262,10 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
         public override void Dispose(bool disposing)
         {
             personRepository.Dispose(disposing);
+            administrationRepository.Dispose(disposing);
+            dossierRepository.Dispose(disposing);
+            partyRepository.Dispose(disposing);
+            base.Dispose(disposing);
         }
 
 
