@@ -131,13 +131,15 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
          PagedResults<MeetingPagedDTO> pagedMappedResults;
          if (administrationId != null && administrationId != Guid.Empty)
          {
-            pagedMappedResults = await HelperMethods
-                          .CreateMappedPagedResults<Meeting, MeetingPagedDTO>((new TalvoLixEntities()).Meetings.Where(m => m.AdministrationId == administrationId), page, pageSize, orderBy, ascending, isCurrent);
+            using (var context = new TalvoLixEntities())
+               pagedMappedResults = await HelperMethods
+                          .CreateMappedPagedResults<Meeting, MeetingPagedDTO>(context.Meetings.Where(m => m.AdministrationId == administrationId), page, pageSize, orderBy, ascending, isCurrent);
          }
          else
          {
-            pagedMappedResults = await HelperMethods
-                         .CreateMappedPagedResults<Meeting, MeetingPagedDTO>((new TalvoLixEntities()).Meetings, page, pageSize, orderBy, ascending, isCurrent);
+            using (var context = new TalvoLixEntities())
+               pagedMappedResults = await HelperMethods
+                         .CreateMappedPagedResults<Meeting, MeetingPagedDTO>(context.Meetings, page, pageSize, orderBy, ascending, isCurrent);
          }
          // Loop Collection - Add DYNAMIC Fields
          foreach (var x in pagedMappedResults.Results)
