@@ -190,6 +190,10 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade.SPFx
 								queryParameters.Add(field.ParameterName + "1", lowerBound);
 								queryParameters.Add(field.ParameterName + "2", upperBound);
 							}
+							else
+							{
+								continue;
+							}
 						}
 						else
 						{
@@ -203,7 +207,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade.SPFx
 							if (fieldDataType == typeof(DateTime))
 							{
 								// picker gives day/month/year as input and query is expecting month/day/year.
-								var cultureInfo = System.Globalization.CultureInfo.CreateSpecificCulture("en-us");
+								var cultureInfo = System.Globalization.CultureInfo.CreateSpecificCulture("en-GB");
 								if (fieldValue.Value != null)
 								{
 									fieldValue.Value = DateTime.Parse(fieldValue.Value, cultureInfo).ToString();
@@ -252,7 +256,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade.SPFx
 
 				if (viewDefinitionQueryWhereLines.Count > 0)
 				{
-					if (viewDefinitionSqlClean.ToUpper().Contains("WHERE"))
+					if (HasOuterWhere(viewDefinitionSqlClean))
 					{
 						viewDefinitionSqlClean += "\n\t\tAND\t";
 					}
@@ -405,6 +409,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade.SPFx
 			Repository<WelreroPartField> welreroPartFieldrepository = new Repository<WelreroPartField>();
 
 			var field = await welreroPartFieldrepository.GetByIdNoTracking(wpi => wpi.Id == fieldId);
+			welreroPartFieldrepository.Dispose(true);
 
 			if (field == null)
 			{
@@ -497,6 +502,33 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade.SPFx
 		public void Dispose(bool disposing)
 		{
 			welreroPartRepository.Dispose(disposing);
+		}
+
+		private static bool HasOuterWhere(string sql)
+		{
+			int depth = 0;
+			char closing = '\0';
+			for (int i = 0; i < sql.Length; i++)
+			{
+				char c = sql[i];
+				if (closing != '\0')
+				{
+					if (c == closing) closing = '\0';
+					continue;
+				}
+				if (c == '\'') closing = '\'';
+				else if (c == '"') closing = '"';
+				else if (c == '[') closing = ']';
+				else if (c == '(') depth++;
+				else if (c == ')') depth--;
+				else if (depth == 0 && string.Compare(sql, i, "WHERE", 0, 5, StringComparison.OrdinalIgnoreCase) == 0
+					&& (i == 0 || !(char.IsLetterOrDigit(sql[i - 1]) || sql[i - 1] == '_' || sql[i - 1] == '@' || sql[i - 1] == '#'))
+					&& (i + 5 >= sql.Length || !(char.IsLetterOrDigit(sql[i + 5]) || sql[i + 5] == '_')))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 	}
