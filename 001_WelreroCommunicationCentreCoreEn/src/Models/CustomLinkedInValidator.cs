@@ -19,7 +19,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models
                     Regular expression can be tested here: http://regexstorm.net/tester
                  */
 
-                if (!Regex.IsMatch(url, @"(http[s]?://)?((www|[a-zA-Z]{2})\.)?linkedin\.com/(in|pub|company)/([A-Za-z0-9_\-]+)(/([a-zA-Z0-9-]+)/([a-zA-Z0-9-]+)/([a-zA-Z0-9-]+))?", RegexOptions.IgnoreCase))
+                if (!Regex.IsMatch(url, @"^(http[s]?://)?((www|[a-zA-Z]{2})\.)?linkedin\.com/(in|pub|company)/([A-Za-z0-9_\-]+)(/([a-zA-Z0-9-]+)/([a-zA-Z0-9-]+)/([a-zA-Z0-9-]+))?/?$", RegexOptions.IgnoreCase))
                 {
                     return new ValidationResult(Resources.InvalidAddress_LinkedIn, new[] { "InvalidAddress_LinkedIn" });
                 }
