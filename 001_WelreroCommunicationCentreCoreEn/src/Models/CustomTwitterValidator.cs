@@ -19,7 +19,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models
                     Regular expression can be tested here: http://regexstorm.net/tester
                  */
 
-                if (!Regex.IsMatch(url, @"((http[s]?://)?((www|[a-zA-Z]{2}-[a-zA-Z]{2})\.)?twitter\.com/)?(#!/)?[@]?([A-Za-z0-9_]+)", RegexOptions.IgnoreCase))
+                if (!Regex.IsMatch(url, @"^((http[s]?://)?((www|[a-zA-Z]{2}-[a-zA-Z]{2})\.)?twitter\.com/)?(#!/)?[@]?([A-Za-z0-9_]+)/?$", RegexOptions.IgnoreCase))
                 {
                     return new ValidationResult(Resources.InvalidAddress_Twitter, new[] { "InvalidAddress_Twitter" });
                 }
