@@ -40,8 +40,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 
         public override string ToString()
         {
-            string groepName = Definition.CharacteristicGroup?.Name;
-            string result = "Group: " + groepName + "| Definition: " + Definition.Name + "| Value: " + ActualValue;
+            string groepName = Definition?.CharacteristicGroup?.Name;
+            string result = "Group: " + groepName + "| Definition: " + Definition?.Name + "| Value: " + ActualValue;
 
             return result;
         }
