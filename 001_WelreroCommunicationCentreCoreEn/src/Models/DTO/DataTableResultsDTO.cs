@@ -6,7 +6,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 	[IgnoreInCodeCoverage]
     public class DataTableResultsDTO
     {
-        public int draw { get; } = 1;
+        public int draw { get; set; } = 1;
         
         public int recordsFiltered { get; set; }
         public int recordsTotal { get; set; }
