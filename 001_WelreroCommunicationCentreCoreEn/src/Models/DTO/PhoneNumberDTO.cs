@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
@@ -58,6 +59,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
             }
             catch
             {
+                outputNumber = string.Join(" ", new[] { countryNumber, areaNumber, subscriberNumber }.Where(part => !string.IsNullOrEmpty(part)));
             }
             return outputNumber;
         }
