@@ -17,7 +17,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models
             PurchaseOrders = new HashSet<PurchaseOrder>();
         }
 
-        public Employee(Guid id, Role role, Person person, Organization organization, string function, bool isDefault)
+        public Employee(Guid id, Role role, Person person, Organization organization, string function, bool isDefault) : this()
         {
             this.Id = id;
             this.Role = role;
