@@ -12,7 +12,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models
         /// <returns>string.Format("{0} - {1}", this.Group.Name, this.Party.ToString())</returns>
         public override string ToString()
         {
-            return string.Format("{0} - {1}", this.Group.Name, this.Party.ToString());
+            return string.Format("{0} - {1}", this.Group != null ? this.Group.Name : null, this.Party != null ? this.Party.ToString() : null);
         }
 
         public Guid PartyId { get; set; }
