@@ -81,7 +81,7 @@ where
                                 value.PropertyValue = Enum.Parse(helperType, val);
                             }
                         }
-                        else if (type.Contains("[]") && val.Contains(stringArrayDelimiter))
+                        else if (type.Contains("[]") && !string.IsNullOrEmpty(val))
                         {
                             value.PropertyValue = val.Split(new string[] { stringArrayDelimiter }, StringSplitOptions.None);
                         }
@@ -166,9 +166,9 @@ where
                             {
                                 Id = Guid.NewGuid(),
                                 Name = sett.Name,
-                                Type = sett.Property.PropertyType.FullName,
+                                Type = sett.Property.PropertyType.FullName == "System.Collections.Specialized.StringCollection" ? "System.String[]" : sett.Property.PropertyType.FullName,
                                 DefaultValue = sett.Property.DefaultValue.ToString(),
-                                Value = sett.PropertyValue.ToString(),
+                                Value = sett.PropertyValue is StringCollection ? string.Join(stringArrayDelimiter, ((StringCollection)sett.PropertyValue).Cast<string>()) : sett.PropertyValue.ToString(),
                                 UsedInIntelliSense = false,
                                 CreatedOn = DateTime.Now,
                                 LastModifiedOn = DateTime.Now
