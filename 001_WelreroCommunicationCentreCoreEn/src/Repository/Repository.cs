@@ -73,14 +73,12 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Repository
 
         public virtual async Task<T> GetWithIncludedCollection(Expression<Func<T, bool>> predicate, string includeCollectionString)
         {
-            context = new TalvoLixEntities();
             dbSet = context.Set<T>();
             return await dbSet.Include(includeCollectionString).SingleAsync(predicate);
         }
 
         public virtual async Task<T> GetWithIncludedCollections(Expression<Func<T, bool>> predicate, string[] includeCollectionsString)
         {
-            context = new TalvoLixEntities();
             dbSet = context.Set<T>();
             T dbqueryResults = null;
             for (int i = 0; i < includeCollectionsString.Length; i++)
