@@ -318,7 +318,7 @@ namespace Welrero.CommunicationCentre.Foundation
             {
                 _propertyMutations.Clear();
 
-                if (!this.Session.NotPersistedObjectIds.Contains(this.Id))
+                if (this.Session != null && !this.Session.NotPersistedObjectIds.Contains(this.Id))
                 {
                     this.Session.NotPersistedObjectIds.Add(this.Id);
                 }
@@ -816,6 +816,7 @@ namespace Welrero.CommunicationCentre.Foundation
 
         public delegate void DeletingEventHandler(object sender, DeletingEventArgs e);
 
+        [field: NonSerialized]
         public virtual event DeletingEventHandler Deleted;
 
         public bool HasDeletingEventHandler()
@@ -855,6 +856,7 @@ namespace Welrero.CommunicationCentre.Foundation
         }
         public delegate void ProgressEventHandler(object sender, ProgressEventArgs e);
 
+        [field: NonSerialized]
         public event ProgressEventHandler Progressed;
 
         public bool HasProgressEventhandler()
