@@ -66,8 +66,6 @@ namespace Welrero.CommunicationCentre.Foundation
                     {
                         bool mutationLoggingEnabledDetermined = false;
                         Settings.Default.SettingsLoaded += (sender, e) => { mutationLoggingEnabled = Settings.Default.MutationLoggingEnabled; mutationLoggingEnabledDetermined = true; };
-                        while (!mutationLoggingEnabledDetermined) { }
-                        ;
                     }
                 }
                 while (false);
