@@ -156,7 +156,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
         {
             Stack<Map> maps = this.InheritanceStack;
 
-            _businessPropertySetters = new ConcurrentDictionary<Member, BusinessPropertySetter>();
+            ConcurrentDictionary<Member, BusinessPropertySetter> businessPropertySetters = new ConcurrentDictionary<Member, BusinessPropertySetter>();
 
             //iterate over stack and create a map of the base tables for each map tables name so that base columns
             // have the proper table name in the select statement
@@ -168,7 +168,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
                 baseTableMap.Add(map.Table, map.Table.Name);
                 ((List<ColumnMap>)map.ColumnMaps).ForEach(columnMap =>
                 {
-                    if (!_businessPropertySetters.ContainsKey(columnMap.Member))
+                    if (!businessPropertySetters.ContainsKey(columnMap.Member))
                     {
                         BusinessPropertySetter setter = new BusinessPropertySetter(
                                                             columnMap.Member,
@@ -179,7 +179,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
 
                         if (columnMap.Member.Equals(this.Map.Entity.KeyMember))
                             _keySetter = setter;
-                        _businessPropertySetters.TryAdd(columnMap.Member, setter);
+                        businessPropertySetters.TryAdd(columnMap.Member, setter);
                     }
                 });
             }
@@ -189,7 +189,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
             this.Map.Entity.AllMembers.FindAll(candidate => candidate.IsRelational).ForEach(
                 relationalMember =>
                 {
-                    if (!_businessPropertySetters.ContainsKey(relationalMember))
+                    if (!businessPropertySetters.ContainsKey(relationalMember))
                     {
                         // only add relationships for those directions
 
@@ -222,10 +222,12 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
                                                         , relatedEntity
                                                         , ConversionOptions.None
                                                         );
-                            _businessPropertySetters.TryAdd(relationalMember, setter);
+                            businessPropertySetters.TryAdd(relationalMember, setter);
                         }
                     }
                 });
+
+            _businessPropertySetters = businessPropertySetters;
         }
     }
 }
