@@ -471,6 +471,17 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
             if (obj == null)
                 return 0;
 
+            byte[] bytes = obj as byte[];
+            if (bytes != null)
+            {
+                if (dataOffset >= bytes.Length)
+                    return 0;
+
+                int count = (int)Math.Min(length, bytes.Length - dataOffset);
+                Array.Copy(bytes, dataOffset, buffer, bufferOffset, count);
+                return count;
+            }
+
             using (MemoryStream stream = new MemoryStream())
             {
                 BinaryFormatter formatter = new BinaryFormatter();
@@ -509,11 +520,19 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
             if (this.CurrentBusinessObject == null)
                 throw new InvalidOperationException(String.Format(CultureInfo.CurrentUICulture, Res.DbBOR_NoDataAvailable, "GetChars"));
 
-            byte[] dest = new byte[buffer.Length];
-            long result = this.GetBytes(ordinal, dataOffset, dest, bufferOffset, length);
+            string value;
+            Exception exception;
 
-            for (long i = 0; i < result; i++)
-                buffer[bufferOffset + i] = Convert.ToChar(dest[bufferOffset + i]);
+            this.Get<string>(ordinal, out exception, out value);
+
+            if (exception != null)
+                throw exception;
+
+            if (value == null || dataOffset >= value.Length)
+                return 0;
+
+            int result = (int)Math.Min(length, value.Length - dataOffset);
+            value.CopyTo((int)dataOffset, buffer, bufferOffset, result);
 
             return result;
         }
