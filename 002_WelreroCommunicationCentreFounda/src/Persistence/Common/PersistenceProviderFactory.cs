@@ -62,6 +62,13 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
 
             // This is the data source string from the application's .config file
             ConnectionStringSettings connStringSetting = ConfigurationManager.ConnectionStrings[connectionStringName];
+            if (connStringSetting == null)
+            {
+                throw new ConfigurationErrorsException(
+                    String.Format(CultureInfo.CurrentUICulture,
+                                  "The connection string '{0}' is not defined in the configuration manifest.",
+                                  connectionStringName));
+            }
 
             #endregion
 
@@ -146,7 +153,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
             {
                 if (_providerClasses == null)
                 {
-                    _providerClasses = CreateProviderDataTable();
+                    DataTable providerClasses = CreateProviderDataTable();
 
                     _config = ConfigurationManager.GetSection(sectionName) as PersistenceSection;
 
@@ -155,14 +162,16 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
                         // Get the Persistence Manager specification from the configuration.
                         foreach (PersistenceProviderSettings settings in _config.PersistenceProviders.PersistenceProviders)
                         {
-                            DataRow newRow = _providerClasses.NewRow();
+                            DataRow newRow = providerClasses.NewRow();
                             newRow["ProviderName"] = settings.ProviderName;
                             newRow["Description"] = settings.Description;
                             newRow["AssemblyQualifiedName"] = settings.Type;
 
-                            _providerClasses.Rows.Add(newRow);
+                            providerClasses.Rows.Add(newRow);
                         }
                     }
+
+                    _providerClasses = providerClasses;
                 }
 
                 return _providerClasses.Copy();
