@@ -20,6 +20,12 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
         }
 
         /// <summary>
+        /// Objects on the current search path of the running walk.
+        /// </summary>
+        [ThreadStatic]
+        private static Stack<BusinessObject> currentPath;
+
+        /// <summary>
         /// Returns a stack of business objects to determine a correct
         /// insert order of the business objects.
         /// </summary>
@@ -41,6 +47,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
             }
 
             var stack = new Stack<BusinessObject>();
+            currentPath = new Stack<BusinessObject>();
             InternalGetDependencyStack(obj, stack, session);
             return stack;
         }
@@ -54,13 +61,29 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
         private static void InternalGetDependencyStack(BusinessObject obj, Stack<BusinessObject> stack, Session session)
         {
             //check for cycle
-            if (stack.Contains(obj))
+            if (currentPath.Contains(obj))
             {
                 throw new PersistenceException("Cannot persist object: detected a dependency cycle in the object cache");
             }
 
+            if (stack.Contains(obj))
+            {
+                // reached again from a later dependant: move it above that dependant
+                var above = new Stack<BusinessObject>();
+                while (!stack.Peek().Equals(obj))
+                {
+                    above.Push(stack.Pop());
+                }
+                stack.Pop();
+                while (above.Count > 0)
+                {
+                    stack.Push(above.Pop());
+                }
+            }
+
             //add the obj to the stack
             stack.Push(obj);
+            currentPath.Push(obj);
 
             MappingSchema schema = session.Schema;
             PersistenceContext context = session.Context;
@@ -152,6 +175,8 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
                     }
                 }
             }
+
+            currentPath.Pop();
         }
 
         /// <summary>
