@@ -188,12 +188,13 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
 
             foreach (var item in _objectMap.Keys.ToArray())
             {
-                if (!item.IsAlive || !t.IsAssignableFrom(item.Target.GetType()))
+                var target = item.Target;
+                if (target == null || !t.IsAssignableFrom(target.GetType()))
                 {
                     continue;
                 }
 
-                collection.Add(item.Target as BusinessObject);
+                collection.Add(target as BusinessObject);
             }
 
             return collection;
