@@ -2,7 +2,7 @@
  * Identifies a stored object by its entity and key value. Two keys are equal when either entity is
  * the other or descends from it, and the key members and key values are equal, so a key for a base
  * entity can match one for a derived entity with the same id. The hash is computed once from the
- * entity type's full name and the key value, then cached.
+ * key value alone, so such matching keys hash alike, then cached.
  */
 using System;
 using Welrero.CommunicationCentre.Foundation.Persistence.Schema;
@@ -107,7 +107,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
         {
             if (_hash == -1)
             {
-                _hash = this.Type.FullName.GetHashCode();
+                _hash = 0;
                 string stringValue = this.KeyValue as string;
                 if (stringValue != null)
                 {
