@@ -235,6 +235,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
 						}
 					} catch (NullReferenceException ex) {
 						ex.ToString();
+						throw;
 					}
 
 				} // else
@@ -627,7 +628,10 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
                     }
                 }
 
-                BuildChangedObjectsList(relatedObject, list, visitedObjects, checkIfDirty);
+                if (relatedObject != null)
+                {
+                    BuildChangedObjectsList(relatedObject, list, visitedObjects, checkIfDirty);
+                }
             }
 
         }
