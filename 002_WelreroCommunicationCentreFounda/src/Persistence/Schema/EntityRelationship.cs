@@ -95,7 +95,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Schema
 
         public override int GetHashCode()
         {
-            return Name.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(Name);
         }
     }
 }
