@@ -128,7 +128,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Schema
         internal RelationshipMap FindRelationshipMapByRelationship(string relationshipName)
         {
             return RelationshipMappings.
-                            FirstOrDefault(r => string.Equals(r.Relationship.Name, relationshipName, StringComparison.OrdinalIgnoreCase));
+                            FirstOrDefault(r => (r.Relationship != null) && string.Equals(r.Relationship.Name, relationshipName, StringComparison.OrdinalIgnoreCase));
         }
 
         public int SchemaVersion
