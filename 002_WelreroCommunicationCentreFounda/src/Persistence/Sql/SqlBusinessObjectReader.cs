@@ -145,33 +145,37 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                 throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, Resources.SBOR_ReaderClosed, "Read"));
             }
             DbDataReader reader = Reader;
-            if (!reader.Read())
+            TBusinessObject businessObject;
+            do
             {
-                return false;
-            }
-            string businessObjectTypeName = reader.GetString(0);
-            SqlBusinessObjectBuilder builder = _lastBuilder;
-            if (_lastBusinessObjectTypeName != businessObjectTypeName)
-            {
-                _lastBusinessObjectTypeName = businessObjectTypeName;
-                if (!_builders.TryGetValue(businessObjectTypeName, out builder))
+                if (!reader.Read())
                 {
-                    Type businessObjectType = Type.GetType(reader.GetString(0));
-                    builder = Provider.GetBusinessObjectBuilder(businessObjectType) as SqlBusinessObjectBuilder;
-                    _builders.Add(businessObjectTypeName, builder);
+                    return false;
                 }
-                _lastBuilder = builder;
-            }
-            //  if cached return from cache
-            TBusinessObject businessObject = Session.Context.GetBusinessObject(builder.BuildObjectKey(reader)) as TBusinessObject;
-            if (businessObject == null)
-            {
-                businessObject = builder.BuildBusinessObject(reader) as TBusinessObject;
-            }
+                string businessObjectTypeName = reader.GetString(0);
+                SqlBusinessObjectBuilder builder = _lastBuilder;
+                if (_lastBusinessObjectTypeName != businessObjectTypeName)
+                {
+                    _lastBusinessObjectTypeName = businessObjectTypeName;
+                    if (!_builders.TryGetValue(businessObjectTypeName, out builder))
+                    {
+                        Type businessObjectType = Type.GetType(reader.GetString(0));
+                        builder = Provider.GetBusinessObjectBuilder(businessObjectType) as SqlBusinessObjectBuilder;
+                        _builders.Add(businessObjectTypeName, builder);
+                    }
+                    _lastBuilder = builder;
+                }
+                //  if cached return from cache
+                businessObject = Session.Context.GetBusinessObject(builder.BuildObjectKey(reader)) as TBusinessObject;
+                if (businessObject == null)
+                {
+                    businessObject = builder.BuildBusinessObject(reader) as TBusinessObject;
+                }
 
-            CurrentBusinessObject = businessObject;
+                CurrentBusinessObject = businessObject;
+            } while (businessObject == null);
 
-            return businessObject != null || Read();
+            return true;
         }
 
         /// <summary>
