@@ -361,9 +361,10 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
             string aliasName = map.Table.Name;
             Dictionary<Expression, Pair<string, Dictionary<Map, string>>> expressionTree =
                 new Dictionary<Expression, Pair<string, Dictionary<Map, string>>>();
+            ExpressionBuilder defaultBuilder = null;
             if (searchCriteria == null)
             {
-                searchCriteria = new ExpressionBuilder();
+                searchCriteria = defaultBuilder = new ExpressionBuilder();
                 searchCriteria.Builder.QueryType = type;
                 searchCriteria.Initialize(Session);
                 aliasName = Helper.UpdateExpressionTree(expressionTree, searchCriteria, aliasName).First;
@@ -438,10 +439,20 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                     }
                 }
 
+                if (defaultBuilder != null)
+                {
+                    defaultBuilder.Dispose();
+                }
+
                 return fetchCommand;
             }
             else
             {
+                if (defaultBuilder != null)
+                {
+                    defaultBuilder.Dispose();
+                }
+
                 return null;
             }
         }
