@@ -199,7 +199,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                         joined.Add(parentTable, tableAlias);
                     }
 
-                    string join = string.Format(CultureInfo.InvariantCulture, "join [{0}] [{1}] on [{1}].[{2}] = [{3}].[{4}]", m.Table.Name, joined[childMap], rship.ColumnJoin.ParentColumn.Name, tableAlias, rship.ColumnJoin.ChildColumn.Name);
+                    string join = string.Format(CultureInfo.InvariantCulture, "join [{0}] [{1}] on [{1}].[{2}] = [{3}].[{4}]", m.Table.Name, joined[m], rship.ColumnJoin.ParentColumn.Name, tableAlias, rship.ColumnJoin.ChildColumn.Name);
 
                     if (!joins.Any(j => j.EndsWith(join, StringComparison.OrdinalIgnoreCase)))
                     {
