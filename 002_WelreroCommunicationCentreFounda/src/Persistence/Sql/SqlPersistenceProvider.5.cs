@@ -135,7 +135,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			
 			if (column.ColumnType == DbType.String && value is Double)
 			{
-				criterionPart = String.Format(CultureInfo.InvariantCulture, "cast(replace([{0}].[{1}], ',', '.') as decimal)", alias, column.Name);
+				criterionPart = String.Format(CultureInfo.InvariantCulture, "cast(replace([{0}].[{1}], ',', '.') as float)", alias, column.Name);
 				return;
 			}
 			criterionPart = String.Format(CultureInfo.InvariantCulture, "[{0}].[{1}]", alias, column.Name);
