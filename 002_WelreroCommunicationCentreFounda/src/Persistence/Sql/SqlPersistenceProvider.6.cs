@@ -401,6 +401,11 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                     throw new InvalidExpressionException("Expression is invalid: prefix '{0}' was used more than once", prefix);
                 }
 
+                if (helperDictionary.ContainsKey(prefix))
+                {
+                    continue;
+                }
+
                 if (prefixesAndNamespaces[i + 1] == null)
                 {
                     throw new InvalidExpressionException("Expression is invalid: expected xml namespace, but got '{0}'", prefixesAndNamespaces[i + 1]);
@@ -461,6 +466,11 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                     if (helperDictionary.ContainsKey(prefix) && !helperDictionary[prefix].Equals(prefixesAndNamespaces[i + 1]))
                     {
                         throw new InvalidExpressionException("Expression is invalid: prefix '{0}' was used more than once", prefix);
+                    }
+
+                    if (helperDictionary.ContainsKey(prefix))
+                    {
+                        continue;
                     }
 
                     if (prefixesAndNamespaces[i + 1] == null)
