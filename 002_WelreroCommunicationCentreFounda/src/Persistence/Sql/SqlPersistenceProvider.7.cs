@@ -344,7 +344,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql {
 				}
 
 				if ((expression.Builder.QueryLocation & QueryLocations.DataStore) == expression.Builder.QueryLocation) {
-					command.CommandText = string.Format(CultureInfo.InvariantCulture, command.CommandText.Length == 0 ? "(\r\n\tselect\r\n\t\tcount(1)\r\n\tfrom\r\n\t\t[{0}]\r\n\t{1}{2})" : "{3}\r\nunion\r\n(\r\n\tselect\r\n\t\tcount(1)\r\n\tfrom\r\n\t\t[{0}]\r\n\t{1}{2})", baseTable.Name, joinsPart.ToString(), whereClause.Length > 9 ? whereClause.ToString() : string.Empty, command.CommandText);
+					command.CommandText = string.Format(CultureInfo.InvariantCulture, command.CommandText.Length == 0 ? "(\r\n\tselect\r\n\t\tcount(1)\r\n\tfrom\r\n\t\t[{0}]\r\n\t{1}{2})" : "{3}\r\nunion all\r\n(\r\n\tselect\r\n\t\tcount(1)\r\n\tfrom\r\n\t\t[{0}]\r\n\t{1}{2})", baseTable.Name, joinsPart.ToString(), whereClause.Length > 9 ? whereClause.ToString() : string.Empty, command.CommandText);
 				}
 				else {
 					command.CommandText = string.Format(CultureInfo.InvariantCulture, command.CommandText.Length == 0 ? "(\r\n\tselect\r\n\t\t[{0}].[{1}]\r\n\tfrom\r\n\t\t[{0}]\r\n\t{2}{3})" : "{4}\r\nunion\r\n(\r\n\tselect\r\n\t\t[{0}].[{1}]\r\n\tfrom\r\n\t\t[{0}]\r\n\t{2}{3})", baseTable.Name, baseTable.PrimaryKey.Name, joinsPart.ToString(), whereClause.Length > 9 ? whereClause.ToString() : string.Empty, command.CommandText);
