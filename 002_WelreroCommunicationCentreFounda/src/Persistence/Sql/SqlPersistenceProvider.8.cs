@@ -493,18 +493,19 @@ where
                         orderByOnwards = "order by\r\n\t" + "[Column0]";
                     }
                 }
-                if (whereBuilder.Length > 12) { whereClauseWithoutOrderBy = whereClauseWithoutOrderBy.Remove(7, whereBuilder[11] == '\r' ? 6 : 4); }
+                if (whereClauseWithoutOrderBy.Length > 12) { whereClauseWithoutOrderBy = whereClauseWithoutOrderBy.Remove(7, whereClauseWithoutOrderBy[11] == '\r' ? 6 : 4); }
 
                 #region count query
                 //get total number of records
                 if (count == -1)
                 {
-                        DbConnection countConnection = CreateConnection();
-                        SqlCommand countCommand = countConnection.CreateCommand() as SqlCommand;
+                    using (DbConnection countConnection = CreateConnection())
+                    using (SqlCommand countCommand = countConnection.CreateCommand() as SqlCommand)
+                    {
                         countCommand.CommandTimeout = Settings.Default.CommandTimeout;
                         countCommand.CommandText = string.Format(CultureInfo.InvariantCulture, "\r\nselect count(*)\r\nfrom\r\n\t[{0}] [{1}]\r\n{2}{3}",
                             map.Table.Name, SqlPersistenceProvider.Helper.GetExpressionLeaf(expressionTree, expression).Second[map],
-                            join.ToString(), whereBuilder.Length > 9 ? whereClauseWithoutOrderBy : string.Empty);
+                            join.ToString(), whereClauseWithoutOrderBy.Length > 9 ? whereClauseWithoutOrderBy : string.Empty);
 
                         countConnection.Open();
                         string countQuery = countCommand.CommandText;
@@ -518,10 +519,13 @@ where
                             }
                         }
 
-                        DbDataReader dataReader = countCommand.ExecuteReader();
-                        dataReader.Read();
-                        count = Convert.ToInt32((dataReader[0]).ToString(), CultureInfo.InvariantCulture);
+                        using (DbDataReader dataReader = countCommand.ExecuteReader())
+                        {
+                            dataReader.Read();
+                            count = Convert.ToInt32((dataReader[0]).ToString(), CultureInfo.InvariantCulture);
+                        }
                         countConnection.Close();
+                    }
                 }
                 //update page index if out of range. This will result in the last page being loaded
                 if (pageSize != int.MaxValue && count > 0 && (pageSize * (pageIndex + 1)) - pageSize + 1 > count)
@@ -542,7 +546,7 @@ where
                 ") dt\r\n) temptable\r\nWHERE RowNumber BETWEEN {6} AND {7}\r\nORDER BY RowNumber",
                     columnsString, orderByOnwards, 
                     map.Table.Name, SqlPersistenceProvider.Helper.GetExpressionLeaf(expressionTree, expression).Second[map],
-                    join.ToString(), whereBuilder.Length > 9 ? whereClauseWithoutOrderBy : string.Empty,
+                    join.ToString(), whereClauseWithoutOrderBy.Length > 9 ? whereClauseWithoutOrderBy : string.Empty,
                     startRow, lastRow );
                 // Values in the third and fourth line ("[{2}] [{3}]") have to match that used to create the join strings
                 string whereClause = command.CommandText;
