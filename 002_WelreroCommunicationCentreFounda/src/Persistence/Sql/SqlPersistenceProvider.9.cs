@@ -60,8 +60,8 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                         return "and	dbo.Match({1}, {0}) = 1" + Environment.NewLine;
                     case ExpressionOperators.NotBetween:
                         return (bool)args[0]
-                            ? "and	{0} < {1}" + Environment.NewLine + "or	{0} > {2}" + Environment.NewLine
-                            : "and	{0} <= {1}" + Environment.NewLine + "or	{0} >= {2}" + Environment.NewLine;
+                            ? "and	({0} < {1}" + Environment.NewLine + "or	{0} > {2})" + Environment.NewLine
+                            : "and	({0} <= {1}" + Environment.NewLine + "or	{0} >= {2})" + Environment.NewLine;
                     case ExpressionOperators.NotIn:
                         return "and	{0} not in ({1})" + Environment.NewLine;
                     default:
@@ -253,14 +253,14 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                         {
                             valuesInQuery = valuesInQuery.Remove(0, 2);
 
-                            where.AppendFormat(GetWhereFormat(theOperator), criterionPart, valuesInQuery.ToString());
+                            where.AppendFormat(nullCheckNeeded && theOperator == ExpressionOperators.In ? "and	({0} in ({1})" + Environment.NewLine : GetWhereFormat(theOperator), criterionPart, valuesInQuery.ToString());
 
                             if (nullCheckNeeded)
                             {
                                 switch (theOperator)
                                 {
                                     case ExpressionOperators.In:
-                                        where.AppendFormat("or	{0} is null" + Environment.NewLine, criterionPart);
+                                        where.AppendFormat("or	{0} is null)" + Environment.NewLine, criterionPart);
                                         break;
                                     case ExpressionOperators.NotIn:
                                         where.AppendFormat("and	{0} is not null" + Environment.NewLine, criterionPart);
