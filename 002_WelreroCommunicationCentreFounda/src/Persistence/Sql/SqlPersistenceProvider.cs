@@ -104,25 +104,30 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql {
                     "CreateConnection",
                     "SqlPersistenceProvider"));
             }
-            SqlConnection connection = _connections.FirstOrDefault(c => c != null && c.State == System.Data.ConnectionState.Closed);
-            if (connection != null) {
-                connection.Dispose();
-                connection = null;
-            }
-            if (connection == null) {
-                connection = new SqlConnection(ConnectionString);
-                connection.Disposed += (object sender, EventArgs e) => {
-                    try {
-                        if (_connections.Contains(connection)) {
-                            _connections.Remove(connection);
+            SqlConnection connection;
+            lock (_connections) {
+                connection = _connections.FirstOrDefault(c => c != null && c.State == System.Data.ConnectionState.Closed);
+                if (connection != null) {
+                    connection.Dispose();
+                    connection = null;
+                }
+                if (connection == null) {
+                    connection = new SqlConnection(ConnectionString);
+                    connection.Disposed += (object sender, EventArgs e) => {
+                        try {
+                            lock (_connections) {
+                                if (_connections.Contains(connection)) {
+                                    _connections.Remove(connection);
+                                }
+                            }
+                        } catch (ArgumentOutOfRangeException) { //the collection may already have been changed by another thread
                         }
-                    } catch (ArgumentOutOfRangeException) { //the collection may already have been changed by another thread
+                    };
+                    try {
+                        _connections.Add(connection);
+                    } catch (IndexOutOfRangeException) { //the collection will throw an out of range exception if the list has been changed by another thread freeing some
+                        //connections
                     }
-                };
-                try {
-                    _connections.Add(connection);
-                } catch (IndexOutOfRangeException) { //the collection will throw an out of range exception if the list has been changed by another thread freeing some
-                    //connections
                 }
             }
             return connection;
@@ -154,6 +159,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql {
                 throw new ArgumentException(string.Format(CultureInfo.CurrentCulture, global::Welrero.CommunicationCentre.Foundation.Properties.Resources.DependenciesPresent, obj.ToString()), "obj");
             }
             SqlCommand result = null;
+            lock (_insertCommands)
             if (_insertCommands.ContainsKey(businessObjectType)) {
                 result = _insertCommands[businessObjectType].Clone();
             } else {
@@ -234,7 +240,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql {
                 foreach (Persistence.Schema.Column column in current.Table.Columns) {
                     columnList.AppendFormat("\t[{0}].[{1}] as {0}_{1},\r\n", tableName, column.Name);
                     if (column.IsPrimaryKey && (current.ColumnMaps as List<Persistence.Schema.ColumnMap>).Find(cm => cm.Column.Equals(column)) != null) {
-                        where.AppendFormat("and\t[{0}].[{1}] = @{0}_{1}", tableName, column.Name);
+                        where.AppendFormat("and\t[{0}].[{1}] = @{0}_{1}\r\n", tableName, column.Name);
                         string parameterName = string.Format(CultureInfo.InvariantCulture, "@{0}_{1}", tableName, column.Name);
                         object value = key.KeyValue;
                         (result.Parameters as SqlParameterCollection).AddWithValue(parameterName, value);
@@ -338,7 +344,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql {
                             result.Parameters.Add(parameterName.ToString(), ((Sql.Schema.SqlColumn)column).SqlDbType).IsNullable = column.IsNullable;
                         }
                         if (column.IsPrimaryKey) {
-                            where.AppendFormat("\t[{0}].[{1}] = {2}", map.Table.Name, column.Name, parameterName.ToString());
+                            where.AppendFormat("{3}\t[{0}].[{1}] = {2}", map.Table.Name, column.Name, parameterName.ToString(), where.Length > 0 ? "\r\nand" : string.Empty);
                         }
                     }
                     if (set.Length > 3) {
