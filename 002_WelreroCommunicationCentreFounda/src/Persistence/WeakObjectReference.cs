@@ -99,9 +99,10 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
             {
                 // The hash follows the target's own GetHashCode, so holders of equal targets hash
                 // alike; once the target is collected the result becomes 0.
-                if (_reference.Target != null)
+                object target = _reference.Target;
+                if (target != null)
                 {
-                    return _reference.Target.GetHashCode();
+                    return target.GetHashCode();
                 }
                 return 0;
             }
