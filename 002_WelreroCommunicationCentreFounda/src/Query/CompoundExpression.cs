@@ -241,16 +241,16 @@ namespace Welrero.CommunicationCentre.Foundation.Query
 
       if (RightHandSide != null)
       {
-        if (RightHandSide.Builder.QueryType == null)
+        if (RightHandSide.Builder != null && RightHandSide.Builder.QueryType == null)
         {
-          if (Operator.Operator == ExpressionOperators.Exists)
+          if (Operator != null && Operator.Operator == ExpressionOperators.Exists)
           {
             if (LeftHandSide is ObjectExpression leftHand)
             {
               RightHandSide.Builder.QueryType = leftHand.Member.LinkedMember.DeclaringType;
             }
           }
-          else
+          else if (LeftHandSide != null && LeftHandSide.Builder != null)
           {
             RightHandSide.Builder.QueryType = LeftHandSide.Builder.QueryType;
           }
