@@ -383,7 +383,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
       if (Builder != null)
         value = value ^ Builder.GetHashCode();
 
-      if (Value != null)
+      if (Value != null && !(Value is IComparable) && !(Value is IEnumerable))
         value = value ^ Value.GetHashCode();
 
       return value;
