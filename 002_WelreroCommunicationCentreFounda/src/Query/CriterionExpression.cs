@@ -104,7 +104,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
 			{
 				// Reached when the member cannot be resolved or is hidden; the message receives
 				// the member name and the target's runtime type.
-				throw new InvalidExpressionException(Welrero.CommunicationCentre.Foundation.Properties.Resources.InvalidExpressionInvalidMember, new object[] { MemberName, value.GetType().FullName });
+				throw new InvalidExpressionException(Welrero.CommunicationCentre.Foundation.Properties.Resources.InvalidExpressionInvalidMember, new object[] { MemberName, (value != null) ? value.GetType().FullName : string.Empty });
 			}
 
 			return obj2;
