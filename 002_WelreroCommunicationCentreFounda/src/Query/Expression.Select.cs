@@ -61,6 +61,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query {
 					Welrero.CommunicationCentre.Foundation.Persistence.Schema.Entity objectMapEntity = base.Entity;
 					if (((this._entity == null) 
 								|| (objectMapEntity == null))) {
+						this._entity = null;
 						return null;
 					}
 					// A narrower element entity is kept only when it derives from the base
