@@ -377,7 +377,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
 			}
 
 			// Reading Entity may perform and cache the schema lookup as a side effect.
-			if (this.Entity == null)
+			if (((_entity == null) && (this.Session == null) && (MappingSchema.Current == null)) || (this.Entity == null))
 			{
 				// Don't throw the exception, but add it to the list of validation errors
 				if (validationFailures == null)
@@ -512,9 +512,14 @@ namespace Welrero.CommunicationCentre.Foundation.Query
 				// The view's first child element is its expression; its local name picks the class
 				// through GetExpression, and it is read with the same builder as root.
 				XPathNavigator exprNode		= node.SelectSingleNode("*");
-				Expression expr				= GetExpression(exprNode.LocalName);
+				Expression expr				= null;
 
-				expr.ReadXml(exprNode, namespaceManager, builder);
+				if (exprNode != null)
+				{
+					expr					= GetExpression(exprNode.LocalName);
+
+					expr.ReadXml(exprNode, namespaceManager, builder);
+				}
 
 				ViewExpression viewExpr		= new ViewExpression(expr, maxResults);
 
