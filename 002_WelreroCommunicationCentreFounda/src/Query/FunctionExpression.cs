@@ -606,7 +606,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
             }
             else
             {
-                if (Arguments.Count != other.Arguments.Count)
+                if (other.Arguments == null || Arguments.Count != other.Arguments.Count)
                 {
                     return false;
                 }
@@ -739,7 +739,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
                     return string.Format(CultureInfo.InvariantCulture, "{0}.{1}(\"{2}\", new string[2] {{\"{3}\", \"{4}\"}})",
                         BaseExpression, Operator.Operator,
                         argumentString ?? (argument as System.Xml.XPath.XPathExpression).Expression,
-                        namespaceArgumentsToString.First(), namespaceArgumentsToString.Last());
+                        namespaceArgumentsToString.FirstOrDefault(), namespaceArgumentsToString.LastOrDefault());
                 case ExpressionOperators.Truncate:
                     // The DateTimePart is shown through the ToString of the constant expression
                     // rather than the raw enum value.
