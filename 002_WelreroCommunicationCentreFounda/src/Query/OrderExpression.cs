@@ -398,7 +398,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
 		{
 			// Lists the base expression, the operator's name, the sort key and the direction,
 			// which is prefixed with the enum type name.
-			return string.Format( CultureInfo.InvariantCulture, "{0}.{1}(new ExpressionBuilder({2}, {3})", this.BaseExpression, this.Operator.Operator, this.OrderByExpression, "OrderDirection." + this.Direction.ToString() );
+			return string.Format( CultureInfo.InvariantCulture, "{0}.{1}({2}, {3})", this.BaseExpression, this.Operator.Operator, this.OrderByExpression, "OrderDirection." + this.Direction.ToString() );
 		}
 
 	}
