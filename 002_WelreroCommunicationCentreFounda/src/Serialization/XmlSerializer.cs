@@ -682,7 +682,7 @@ namespace Welrero.CommunicationCentre.Foundation.Serialization
 
                     //get actual member type from serialized type
                     Type serializedMemberType = member.MemberInfo.GetMemberType();
-                    string serializedValue = objectMemberNavigator.InnerXml;
+                    string serializedValue = typeof(XmlNode).IsAssignableFrom(serializedMemberType) ? objectMemberNavigator.InnerXml : objectMemberNavigator.Value;
                     object structuralValue = serializedMemberType.TransformValue(serializedValue, member.ConvertToLocalTime ? ConversionOptions.AssumeLocalTime : ConversionOptions.NoConversion);
                     member.MemberInfo.SetValue(target, structuralValue, member.ConvertToLocalTime ? ConversionOptions.AssumeLocalTime : ConversionOptions.NoConversion);
                 });
