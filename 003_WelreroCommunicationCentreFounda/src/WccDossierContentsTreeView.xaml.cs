@@ -200,18 +200,42 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
             else
             {
                 // When nothing matches, the current selection is cleared instead. The container
-                // lookup uses the tree's own generator, which holds only top-level items, so for a
-                // nested selection the cast yields null and nothing changes.
+                // lookup walks the generated containers at every level, so nested selections are
+                // found too.
                 if (treeView.SelectedItem != null)
                 {
                     XElement selectedItem = treeView.SelectedItem as XElement;
-                    TreeViewItem selectedTreeViewItem = treeView.ItemContainerGenerator.ContainerFromItem(selectedItem) as TreeViewItem;
+                    TreeViewItem selectedTreeViewItem = FindContainer(treeView, selectedItem);
                     if (selectedTreeViewItem != null)
                     {
                         selectedTreeViewItem.IsSelected = false;
                     }
                 }
             }
+        }
+
+        private static TreeViewItem FindContainer(ItemsControl parent, object item)
+        {
+            TreeViewItem container = parent.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+            if (container != null)
+            {
+                return container;
+            }
+
+            foreach (var child in parent.Items)
+            {
+                ItemsControl childContainer = parent.ItemContainerGenerator.ContainerFromItem(child) as ItemsControl;
+                if (childContainer != null)
+                {
+                    TreeViewItem found = FindContainer(childContainer, item);
+                    if (found != null)
+                    {
+                        return found;
+                    }
+                }
+            }
+
+            return null;
         }
 
         private XDocument FilterTreeHierarchically(string keyword)
@@ -299,7 +323,11 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
             // Toggles by Id in the master copy, searching only elements named Item; the first
             // element with that Id wins.
             var checkedItem = DossierContents.Descendants("Item").FirstOrDefault(item => (string)item.Attribute("Id") == businessObjectId);
-            var isChecked = checkedItem.Attribute("IsChecked").Value;
+            if (checkedItem == null)
+            {
+                return;
+            }
+            var isChecked = (string)checkedItem.Attribute("IsChecked");
             // Any value other than "true" becomes "true".
             checkedItem.SetAttributeValue("IsChecked", isChecked == "true" ? "false" : "true");
 
