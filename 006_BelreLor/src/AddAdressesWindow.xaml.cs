@@ -153,7 +153,7 @@ namespace BelreLor
                 }
                 catch (Exception ex)
                 {
-                    this.ShowException(ex.Message, ex);
+                    this.Dispatcher.Invoke(new Action(() => this.ShowException(ex.Message, ex)));
                 }
             }
             return setValue;
