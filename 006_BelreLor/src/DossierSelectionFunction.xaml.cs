@@ -30,7 +30,7 @@ namespace BelreLor
         private Guid _administrationIdToFilter = Guid.Empty;
         private string _administrationNameToFilter = "";
         private bool subjectDossierSelected = false, allRelationDossiersSelected = false,
-            isPortalComboUpdated = false;
+            isPortalComboUpdated = false, isPageInitialized = false;
 
         private string userSelectedPortal;
         private List<Guid> partiesWithDossier;
@@ -392,6 +392,7 @@ namespace BelreLor
             {
                 this.nextLoadingImg.Visibility = Visibility.Hidden;
                 ShowException(msg, thrownException);
+                this.EnableNextButton();
                 Utils.LogMessage(this.SiteCollectionUrl, "UNKNOWN", "SytaZa.DossierSelectionFunction", "NextButton_Click-CheckIfFileNameExists-exception:" + msg, null);
             });
 
@@ -422,6 +423,7 @@ namespace BelreLor
                     catch (System.Exception ex)
                     {
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, onError, ex.Message, ex);
+                        return;
                     }
                 }
 
@@ -1026,6 +1028,7 @@ namespace BelreLor
 
             var onError = new System.Action<string, Exception>((string msg, Exception thrownException) =>
             {
+                this.loadingGrid.Visibility = Visibility.Collapsed;
                 ShowException(msg, thrownException);
             });
 
@@ -1637,6 +1640,11 @@ namespace BelreLor
 
         private void DossierSelectionFunction_Loaded(object sender, RoutedEventArgs e)
         {
+            if (this.isPageInitialized)
+            {
+                return;
+            }
+            this.isPageInitialized = true;
             this.SaveDestinations = new List<DossierDetail>();
             if (string.IsNullOrEmpty(this.SelectedPortal))
             {
@@ -1648,7 +1656,7 @@ namespace BelreLor
 
         private void OnTextBoxError(object sender, ValidationErrorEventArgs e)
         {
-            if (System.Windows.Controls.Validation.GetHasError(this.filenameTextBox) && this.Mailitem != null)
+            if (System.Windows.Controls.Validation.GetHasError(this.filenameTextBox) && this.MailItems == null)
             {
                 this.errorCount = 1;
             }
