@@ -17,7 +17,8 @@ public static class Extensions
     public static string GetOutgoingCookies(this OperationContext context)
     {
         var response = context.IncomingMessageProperties[HttpResponseMessageProperty.Name] as HttpResponseMessageProperty;
-        return BuildCookies(response.Headers[HttpResponseHeader.SetCookie]);
+        var setCookie = response == null ? null : response.Headers[HttpResponseHeader.SetCookie];
+        return setCookie == null ? string.Empty : BuildCookies(setCookie);
     }
 
     /// <summary>
