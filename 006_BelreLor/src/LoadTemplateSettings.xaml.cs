@@ -23,6 +23,7 @@ namespace BelreLor
         #region Private Fields
 
         Thread loadthread;
+        bool isClosing;
 
         #endregion
 
@@ -89,12 +90,18 @@ namespace BelreLor
 
         private void LoadTemplateSettings_Closing(object sender, CancelEventArgs e)
         {
+            isClosing = true;
             AbortThreads();
         }
 
         private void TemplateSettingsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             SelectedTemplateSettings = (sender as ListView).SelectedItem as TemplateSettings;
+            if (SelectedTemplateSettings == null)
+            {
+                okButton.IsEnabled = false;
+                return;
+            }
             SelectedSiteName = SelectedTemplateSettings.SiteName;
             SelectedSiteDescription = SelectedTemplateSettings.SiteDescription;
 
@@ -177,6 +184,8 @@ namespace BelreLor
             Action onFinished = () =>
             {
                 Dispatcher.Invoke(GlobalResources.HideUIElement, loadingGrid);
+                if (isClosing)
+                    return;
                 DialogResult = true;
                 Close();
             };
@@ -246,6 +255,7 @@ namespace BelreLor
                 catch (Exception exc)
                 {
                     Dispatcher.Invoke(GlobalResources.ShowError, null, Properties.Resources.LoadTemplateSettings_ApplySettingsError_headerDoc, exc);
+                    CloseTemporaryDocument(headerDocument);
                     headerDocument = null;
                 }
             }
@@ -263,6 +273,7 @@ namespace BelreLor
                 catch (Exception exc)
                 {
                     Dispatcher.Invoke(GlobalResources.ShowError, null, Properties.Resources.LoadTemplateSettings_ApplySettingsError_footerDoc, exc);
+                    CloseTemporaryDocument(footerDocument);
                     footerDocument = null;
                 }
             }
@@ -301,19 +312,28 @@ namespace BelreLor
 
                         }
                     }
-
-                    // close the temporal documents
-                    object donotSave = Word.WdSaveOptions.wdDoNotSaveChanges;
-                    if (headerDocument != null)
-                        headerDocument.Close(ref donotSave, ref Nothing, ref Nothing);
-                    if (footerDocument != null)
-                        footerDocument.Close(ref donotSave, ref Nothing, ref Nothing);
                 }
                 catch (Exception exc)
                 {
                     Dispatcher.Invoke(GlobalResources.ShowError, null, Properties.Resources.LoadTemplateSettings_ApplySettingsError_applyheaderfooterDoc, exc);
                 }
+                finally
+                {
+                    // close the temporal documents
+                    CloseTemporaryDocument(headerDocument);
+                    CloseTemporaryDocument(footerDocument);
+                }
             }
+        }
+
+        private void CloseTemporaryDocument(Word.Document tempDocument)
+        {
+            if (tempDocument == null)
+                return;
+            object donotSave = Word.WdSaveOptions.wdDoNotSaveChanges;
+            object missing = Type.Missing;
+            try { tempDocument.Close(ref donotSave, ref missing, ref missing); }
+            catch (Exception exc) { Dispatcher.Invoke(GlobalResources.ShowError, null, Properties.Resources.LoadTemplateSettings_ApplySettingsError_applyheaderfooterDoc, exc); }
         }
 
         private void ApplyAlternateBodyTemplate()
