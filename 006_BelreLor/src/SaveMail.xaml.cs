@@ -314,6 +314,20 @@ namespace BelreLor
             mainScrollViewer.VerticalScrollBarVisibility = WccWindow.ScaleWindow(this) ? ScrollBarVisibility.Visible : ScrollBarVisibility.Hidden;
         }
 
+        private static void DeleteTempFile(string path)
+        {
+            try
+            {
+                System.IO.File.Delete(path);
+            }
+            catch (System.IO.IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+        }
+
         private void ShowException(string msg, Exception thrownException)
         {
             ExceptionWindow expWindow = new ExceptionWindow(msg, thrownException);
@@ -387,6 +401,7 @@ namespace BelreLor
                         }
                         else if (Workbook != null)
                         {
+                            DeleteTempFile(tempPath);
                             tempPath = tempPath.Substring(0, tempPath.LastIndexOf(@"\") + 1) + Guid.NewGuid().ToString() + ".tmp";
 
                             Workbook.SaveAs(tempPath, format, AccessMode: Excel.XlSaveAsAccessMode.xlNoChange);
@@ -432,6 +447,7 @@ namespace BelreLor
                             true);
 
                         errorSavingFile = Properties.Resources.SaveMail_ErrorSavingTempFile;
+                        DeleteTempFile(tempPath);
                     }
 
                     dossierUri = null;
@@ -453,8 +469,11 @@ namespace BelreLor
                                 fs.Read(byteArray, 0, (int)fs.Length);
                                 base64attachment = Convert.ToBase64String(byteArray);
                             }
+                            DeleteTempFile(tempPath);
 
                             saveResults = new List<SaveResult>();
+                            string baseFileName = FileName;
+                            string firstError = null;
                             foreach (var dossierDetail in this.SaveDestinations)
                             {
                                 dossierName = dossierDetail.Name;
@@ -462,6 +481,7 @@ namespace BelreLor
                                 var libraryId = dossierDetail.DocumentLibraryId;
 
                                 Guid partyId = Utils.LoadPartyIdFromDossier(dossierDetail.DossierId, SiteCollectionUrl);
+                                string fileWithPartyNumber = baseFileName;
 
                                 // Always make sure filename contains unique party number (very important)
                                 try
@@ -474,10 +494,10 @@ namespace BelreLor
                                                 Int32 partyNumber = (int)wccParty["Number"];
                                                 if (Properties.Settings.Default.AddRelationNumberSuffixWhenSaving)
                                                 {
-                                                    string fileName = System.IO.Path.GetFileNameWithoutExtension(FileName);
-                                                    string extension = System.IO.Path.GetExtension(FileName);
+                                                    string fileName = System.IO.Path.GetFileNameWithoutExtension(baseFileName);
+                                                    string extension = System.IO.Path.GetExtension(baseFileName);
 
-                                                    FileName = string.Format("{0}_{1}{2}", fileName, partyNumber.ToString(), extension);
+                                                    fileWithPartyNumber = string.Format("{0}_{1}{2}", fileName, partyNumber.ToString(), extension);
                                                 }
                                             }
 
@@ -489,7 +509,7 @@ namespace BelreLor
                                             sentOnDateTime = Mailitem.Sent ? Mailitem.SentOn : Mailitem.ReceivedTime;
                                         }
 
-                                        Utils.SaveFile(SiteCollectionUrl, dossierUri, FileName, base64attachment, libraryId, (System.Net.NetworkCredential)Credentials, AuthCookie, sentOnDateTime);
+                                        Utils.SaveFile(SiteCollectionUrl, dossierUri, fileWithPartyNumber, base64attachment, libraryId, (System.Net.NetworkCredential)Credentials, AuthCookie, sentOnDateTime);
 
                                     errorSavingFile = null;
                                 }
@@ -563,7 +583,7 @@ namespace BelreLor
                                                 hasUniqueKey = Mailitem.UserProperties["uniqueKey"] != null;
 
                                                 bool isMultipleReceivers = Mailitem.Recipients.Count > 1;
-                                                wcClient.DocumentManagementService.SetWccPropertiesOnListItem(wccSender, wccReceiver, isMultipleReceivers, hasUniqueKey, dossierUri, SiteCollectionUrl, FileName, dossierName, libraryId, true, (Credentials as System.Net.NetworkCredential).UserName);
+                                                wcClient.DocumentManagementService.SetWccPropertiesOnListItem(wccSender, wccReceiver, isMultipleReceivers, hasUniqueKey, dossierUri, SiteCollectionUrl, fileWithPartyNumber, dossierName, libraryId, true, (Credentials as System.Net.NetworkCredential).UserName);
 
                                                 errorSavingFile = null;
                                             }
@@ -588,7 +608,7 @@ namespace BelreLor
                                                 Dispatcher.Invoke(DispatcherPriority.Normal, onProgress, null, Properties.Resources.savemailPF_status_getdocnumber + ": " + dossierName, false);
                                                 if (string.IsNullOrEmpty(docNumber))
                                                 {
-                                                    docNumber = wcClient.DocumentManagementService.GetDocNumberFromFile(dossierUri, SiteCollectionUrl, FileName, dossierName, libraryId);
+                                                    docNumber = wcClient.DocumentManagementService.GetDocNumberFromFile(dossierUri, SiteCollectionUrl, fileWithPartyNumber, dossierName, libraryId);
                                                 }
 
                                                 if (!string.IsNullOrEmpty(docNumber))
@@ -614,9 +634,15 @@ namespace BelreLor
 
                                 saveResult.SaveError = errorSavingFile;
                                 saveResult.PartyId = partyId;
-                                saveResult.FileName = FileName;
+                                saveResult.FileName = fileWithPartyNumber;
                                 saveResults.Add(saveResult);
+
+                                if (firstError == null)
+                                {
+                                    firstError = errorSavingFile;
+                                }
                             }
+                            errorSavingFile = firstError;
                         }
                     }
 
@@ -759,6 +785,9 @@ namespace BelreLor
                                 true);
 
                             errorSavingFile = Properties.Resources.SaveMail_ErrorSavingTempFile;
+                            saveResultMessage += errorSavingFile;
+                            DeleteTempFile(tempPath);
+                            continue;
                         }
 
                         bool hasUniqueKey = false;
@@ -774,6 +803,7 @@ namespace BelreLor
                             fs.Read(byteArray, 0, (int)fs.Length);
                             base64attachment = Convert.ToBase64String(byteArray);
                         }
+                        DeleteTempFile(tempPath);
 
                         foreach (var dossierDetail in this.SaveDestinations)
                         {
@@ -911,6 +941,7 @@ namespace BelreLor
                                         }
                                     }
                                 }
+                                saveResultMessage += errorSavingFile;
                             }
                             else
                             {
@@ -975,7 +1006,7 @@ namespace BelreLor
                 switch (Extension)
                 {
                     case "docx":
-                        format = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatDocument;
+                        format = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatXMLDocument;
                         break;
                     case "txt":
                         format = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatText;
@@ -1294,6 +1325,7 @@ namespace BelreLor
                     string lookForPath = string.Empty;
                     string dossierpath = null;
                     Guid libraryid = Guid.Empty;
+                    string fileName = saveResults != null && saveResults.Count > 0 ? saveResults[0].FileName : FileName;
 
                     if (SaveDestinations != null && SaveDestinations.Count > 0)
                     {
@@ -1313,14 +1345,14 @@ namespace BelreLor
                                 destination += "/";
                             }
                             destination += "Forms/EditForm.aspx?ID=";
-                            itemid = wcClient.DocumentManagementService.GetItemIdFromListId(lookForPath, libraryid, FileName);
+                            itemid = wcClient.DocumentManagementService.GetItemIdFromListId(lookForPath, libraryid, fileName);
 
                             if (itemid != -1)
                             {
                                 destination += itemid.ToString();
                                 if (wcClient.DocumentManagementService.CheckCheckoutRequiredItemFromList(lookForPath, libraryid))
                                 {
-                                    wcClient.DocumentManagementService.CheckOutFile(this.SiteCollectionUrl, lookForPath.EndsWith("/") ? lookForPath + FileName : lookForPath + "/" + FileName, (this.Credentials as System.Net.NetworkCredential).UserName);
+                                    wcClient.DocumentManagementService.CheckOutFile(this.SiteCollectionUrl, lookForPath.EndsWith("/") ? lookForPath + fileName : lookForPath + "/" + fileName, (this.Credentials as System.Net.NetworkCredential).UserName);
                                 }
                             }
                             else
