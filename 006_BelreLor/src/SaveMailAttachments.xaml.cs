@@ -532,6 +532,7 @@ namespace BelreLor
                 {
                     if (ex.Message.Contains("401") == true)
                     {
+                        errorOccured = true;
                         this.Dispatcher.Invoke(
                             System.Windows.Threading.DispatcherPriority.Normal,
                             onAuthError);
