@@ -158,7 +158,7 @@ namespace BelreLor
                             Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, onFinished, Properties.Resources.saveMessage_saveMessageSuccess, false);
                         }
 
-                        if (MakeMainMessageDefinitive)
+                        if (MakeMainMessageDefinitive && !errorOccured)
                         { 
                             System.Collections.Generic.Dictionary<string, object> updateValues = new System.Collections.Generic.Dictionary<string, object>();
                             updateValues.Add("DefinitiveDate", DateTime.Now);
@@ -218,11 +218,21 @@ namespace BelreLor
                         string attachmentName = attachmentSaveAction.Second;
                         
                         string tempFile = System.IO.Path.GetTempFileName();
-                        attachment.SaveAsFile(tempFile);
+                        byte[] b;
+                        try
+                        {
+                            attachment.SaveAsFile(tempFile);
 
-                        System.IO.FileStream fs = System.IO.File.OpenRead(tempFile);
-                        byte[] b = new byte[fs.Length];
-                        fs.Read(b, 0, (int)fs.Length);
+                            using (System.IO.FileStream fs = System.IO.File.OpenRead(tempFile))
+                            {
+                                b = new byte[fs.Length];
+                                fs.Read(b, 0, (int)fs.Length);
+                            }
+                        }
+                        finally
+                        {
+                            System.IO.File.Delete(tempFile);
+                        }
                         string fileString = System.Convert.ToBase64String(b);
 
                         Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, onProgress, null, Properties.Resources.saveMessage_startSaveAttachtment + attachmentName);
