@@ -296,6 +296,7 @@ namespace BelreLor
 					catch (Exception ex)
 					{
 						Utils.LogMessage(SiteCollectionUrl, "UNKNOWN", "SearchParty", "SearchButton_Click:" + Properties.Resources.ErrorLoadingParties, ex);
+						this.Dispatcher.Invoke(new Action(() => new ExceptionWindow(Properties.Resources.ErrorLoadingParties).ShowDialog()));
 					}
 
 					this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, onFinished, partiesFound);
@@ -340,7 +341,10 @@ namespace BelreLor
 		{
 			SetSelectedParty();
 
-			OnReturn(new ReturnEventArgs<object>(SelectedParty));
+			if (SelectedParty != null)
+			{
+				OnReturn(new ReturnEventArgs<object>(SelectedParty));
+			}
 		}
 
 		private void ResultsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -374,8 +378,10 @@ namespace BelreLor
 						searchButton.IsDefault = false;
 					}
 				}
-				catch
+				catch (Exception ex)
 				{
+					Utils.LogMessage(SiteCollectionUrl, "UNKNOWN", "SearchParty", "SetSelectedParty:" + Properties.Resources.ErrorLoadingParties, ex);
+					new ExceptionWindow(Properties.Resources.ErrorLoadingParties).ShowDialog();
 					SelectedParty = null;
 					okButton.IsEnabled = false;
 				}
