@@ -64,7 +64,10 @@ namespace BelreLor
                 }
                 if (searchResultComboBox.Items.Count == 0)
                 {
-                    ShowError(Properties.Resources.SearchErrorNoDossiersFound);
+                    if (errorLabel.Visibility != Visibility.Visible)
+                    {
+                        ShowError(Properties.Resources.SearchErrorNoDossiersFound);
+                    }
                 }
                 else if (searchResultComboBox.Items.Count == 1)
                 {
