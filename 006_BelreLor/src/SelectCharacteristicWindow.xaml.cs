@@ -123,7 +123,7 @@ namespace BelreLor
                 selectCharacteristicsCollectionSelector.DataSource = string.IsNullOrEmpty(CharacteristicTypeToFilterOn) ? characteristicDetails : characteristicDetails.Where(cd => cd.CharacteristicType.ToLower().Equals(CharacteristicTypeToFilterOn.ToLower())).ToList();
                 loadedCharacteristicDetails = characteristicDetails;
 
-                Dispatcher.Invoke(GlobalResources.HideUIElement, periodCharacteristicsGrid);
+                periodCharacteristicsGrid.Visibility = periodCharacteristicAvailable ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
                 if (characteristicDetails.Count > 0)
                 {
@@ -133,7 +133,7 @@ namespace BelreLor
             loadingTextBlock.Text = Properties.Resources.SelectSelectionWindow_LoadingCharacterictics;
             System.Threading.ThreadStart threadStart = delegate ()
             {
-                Dispatcher.Invoke(setText, Properties.Resources.SelectSelectionWindow_LoadingSelections);
+                Dispatcher.Invoke(setText, Properties.Resources.SelectSelectionWindow_LoadingCharacterictics);
                 Dispatcher.Invoke(GlobalResources.ShowUIElement, loadingGrid);
 
                 try
