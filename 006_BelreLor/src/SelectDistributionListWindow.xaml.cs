@@ -755,7 +755,14 @@ namespace BelreLor
                         }
                         finally
                         {
-                            webClient.DistributionServiceClient.Close();
+                            try
+                            {
+                                webClient.DistributionServiceClient.Close();
+                            }
+                            catch (Exception)
+                            {
+                                webClient.DistributionServiceClient.Abort();
+                            }
                         }
                     }
                     else
@@ -789,6 +796,10 @@ namespace BelreLor
                 }
             });
 
+            if (loadthread != null && loadthread.IsAlive)
+            {
+                loadthread.Abort();
+            }
             loadthread = new Thread(loadthreadJob);
 
             bool urlDetermined = DetermineSiteCollectionUrl();
@@ -850,11 +861,15 @@ namespace BelreLor
                 {
                     if (webClient.DistributionServiceClient != null)
                     {
-                        webClient.DistributionServiceClient.Close();
+                        webClient.Dispose();
                     }
                 }
             });
 
+            if (loadthread != null && loadthread.IsAlive)
+            {
+                loadthread.Abort();
+            }
             loadthread = new Thread(loadthreadJob);
 
             bool urlDetermined = DetermineSiteCollectionUrl();
@@ -991,7 +1006,7 @@ namespace BelreLor
                     }
                     finally
                     {
-                        webClient.DistributionServiceClient.Close();
+                        webClient.Dispose();
                     }
 
                     if (Mailitem != null)
@@ -1128,7 +1143,7 @@ namespace BelreLor
                         this.Dispatcher.Invoke(GlobalResources.HideUIElement, loadingGrid);
                         if (webClient.DistributionServiceClient != null)
                         {
-                            webClient.DistributionServiceClient.Close();
+                            webClient.Dispose();
                         }
                     }
                 }
@@ -1329,7 +1344,7 @@ namespace BelreLor
                 {
                     if (webClient.DistributionServiceClient != null)
                     {
-                        webClient.DistributionServiceClient.Close();
+                        webClient.Dispose();
                     }
                 }
             }));
