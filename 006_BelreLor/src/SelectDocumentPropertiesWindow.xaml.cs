@@ -100,6 +100,8 @@ namespace BelreLor
                                 Thread.Sleep(1000);
                                 propertyValues = client.DocumentManagementService.GetPropertyValuesForDocument(Document.Path, Document.Name, propertyNames);
                             }
+                            else
+                                throw;
                         }
 
                         Dispatcher.Invoke(onFinished);
