@@ -367,13 +367,14 @@ namespace BelreLor
         {
             List<DocumentDetails> documents = this.documentSelector.SelectedDocuments;
             Attachments attachments = null;
+            string tmpDirectory = null;
 
             try
             {
                 attachments = MailItem.Attachments;
                 string guid = System.Guid.NewGuid().ToString("N");
 
-                string tmpDirectory = Path.GetTempPath();                
+                tmpDirectory = Path.GetTempPath();                
                 if (!tmpDirectory.EndsWith("\\")) 
                     tmpDirectory = tmpDirectory + @"\";
 
@@ -388,9 +389,12 @@ namespace BelreLor
                     {
                         throw new ArgumentException("Invalid document name: " + document.Name);
                     }
-                    new System.Net.WebClient {
+                    using (System.Net.WebClient downloadClient = new System.Net.WebClient {
                         Credentials = (ICredentials)Credentials
-                    }.DownloadFile(document.Url, tmpFile);
+                    })
+                    {
+                        downloadClient.DownloadFile(document.Url, tmpFile);
+                    }
 
                     attachments.Add(tmpFile, OlAttachmentType.olByValue, 1, document.Name);
                     File.Delete(tmpFile);
@@ -409,6 +413,17 @@ namespace BelreLor
             }
             finally 
             {
+                if (tmpDirectory != null && Directory.Exists(tmpDirectory))
+                {
+                    try
+                    {
+                        Directory.Delete(tmpDirectory, true);
+                    }
+                    catch (Exception)
+                    {
+                        // temporary files are left behind if they cannot be removed
+                    }
+                }
                 if (attachments != null)
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(attachments);                    
