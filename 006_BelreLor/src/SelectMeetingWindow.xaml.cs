@@ -311,7 +311,7 @@ namespace BelreLor
 
                 if (e.Key == Key.Up)
                 {
-                    selectedIndex = (selectedIndex == 0) ? selectedIndex : selectedIndex - 1;
+                    selectedIndex = (selectedIndex <= 0) ? 0 : selectedIndex - 1;
                 }
                 else
                 {
@@ -520,6 +520,11 @@ namespace BelreLor
             if (loadDataThread != null && loadDataThread.IsAlive)
             {
                 loadDataThread.Abort();
+            }
+
+            if (loadViewsThread != null && loadViewsThread.IsAlive)
+            {
+                loadViewsThread.Abort();
             }
 
             if (loadViewsDetailsThread != null && loadViewsDetailsThread.IsAlive)
