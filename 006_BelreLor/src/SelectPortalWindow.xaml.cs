@@ -71,7 +71,7 @@ namespace BelreLor
                     var ps = manageCommonSettings.GetKnownPortals();
                     foreach (var item in ps)
                     {
-                        if (item.StartsWith(p))
+                        if (item.Equals(p))
                         {
                             manageCommonSettings.RemovePortalSetting(item, true);
                         }
@@ -132,6 +132,7 @@ namespace BelreLor
                             if (userCancelled)
                             {
                                 //clear the selection
+                                this.SelectedPortal = null;
                                 this.portalComboBox.SelectedIndex = -1;
                             }
                         }
