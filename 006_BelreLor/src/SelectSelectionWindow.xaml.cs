@@ -273,7 +273,7 @@ namespace BelreLor
         /// <param name="enabled">bool value true/false to enable or disable them</param>
         private void EnableControls(bool enabled)
         {
-            EnableOkButton();
+            if (enabled) EnableOkButton(); else okButton.IsEnabled = false;
             cancelButton.IsEnabled = enabled;
             viewComboBox.IsEnabled = enabled;
             selectionSetComboBox.IsEnabled = enabled;
@@ -453,6 +453,10 @@ namespace BelreLor
                         this.Dispatcher.Invoke(onFinished);
                     }
                 }
+                catch (ThreadAbortException)
+                {
+                    return;
+                }
                 catch (Exception e)
                 {
                     this.Dispatcher.Invoke(GlobalResources.ShowError, this.loadingGrid, Properties.Resources.SelectViewWindow_LoadViewsError, e);
@@ -531,6 +535,10 @@ namespace BelreLor
 
                         this.Dispatcher.Invoke(onFinished);
                     }
+                }
+                catch (ThreadAbortException)
+                {
+                    return;
                 }
                 catch (Exception e)
                 {
@@ -697,6 +705,7 @@ namespace BelreLor
             Action onFinished = delegate ()
             {
                 this.loadingSelectionSetsImg.Visibility = Visibility.Hidden;
+                this.loadingGrid.Visibility = Visibility.Collapsed;
                 if (selectionSets != null)
                 {
                     // Create "Single Selection" SelectionSet
