@@ -21,6 +21,8 @@ namespace BelreLor
 
 		private ManageCommonSettings manageCommonSettings;
 		private Guid _administrationIdToFilter = Guid.Empty;
+		private readonly object loadViewLock = new object();
+		private int loadViewVersion;
 
 		public SelectViewWindow(string type)
 		{
@@ -189,9 +191,16 @@ namespace BelreLor
 			});
 
 			this.loadingGrid.Visibility = Visibility.Visible;
+			var version = Interlocked.Increment(ref loadViewVersion);
 
 			var thread = new Thread(() =>
 			{
+				lock (loadViewLock)
+				{
+				if (version != Thread.VolatileRead(ref loadViewVersion))
+				{
+					return;
+				}
 				try
 				{
 					using (var webClient = new Welrero.CommunicationCentre.WebClients.WebClient(this.SiteCollectionUrl, true))
@@ -212,6 +221,7 @@ namespace BelreLor
 					this.Dispatcher.Invoke(DispatcherPriority.Normal, onError, Properties.Resources.SelectViewWindow_LoadViewsError, ex);
 					Thread.CurrentThread.Abort();
 				}
+				}
 
 			});
 			thread.Start();
@@ -221,6 +231,7 @@ namespace BelreLor
 		{
 			List<string> characteristicsList = null;
 			this.Dispatcher.Invoke( GlobalResources.HideUIElement, this.periodCharacteristicsGrid);
+			this.PeriodCharacteristicAvailable = false;
 			var onError = new Action<string, Exception>((message, exception) =>
 			{
 				loadingGrid.Visibility = Visibility.Collapsed;
