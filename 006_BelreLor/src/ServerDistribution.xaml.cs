@@ -168,6 +168,7 @@ namespace BelreLor
                         catch (Exception ex)
                         {
                             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, onError, ex.Message, ex);
+                            return;
                         }
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, onFinished, totalNumberOfMembers);
                     });
@@ -271,6 +272,9 @@ namespace BelreLor
         {
             Action<string, Exception> onError = delegate (string error, Exception thrownException)
             {
+                this.updatingListProgressBar.Visibility = Visibility.Collapsed;
+                this.updatingListLabel.Visibility = Visibility.Collapsed;
+                this.updateListButton.IsEnabled = true;
                 this.ShowException(string.Format(Properties.Resources.ServerDistribution_UpdateListsError, error), thrownException);
                 this.loadingGrid.Visibility = Visibility.Collapsed;
             };
@@ -302,6 +306,7 @@ namespace BelreLor
                 {
                     using (WebClient svc = new WebClient(SiteCollectionUrl, true))
                     {
+                        int totalMembersInEarlierDistribution = 0;
                         foreach (var list in this.SelectedDistributionLists)
                         {
                             int numberOfMembersInList = svc.DistributionService.UpdateDistributionList(list.Id);
@@ -310,7 +315,8 @@ namespace BelreLor
                             if (list.DenyDuplicateMemberMailing)
                             {
                                 int numberOfMembersInEarlierDistribution = svc.DistributionService.GetNumberOfMembersInPreviousMailings(list.Id);
-                                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, updateMembersInEarlierDistributionValueLabel, numberOfMembersInEarlierDistribution);
+                                totalMembersInEarlierDistribution += numberOfMembersInEarlierDistribution;
+                                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, updateMembersInEarlierDistributionValueLabel, totalMembersInEarlierDistribution);
                             }
                         }
                     }
@@ -319,6 +325,7 @@ namespace BelreLor
                 catch (Exception ex)
                 {
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, onError, ex.Message, ex);
+                    return;
                 }
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, onFinished, totalNumberOfMembers);
             });
@@ -466,6 +473,7 @@ namespace BelreLor
             bool overruleBlockMailing = this.overruleBlockmailingCheckBox.IsChecked.HasValue ? this.overruleBlockmailingCheckBox.IsChecked.Value : false;
             bool isTestCase = this.testMailingCheckBox.IsChecked.HasValue ? (bool)this.testMailingCheckBox.IsChecked.Value : false;
             bool sendViaSmtpDistribution = this.smtpDistributionCheckBox.IsChecked ?? false;
+            string originalSubject = this.Mailitem.Subject;
             //Spawn a new thread to prevent user interface from freezing
             sentMailsThread = new Thread(delegate ()
             {
@@ -543,6 +551,7 @@ namespace BelreLor
                 catch (ThreadAbortException) { /*User canceled, do nothing*/ }
                 catch (Exception ex)
                 {
+                    this.Mailitem.Subject = originalSubject;
                     Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, onError, Properties.Resources.ServerDistribution_sentmailerror + ": " + ex.Message, ex);
                 }
             });
