@@ -127,7 +127,7 @@ namespace MelviRio.Tests
                 session.Outlook.Open(withoutSender);
 
                 Assert.True(state.IsMailFromExport);
-                Assert.Equal("secretary@example.org", fromExport.To);
+                Assert.Equal("secretary@example.org", fromExport.SentOnBehalfOfName);
                 Assert.Equal("Newsletter", fromExport.Subject);
                 Assert.Equal("<p>Dear member</p>", fromExport.HTMLBody);
                 Assert.Equal(siteCollectionUrl, session.AddIn.SiteCollectionUrl);

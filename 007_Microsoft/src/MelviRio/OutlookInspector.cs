@@ -181,7 +181,7 @@ namespace MelviRio
                         if (message != null)
                         {
                             if (!string.IsNullOrEmpty(message.SenderEmailAddress)) // when there's no sender email address, use the default From address of the mail item
-                                mailItem.To = message.SenderEmailAddress;
+                                mailItem.SentOnBehalfOfName = message.SenderEmailAddress;
                             
                             mailItem.Subject = message.Subject;
 

@@ -66,6 +66,9 @@ namespace OfficeStandIn
             get { return this.Sender == null ? null : this.Sender.Type; }
         }
 
+        // The address the mail is sent on behalf of (Outlook's From field).
+        public string SentOnBehalfOfName { get; set; }
+
         // The recipient lines as Outlook shows them; setting one replaces that kind of recipient.
         public string To
         {

@@ -69,6 +69,7 @@ namespace Microsoft.Office.Interop.Outlook
         AddressEntry Sender { get; }
         string SenderEmailAddress { get; }
         string SenderEmailType { get; }
+        string SentOnBehalfOfName { get; set; }
         UserProperties UserProperties { get; }
         object Copy();
         void Delete();
