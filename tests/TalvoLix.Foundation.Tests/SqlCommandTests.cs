@@ -128,6 +128,32 @@ namespace TalvoLix.Foundation.Tests
         }
 
         [Fact]
+        public void FetchesOutsideARangeOnlyAmongWhatTheOtherFiltersSelect()
+        {
+            using (var builder = new ExpressionBuilder(typeof(Person)))
+            {
+                Expression query = builder["Name"].Is("Jan").And(builder["BirthDate"].NotBetween(new DateTime(1980, 1, 1), new DateTime(1990, 1, 1)));
+
+                DbCommand command = Provider.CreateFetchAllCommand(query);
+
+                Assert.EndsWith("where\n(\n\t[Person].[Name] = @Person_Name\nand\n\t([Person].[BirthDate] < @Person_BirthDate_LowerBound\nor\t[Person].[BirthDate] > @Person_BirthDate_UpperBound)\n)", Lines(command));
+            }
+        }
+
+        [Fact]
+        public void FetchesAnEmptyColumnForANullInTheListOnlyAmongWhatTheOtherFiltersSelect()
+        {
+            using (var builder = new ExpressionBuilder(typeof(Person)))
+            {
+                Expression query = builder["Name"].Is("Jan").And(builder["Email"].In(new[] { "jan@example.com", null }));
+
+                DbCommand command = Provider.CreateFetchAllCommand(query);
+
+                Assert.EndsWith("where\n(\n\t[Person].[Name] = @Person_Name\nand\n\t([Person].[Email] in (@Person_Email_Value0)\nor\t[Person].[Email] is null)\n)", Lines(command));
+            }
+        }
+
+        [Fact]
         public void FetchesAtMostTheGivenNumber()
         {
             DbCommand command = Provider.CreateFetchAllCommand(typeof(Organization), 10);
