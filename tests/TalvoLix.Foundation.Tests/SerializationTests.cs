@@ -58,5 +58,21 @@ namespace TalvoLix.Foundation.Tests
                 Assert.Equal("Welrero", xml.SelectSingleNode("/BusinessObjects/Organization[@id='" + person.Organization.Id + "']/Name").InnerText);
             }
         }
+
+        [Fact]
+        public void AStringWithMarkupCharactersSurvivesXmlSerialization()
+        {
+            using (var session = TestSession.Create())
+            {
+                var organization = session.Create<Organization>();
+                organization.Name = "Jansen & Zn <bv>";
+
+                var xml = XmlSerializer.Serialize(organization, true, 1);
+                organization.Name = "Welrero";
+                var copy = (Organization)XmlSerializer.Deserialize(session, xml, true);
+
+                Assert.Equal("Jansen & Zn <bv>", copy.Name);
+            }
+        }
     }
 }
