@@ -158,6 +158,31 @@ namespace TalvoLix.Application.Core.EntityCore.Tests
         }
 
         [Fact]
+        public void MapsARegisterSubscriptionPeriodAndStatusAsCurrentOnTheirFirstAndLastDay()
+        {
+            var subscription = new RegisterSubscription { Id = Guid.NewGuid() };
+            var period = new AssessmentPeriod { Id = Guid.NewGuid(), StartDate = DateTime.Today.AddYears(-1), EndDate = DateTime.Today };
+            var status = new AssignedStatus { Id = Guid.NewGuid(), StartDate = DateTime.Today };
+            subscription.AssessmentPeriods.Add(period);
+            subscription.AssignedStatus.Add(status);
+
+            RegisterSubscriptionDTO dto = Mapper.Map<RegisterSubscriptionDTO>(subscription);
+
+            Assert.Equal(period.Id, dto.AssessmentPeriod?.Id);
+            Assert.Equal(status.Id, dto.AssignedStatus?.Id);
+        }
+
+        [Fact]
+        public void KeepsTheStoredValuesOfAGroupThatTheReceivedGroupLeavesEmpty()
+        {
+            var group = new Group { Id = Guid.NewGuid(), Name = "Bestuur", Description = "Dagelijks bestuur" };
+
+            Mapper.Map(new GroupDTO { Id = group.Id, Name = "Algemeen bestuur" }, group);
+
+            Assert.Equal(new[] { "Algemeen bestuur", "Dagelijks bestuur" }, new[] { group.Name, group.Description });
+        }
+
+        [Fact]
         public void GivesAClassificationDTOTheIdentityTheFacadesRead()
         {
             var classification = new Classification { Id = Guid.NewGuid(), Name = "Bestuur" };
