@@ -89,6 +89,16 @@ namespace TalvoLix.Application.Core.EntityCore.Tests
         }
 
         [Fact]
+        public void LeavesUnsetNullableEnumsWithoutADefaultValueUnset()
+        {
+            var definition = new CharacteristicDefinitionDTO { Name = "Sport" };
+
+            definition.InitializeScalarProperties();
+
+            Assert.Null(definition.CharacteristicType);
+        }
+
+        [Fact]
         public void UpdatesOnlyTheScalarValuesThatWereReceived()
         {
             var fromDb = new PersonDTO { Surname = "Jansen", Initials = "P.", CreatedOn = new DateTime(2020, 1, 1), StartDate = new DateTime(2020, 1, 1) };
