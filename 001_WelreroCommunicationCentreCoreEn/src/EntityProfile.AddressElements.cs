@@ -105,29 +105,29 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 
                 //Default nameSpaceCountryType value = _default
 
-                XNamespace aw = "http://www.welrero.nl/schemas/2007/BusinessPropertySchema/AddressElements/" + element.DerivedAddressType;
+                XNamespace addressElementsNamespace = "http://www.welrero.nl/schemas/2007/BusinessPropertySchema/AddressElements/" + element.DerivedAddressType;
 
-                XDocument area = new XDocument(
-                        new XElement(aw + "AddressElements",
-                            new XAttribute("xmlns", aw),
-                            new XElement((aw + element.DerivedAddressType).ToString() + nameSpaceCountryType,
+                XDocument addressElements = new XDocument(
+                        new XElement(addressElementsNamespace + "AddressElements",
+                            new XAttribute("xmlns", addressElementsNamespace),
+                            new XElement((addressElementsNamespace + element.DerivedAddressType).ToString() + nameSpaceCountryType,
                                 new XAttribute("Straatnaam", streetName),
                                 new XAttribute("Toevoeging", extraRowNumber),
                                 new XAttribute("Huisnummer", number),
                                 new XAttribute("Postcode", postalCode),
                                 new XAttribute("Plaats", place),
                                 new XAttribute("Land", country),
-                                new XElement(aw + "ExtraAdresregel", extraRow))));
+                                new XElement(addressElementsNamespace + "ExtraAdresregel", extraRow))));
 
                 if (element.DerivedAddressType == "Factuuradres")
                 {
                     string organizationName = element.OrganizationName ?? "";
                     string attn = element.Attn ?? "";
-                    area.Descendants((aw + element.DerivedAddressType).ToString() + nameSpaceCountryType).First().Add(new XElement(aw + "Organisatienaam", organizationName));
-                    area.Descendants((aw + element.DerivedAddressType).ToString() + nameSpaceCountryType).First().Add(new XElement(aw + "TerAttentieVan", attn));
+                    addressElements.Descendants((addressElementsNamespace + element.DerivedAddressType).ToString() + nameSpaceCountryType).First().Add(new XElement(addressElementsNamespace + "Organisatienaam", organizationName));
+                    addressElements.Descendants((addressElementsNamespace + element.DerivedAddressType).ToString() + nameSpaceCountryType).First().Add(new XElement(addressElementsNamespace + "TerAttentieVan", attn));
                 }
 
-                return area.ToString();
+                return addressElements.ToString();
             }
             catch (Exception ex)
             {
@@ -169,18 +169,18 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
                 string countryCode = element.CountryCode ?? "";
                 string areaCode = element.AreaCode ?? "";
                 string number = element.Number ?? "";
-                XNamespace aw = "http://www.welrero.nl/schemas/2007/BusinessPropertySchema/AddressElements/" + element.DerivedAddressType;
-                XDocument area = new XDocument(
-                    new XElement(aw + "AddressElements",
-                        new XAttribute("xmlns", aw),
-                        new XElement(aw + element.DerivedAddressType,
+                XNamespace addressElementsNamespace = "http://www.welrero.nl/schemas/2007/BusinessPropertySchema/AddressElements/" + element.DerivedAddressType;
+                XDocument addressElements = new XDocument(
+                    new XElement(addressElementsNamespace + "AddressElements",
+                        new XAttribute("xmlns", addressElementsNamespace),
+                        new XElement(addressElementsNamespace + element.DerivedAddressType,
                             new XAttribute("Landnummer", countryCode),
                             new XAttribute("Abonneenummer", number))));
                 if (element.DerivedAddressType == "Telefoon" || element.DerivedAddressType == "Fax")
                 {
-                    area.Descendants(aw + element.DerivedAddressType).First().Add(new XAttribute("Netnummer", areaCode));
+                    addressElements.Descendants(addressElementsNamespace + element.DerivedAddressType).First().Add(new XAttribute("Netnummer", areaCode));
                 }
-                return area.ToString();
+                return addressElements.ToString();
             }
             catch (Exception ex)
             {
@@ -197,13 +197,13 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
         private static string SetDigitalAddressElements(DigitalAddressDTO element)
         {
             string address = element.Address ?? "";
-            XNamespace aw = "http://www.welrero.nl/schemas/2007/BusinessPropertySchema/AddressElements/" + element.DerivedAddressType;
-            XDocument area = new XDocument(
-                new XElement(aw + "AddressElements",
-                new XAttribute("xmlns", aw),
-                new XElement(aw + element.DerivedAddressType,
+            XNamespace addressElementsNamespace = "http://www.welrero.nl/schemas/2007/BusinessPropertySchema/AddressElements/" + element.DerivedAddressType;
+            XDocument addressElements = new XDocument(
+                new XElement(addressElementsNamespace + "AddressElements",
+                new XAttribute("xmlns", addressElementsNamespace),
+                new XElement(addressElementsNamespace + element.DerivedAddressType,
                     new XAttribute("value", address))));
-            return area.ToString();
+            return addressElements.ToString();
         }
 
         #endregion

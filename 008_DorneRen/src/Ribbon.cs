@@ -903,12 +903,12 @@ namespace DorneRen
             {
                 // The stored text is parsed with new Guid, which throws FormatException when the
                 // value is not a valid Guid.
-                string mng_adm_id = manageCommonSettings.GetSettingValue("SelectedAdministrationId");
-                if (!string.IsNullOrEmpty(mng_adm_id))
+                string storedAdministrationId = manageCommonSettings.GetSettingValue("SelectedAdministrationId");
+                if (!string.IsNullOrEmpty(storedAdministrationId))
                 {
                     // Written to the field directly, bypassing the property, so the restored id is
                     // not persisted again and no label is reset before the details arrive.
-                    this._selectedAdministrationId = new Guid(mng_adm_id);
+                    this._selectedAdministrationId = new Guid(storedAdministrationId);
                     // The details are passed back through the property setters, so values that
                     // arrive are persisted and shown like a manual choice; the url callback can
                     // start a new settings load if the url differs.

@@ -175,10 +175,10 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                         throw new NullReferenceException("SenderAddress was not specified");
 
                     // Create smtp client
-                    SmtpClient smt;
+                    SmtpClient smtpClient;
                     try
                     {
-                        smt = ConfigureSmtpClient(administrationId);
+                        smtpClient = ConfigureSmtpClient(administrationId);
                     }
                     catch (Exception e)
                     {
@@ -186,7 +186,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Extensions
                     }
 
                     // Verzend het email..
-                    using (smt)
+                    using (smtpClient)
                     using (MailMessage mail = new MailMessage())
                     {
                         SqlHelper.ExecuteSqlCommand("insert into tbl_log(omschrijving) values ('MailingDetailHelper - craete new MailMessage')");
@@ -325,7 +325,7 @@ and	PARAMETER_NAME = '@administrationId'").Rows.Count > 0;
                             mail.IsBodyHtml = true;
 
                             // Send mail
-                            smt.Send(mail);
+                            smtpClient.Send(mail);
 
                             // Workflow..
                             SqlHelper.ExecuteSqlCommand("insert into tbl_log(omschrijving) values ('Update MailUsage table')");
@@ -438,11 +438,11 @@ and	PARAMETER_NAME = '@administrationId'").Rows.Count > 0;
                     }
                     catch { }
 
-                    Regex repl = new System.Text.RegularExpressions.Regex("{" + currentField + "}", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    Regex repl2 = new System.Text.RegularExpressions.Regex("%7b" + currentField + "%7d", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    Regex fieldPattern = new System.Text.RegularExpressions.Regex("{" + currentField + "}", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    Regex encodedFieldPattern = new System.Text.RegularExpressions.Regex("%7b" + currentField + "%7d", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-                    string tempResult = repl.Replace(stringToReplaceFieldsIn, valueToReplaceWith);
-                    tempResult = repl2.Replace(tempResult, valueToReplaceWith);
+                    string tempResult = fieldPattern.Replace(stringToReplaceFieldsIn, valueToReplaceWith);
+                    tempResult = encodedFieldPattern.Replace(tempResult, valueToReplaceWith);
 
                     stringToReplaceFieldsIn = tempResult;
                 }

@@ -100,7 +100,7 @@ where
                     }
                     else if (row == null && seedEnabled)
                     {
-                        using (var context_NEW = new TalvoLixEntities())
+                        using (var entities = new TalvoLixEntities())
                         {
                             Administration administration = null;
                             var identityName = HelperMethods.GetCurrentlyLoggedOnUserId(HttpContext.Current.User);
@@ -110,14 +110,14 @@ where
 
                             if (!String.IsNullOrEmpty(identityName))
                             {
-                                administration = context_NEW.Persons.Where(p => p.UserId.Contains(identityName)).Single().Administrations.Single(a => a.IsDefault == true);
+                                administration = entities.Persons.Where(p => p.UserId.Contains(identityName)).Single().Administrations.Single(a => a.IsDefault == true);
                             }
                             else
                             {
-                                administration = context_NEW.Administration.FirstOrDefault(a => a.IsDefault == true);
+                                administration = entities.Administration.FirstOrDefault(a => a.IsDefault == true);
                             }
 
-                            var applicationSettingGroup = context_NEW.ApplicationSettingGroups.FirstOrDefault(asg => className.Contains(asg.Name));
+                            var applicationSettingGroup = entities.ApplicationSettingGroups.FirstOrDefault(asg => className.Contains(asg.Name));
 
                             var applicationSetting = new ApplicationSetting()
                             {
@@ -136,8 +136,8 @@ where
                                 LastModifiedOn = DateTime.Now
                             };
 
-                            context_NEW.ApplicationSettings.Add(applicationSetting);
-                            context_NEW.SaveChanges();
+                            entities.ApplicationSettings.Add(applicationSetting);
+                            entities.SaveChanges();
                         }
                     }
 
@@ -153,13 +153,13 @@ where
 
         public override void SetPropertyValues(SettingsContext context, SettingsPropertyValueCollection collection)
         {
-            using (var context_NEW = new TalvoLixEntities())
+            using (var entities = new TalvoLixEntities())
             {
                 foreach (SettingsPropertyValue sett in collection)
                 {
                     if (sett.IsDirty)
                     {
-                        var applicationSetting = context_NEW.ApplicationSettings.SingleOrDefault(s => s.Name == sett.Name);
+                        var applicationSetting = entities.ApplicationSettings.SingleOrDefault(s => s.Name == sett.Name);
                         if (applicationSetting == null)
                         {
                             applicationSetting = new ApplicationSetting()
@@ -174,7 +174,7 @@ where
                                 LastModifiedOn = DateTime.Now
                             };
 
-                            context_NEW.ApplicationSettings.Add(applicationSetting);
+                            entities.ApplicationSettings.Add(applicationSetting);
                         }
                         else
                         {
@@ -209,7 +209,7 @@ where
                     }
                 }
 
-                context_NEW.SaveChanges();
+                entities.SaveChanges();
                 Settings.Default.Reload();
             }
         }

@@ -158,9 +158,9 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
 		public ObjectInfo GetObjectInfo(ObjectKey key)
 		{
 		    ObjectInfo objInfo = new ObjectInfo(key);
-		    BusinessObject businesObj = _identityMap[objInfo];
+		    BusinessObject businessObject = _identityMap[objInfo];
 
-		    return businesObj != null ? _identityMap[businesObj] : null;
+		    return businessObject != null ? _identityMap[businessObject] : null;
 		}
 
 		/// <summary>

@@ -569,7 +569,7 @@ namespace Welrero.CommunicationCentre.Foundation.Security
 							,'{5}'
 							,{6}
 							,'{7}')";
-                var evalMessagePar = string.Format(sql
+                var insertSql = string.Format(sql
                                                             , partyIdSql
                                                             , logdate
                                                             , (partyId == null ? Guid.Empty : partyId)
@@ -579,7 +579,7 @@ namespace Welrero.CommunicationCentre.Foundation.Security
                                                             , (success == true ? 1 : 0)
                                                             , loginMessageSql
                     );
-                Welrero.CommunicationCentre.Core.EntityCore.Extensions.SqlHelper.ExecuteSqlCommand(evalMessagePar, this.ConnectionStringName);
+                Welrero.CommunicationCentre.Core.EntityCore.Extensions.SqlHelper.ExecuteSqlCommand(insertSql, this.ConnectionStringName);
             }
             catch {}
 

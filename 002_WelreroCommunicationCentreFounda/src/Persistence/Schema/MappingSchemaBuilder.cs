@@ -657,11 +657,11 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Schema
             {
                 throw new MappingSchemaException(Resources.MappingSchemaRelationshipMapMissingTarget);
             }
-            string animalObjectRelationship = targetNavigator.Value;
-            EntityRelationship entityRelationship = target.EntitySchema.FindObjectRelationship(animalObjectRelationship);
+            string objectRelationshipName = targetNavigator.Value;
+            EntityRelationship entityRelationship = target.EntitySchema.FindObjectRelationship(objectRelationshipName);
             if (entityRelationship == null)
             {
-                throw new MappingSchemaException(Resources.MappingSchemaRelationshipMapInvalidTarget, animalObjectRelationship);
+                throw new MappingSchemaException(Resources.MappingSchemaRelationshipMapInvalidTarget, objectRelationshipName);
             }
 
             if (entityRelationship.EntityRelationshipType == EntityRelationshipType.ManyToMany)
@@ -672,11 +672,11 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Schema
                     throw new MappingSchemaException(Resources.MappingSchemaRelationshipMapMissingParentRelationship, entityRelationship.Name);
                 }
 
-                string parentAnimalRelationship = parentRelationshipNavigator.Value;
-                Relationship parentRelationship = target.RelationalSchema.FindRelationship(parentAnimalRelationship);
+                string parentRelationshipName = parentRelationshipNavigator.Value;
+                Relationship parentRelationship = target.RelationalSchema.FindRelationship(parentRelationshipName);
                 if (parentRelationship == null)
                 {
-                    throw new MappingSchemaException(Resources.MappingSchemaRelationshipMapInvalidRelationship, parentAnimalRelationship);
+                    throw new MappingSchemaException(Resources.MappingSchemaRelationshipMapInvalidRelationship, parentRelationshipName);
                 }
 
                 XPathNavigator childRelationshipNavigator = relationshipMapNavigator.SelectSingleNode(_relationshipMapChildRelationshipPath);
@@ -685,11 +685,11 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Schema
                     throw new MappingSchemaException(Resources.MappingSchemaRelationshipMapMissingChildRelationship, entityRelationship.Name);
                 }
 
-                string childAnimalRelationship = childRelationshipNavigator.Value;
-                Relationship childRelationship = target.RelationalSchema.FindRelationship(childAnimalRelationship);
+                string childRelationshipName = childRelationshipNavigator.Value;
+                Relationship childRelationship = target.RelationalSchema.FindRelationship(childRelationshipName);
                 if (childRelationship == null)
                 {
-                    throw new MappingSchemaException(Resources.MappingSchemaRelationshipMapInvalidRelationship, childAnimalRelationship);
+                    throw new MappingSchemaException(Resources.MappingSchemaRelationshipMapInvalidRelationship, childRelationshipName);
                 }
 
                 return new RelationshipMap(entityRelationship, childRelationship, parentRelationship);

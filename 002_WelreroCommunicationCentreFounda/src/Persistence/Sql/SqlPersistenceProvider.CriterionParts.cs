@@ -152,7 +152,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 			newValue = value;
 
 			var value2 = value as BusinessObject;
-			var value3 = value as Expression;
+			var valueExpression = value as Expression;
 
 			var relationshipMap = this.Session.Schema.FindRelationshipMapByObjectRelationship(criterion.EntityRelationship.Name);
 			if (relationshipMap == null)
@@ -215,7 +215,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 						}
 					}
 
-					if (value3 != null)
+					if (valueExpression != null)
 					{
 						newValue = null;
 						return;
@@ -456,9 +456,9 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 					element.Builder.Session = subExpression.Builder.Session;
 				}
 				parentEntity = Session.Schema.EntitySchema.FindEntity(element.Builder.QueryType);
-				var parentMap2 = Session.Schema.FindMap(parentEntity);
+				var parentEntityMap = Session.Schema.FindMap(parentEntity);
 
-				if (parentMap2 == null)
+				if (parentEntityMap == null)
 				{
 					throw new PersistenceException(Properties.Resources.NoMapForType, element.Builder.QueryType.AssemblyQualifiedName);
 				}
@@ -466,8 +466,8 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 				var tuple = Helper.UpdateExpressionTree(expressionTree, subExpression, criterionPath);
 				var leafMaps = tuple.Second;
 				
-				if ( ! leafMaps.ContainsKey(parentMap2) )
-					leafMaps.Add(parentMap2, criterionPath + "_this");
+				if ( ! leafMaps.ContainsKey(parentEntityMap) )
+					leafMaps.Add(parentEntityMap, criterionPath + "_this");
 
 				criterionPath = tuple.First;
 
@@ -479,7 +479,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
 				if ( ! expressionTree.Keys.Any(k => object.Equals(k, element.Builder)) )
 					Helper.UpdateExpressionTree(expressionTree, element.Builder, criterionPath).Second = elementLeaf.Second; // add new expressionLeaf for element.Builder too
 
-				CreateFetchCommandFromType(parentMap2, criterionPath, new StringBuilder(), fetchJoins, expressionTree);
+				CreateFetchCommandFromType(parentEntityMap, criterionPath, new StringBuilder(), fetchJoins, expressionTree);
 				if (element != null)
 				{
 					BuildWherePart(element, criterionPath, whereBuilder, commandParameters, fetchJoins, expressionTree);

@@ -180,14 +180,14 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                 int inc = 1;
                 for (Map m = childMap; !m.Equals(parentMap); m = m.BasedOnMap)
                 {
-                    Relationship rship = m.BasedOnRelationship;
-                    if (rship == null)
+                    Relationship basedOnRelationship = m.BasedOnRelationship;
+                    if (basedOnRelationship == null)
                     {
                         throw new PersistenceException(Resources.MissingBasedOnRelationship, m.Entity.EntityType.AssemblyQualifiedName);
                     }
 
                     string tableAlias = null;
-                    Map parentTable = MappingSchema.Current.FindMap(rship.Child);
+                    Map parentTable = MappingSchema.Current.FindMap(basedOnRelationship.Child);
 
                     if (joined.ContainsKey(parentTable))
                     {
@@ -199,7 +199,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                         joined.Add(parentTable, tableAlias);
                     }
 
-                    string join = string.Format(CultureInfo.InvariantCulture, "join [{0}] [{1}] on [{1}].[{2}] = [{3}].[{4}]", m.Table.Name, joined[m], rship.ColumnJoin.ParentColumn.Name, tableAlias, rship.ColumnJoin.ChildColumn.Name);
+                    string join = string.Format(CultureInfo.InvariantCulture, "join [{0}] [{1}] on [{1}].[{2}] = [{3}].[{4}]", m.Table.Name, joined[m], basedOnRelationship.ColumnJoin.ParentColumn.Name, tableAlias, basedOnRelationship.ColumnJoin.ChildColumn.Name);
 
                     if (!joins.Any(j => j.EndsWith(join, StringComparison.OrdinalIgnoreCase)))
                     {
