@@ -1037,7 +1037,7 @@ namespace Welrero.CommunicationCentre.Foundation
 			if(obj.Session == null)
 				return;
 
-			if(!obj.Session.Equals(this)) // Security issue  te_136_8
+			if(!obj.Session.Equals(this)) // an object of another session is registered in this one
 			{
 
 				Register(obj);
