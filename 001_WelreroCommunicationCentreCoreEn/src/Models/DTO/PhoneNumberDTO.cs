@@ -66,26 +66,26 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
 
         private static string FormatSubscriberNumber(string inputNumber)
         {
-            var str1 = "";
+            var formattedNumber = "";
             var input = Regex.Replace(inputNumber, "\\s", "");
             if (input.Length > 3)
             {
                 if (input.Length % 2 != 0)
                 {
-                    str1 = input.Substring(0, 3);
+                    formattedNumber = input.Substring(0, 3);
                     input = input.Substring(3);
                 }
                 for (; input.Length > 0; input = input.Substring(2))
                 {
-                    if (!string.IsNullOrEmpty(str1))
-                        str1 = str1 + " " + input.Substring(0, 2);
+                    if (!string.IsNullOrEmpty(formattedNumber))
+                        formattedNumber = formattedNumber + " " + input.Substring(0, 2);
                     else
-                        str1 = str1 + input.Substring(0, 2);
+                        formattedNumber = formattedNumber + input.Substring(0, 2);
                 }
             }
             else
-                str1 = input;
-            return str1;
+                formattedNumber = input;
+            return formattedNumber;
         }
 
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
@@ -124,8 +124,8 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Models.DTO
                 case "Mobiel":
                     if (!string.IsNullOrEmpty(Number) && Number.Length != 10)
                     {
-                        var str1 = Resources.PhoneNumber_CellNumber + " " + Resources.PhoneNumber_InvalidLength;
-                        yield return new ValidationResult(str1, new List<string>()
+                        var lengthError = Resources.PhoneNumber_CellNumber + " " + Resources.PhoneNumber_InvalidLength;
+                        yield return new ValidationResult(lengthError, new List<string>()
                         {
                             "InvalidAddress_Number"
                         });
