@@ -182,7 +182,7 @@ namespace MelviRio
 
 		}
 
-		private void eActiveExplorer_Activate()
+		private void ActiveExplorer_Activate()
 		{
 			this.ActiveExplorer_SelectionChange();
 		}
