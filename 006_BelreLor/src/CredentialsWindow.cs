@@ -200,9 +200,8 @@ namespace BelreLor
             var webUrl = "https://" + siteCollectionUri.Authority;
             using (var webClient = new Welrero.CommunicationCentre.WebClients.WebClient(webUrl, true))
             {
-                // force typecast to avoid weird compilation errors (confusing ctor
-                // call between web clients in different versions)
-                var aaa = (Welrero.CommunicationCentre.WebClients.AuthenticationServiceWS.AuthenticationService)webClient.AuthenticationService;
+                // reading the service creates the client that is opened below
+                var proxy = webClient.AuthenticationService;
 
                 webClient.AuthenticationServiceClient.Open();
                 using (new System.ServiceModel.OperationContextScope(webClient.AuthenticationServiceClient.InnerChannel))

@@ -177,10 +177,10 @@ namespace BelreLor
                 {
                     try
                     {
-                        bool errorOccurred;
-                        _siteCollectionUrl = Utils.DetermineSiteCollectionUrl(SelectedPortal, out errorOccurred);
+                        bool siteCollectionUrlIsUnknown;
+                        _siteCollectionUrl = Utils.DetermineSiteCollectionUrl(SelectedPortal, out siteCollectionUrlIsUnknown);
 
-                        if (errorOccurred)
+                        if (siteCollectionUrlIsUnknown)
                         {
                             _siteCollectionUrl = string.Empty;
                         }

@@ -220,7 +220,7 @@ namespace BelreLor
 									}
 
 									List<Expression> ands = new List<Expression>();
-									Expression prutsNummertje = null;
+									Expression placeFilter = null;
 
 									if (AdministrationIdToFilter != Guid.Empty)
 									{
@@ -245,21 +245,21 @@ namespace BelreLor
 										if (selectedAddressType == AddressTypeOptions.Both)
 										{
 											//when both are selected both addresstypes are accepted
-											prutsNummertje = address[metadataTypename]["Name"].In(new string[] { "Bezoekadres", "Postadres" });
+											placeFilter = address[metadataTypename]["Name"].In(new string[] { "Bezoekadres", "Postadres" });
 										}
 										else
 										{
 											//apply the addresstype filter
-											prutsNummertje = address[metadataTypename]["Name"].Is(addressTypeFilterValue);
+											placeFilter = address[metadataTypename]["Name"].Is(addressTypeFilterValue);
 										}
 										// combine with expression that looks at the city filter
-										prutsNummertje = (prutsNummertje as ILogicalExpressionBase).And(address["ObjectName"].Like("%" + place + "%"));
+										placeFilter = (placeFilter as ILogicalExpressionBase).And(address["ObjectName"].Like("%" + place + "%"));
 
-										prutsNummertje.Description = "Address";
+										placeFilter.Description = "Address";
 										
 
 										// add to the andExpressionBase
-										ands.Add(visitAddress["Addresses"].Exists(prutsNummertje));
+										ands.Add(visitAddress["Addresses"].Exists(placeFilter));
 									}
 
 									Expression visitQuery = ands[0];
@@ -279,9 +279,9 @@ namespace BelreLor
 									visitAddress.View.Add(visitAddress["Number"]);
 									visitAddress.View.Add(visitAddress[namePropertyname]);
 
-									prutsNummertje = address[metadataTypename]["Name"].Is(searchOrganization == true ? "Bezoekadres" : "Postadres");
-									prutsNummertje.Description = "Address";
-									visitAddress.View.Add((visitAddress["Addresses"].SelectWhere(prutsNummertje)["AddressElements"]));
+									placeFilter = address[metadataTypename]["Name"].Is(searchOrganization == true ? "Bezoekadres" : "Postadres");
+									placeFilter.Description = "Address";
+									visitAddress.View.Add((visitAddress["Addresses"].SelectWhere(placeFilter)["AddressElements"]));
 
 									visitAddress.View[0].Expression.Name = "Id";
 									visitAddress.View[1].Expression.Name = "Number";

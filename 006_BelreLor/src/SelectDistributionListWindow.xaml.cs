@@ -562,8 +562,8 @@ namespace BelreLor
                     ManageCommonSettings manageCommonSettings = new ManageCommonSettings();
                     string portalUri = manageCommonSettings.GetSettingValue("RecentPortal");
 
-                    bool wasaAlias;
-                    SiteCollectionUrl = Utils.DetermineSiteCollectionUrl(portalUri, out wasaAlias);
+                    bool siteCollectionUrlIsUnknown;
+                    SiteCollectionUrl = Utils.DetermineSiteCollectionUrl(portalUri, out siteCollectionUrlIsUnknown);
                 }
                 catch (Exception ex)
                 {

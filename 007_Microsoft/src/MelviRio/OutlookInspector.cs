@@ -151,11 +151,11 @@ namespace MelviRio
             if (!criteriaTemplateId.Equals(Guid.Empty))
             {
                 string siteCollectionUrl = string.Empty;
-                bool predifinedUrlRuleHitWithMultipleResults = false;
+                bool siteCollectionUrlIsUnknown = false;
                 try
                 {
-                    siteCollectionUrl = BelreLor.Utils.DetermineSiteCollectionUrl(sourcePortal, out predifinedUrlRuleHitWithMultipleResults, null);
-                    if (!predifinedUrlRuleHitWithMultipleResults)
+                    siteCollectionUrl = BelreLor.Utils.DetermineSiteCollectionUrl(sourcePortal, out siteCollectionUrlIsUnknown, null);
+                    if (!siteCollectionUrlIsUnknown)
                     {
                         // cache the siteCollectionurl, at next accesses you don't need to call the ws every time to determine the same value
                         Globals.ThisAddIn.LoadSettingsInThread = false;

@@ -57,7 +57,7 @@ namespace MelviRio
             if (this.activeExplorer != null)
             {
                 this.activeExplorer.SelectionChange += new Outlook.ExplorerEvents_10_SelectionChangeEventHandler(this.ActiveExplorer_SelectionChange);
-                this.activeExplorer.Activate += new Outlook.ExplorerEvents_10_ActivateEventHandler(this.eActiveExplorer_Activate);
+                this.activeExplorer.Activate += new Outlook.ExplorerEvents_10_ActivateEventHandler(this.ActiveExplorer_Activate);
             }
 
             this.CheckIfOutlookIsTriggeredFromWcc();

@@ -558,7 +558,7 @@ namespace MelviRio
 
             if (Globals.ThisAddIn.SiteCollectionUrlIsKnown && OptionallyShowAdminSelectionAndSetProperties())
             {
-                bool selectionContainsSentItems = false;
+                bool userCancelledSave = false;
                 var existingInspectorWindow = Globals.ThisAddIn.FindOutlookInspector(control);
                 SaveWindow w = null;
                 if (existingInspectorWindow != null)
@@ -582,10 +582,10 @@ namespace MelviRio
 
                         Globals.ThisAddIn.SelectedExplorerNonmailitemsSubjects.ForEach(subject => { errorMessage += Environment.NewLine + "• " + subject; });
 
-                        selectionContainsSentItems = System.Windows.Forms.MessageBox.Show(errorMessage, Properties.Resources.SelectionContainsNonmailitemErrorCaption, MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk) == DialogResult.Cancel;
+                        userCancelledSave = System.Windows.Forms.MessageBox.Show(errorMessage, Properties.Resources.SelectionContainsNonmailitemErrorCaption, MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk) == DialogResult.Cancel;
                     }
 
-                    if (!selectionContainsSentItems)
+                    if (!userCancelledSave)
                     {
                         if (Globals.ThisAddIn.SelectedExplorerMailItems.Count() == 1)
                         {
@@ -601,7 +601,7 @@ namespace MelviRio
                     }
                 }
 
-                if (!selectionContainsSentItems)
+                if (!userCancelledSave)
                 {
                     w.WindowNavigationAction = SaveWindow.NavigationAction.SaveMailItem;
                     w.SiteCollectionUrl = Globals.ThisAddIn.SiteCollectionUrl;
