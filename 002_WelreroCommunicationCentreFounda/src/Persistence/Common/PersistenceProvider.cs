@@ -157,15 +157,13 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Common
                 {
                     commandTimeOutDetermined = false;
 
-                    //wait till settings is loaded which might be a little bit late but a few repetitions
-                    //of using the persistance provider afterward will have determined the settings by then
+                    //the command keeps its default timeout; once the settings are loaded, which might be a little
+                    //bit late, a few repetitions of using the persistance provider afterward will have determined them
                     Settings.Default.SettingsLoaded += (sender, e) =>
                                                            {
                                                                command.CommandTimeout = Settings.Default.CommandTimeout;
                                                                commandTimeOutDetermined = true;
                                                            };
-
-                    while (!commandTimeOutDetermined) {}
                 }
 
                 if (command.Connection.State != ConnectionState.Open)
