@@ -154,6 +154,18 @@ namespace TalvoLix.Foundation.Tests
         }
 
         [Fact]
+        public void FetchesEitherValueOfOneColumnUnderItsOwnParameter()
+        {
+            using (var builder = new ExpressionBuilder(typeof(Person)))
+            {
+                DbCommand command = Provider.CreateFetchAllCommand(builder["Name"].Is("Jan").Or(builder["Name"].Is("Piet")));
+
+                Assert.EndsWith("where\n(\n\t[Person].[Name] = @Person_Name\nor\t[Person].[Name] = @Person_Name_1\n)", Lines(command));
+                Assert.Equal("Piet", Value(command, "@Person_Name_1"));
+            }
+        }
+
+        [Fact]
         public void FetchesAtMostTheGivenNumber()
         {
             DbCommand command = Provider.CreateFetchAllCommand(typeof(Organization), 10);

@@ -66,10 +66,10 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql
                                 break;
                             // A key at the very end of the text gets the suffix appended.
                             // Elsewhere the suffix is inserted directly after the key, but only
-                            // when the whitespace test passes, so other matches stay unchanged.
+                            // when the key is not the start of a longer parameter name.
                             if (@where.Length == index + key.Length)
                                 @where = @where + "_" + ordinal;
-                            else if (Char.IsWhiteSpace(@where[index + key.Length + 1])) // Look ahead and check
+                            else if (!Char.IsLetterOrDigit(@where[index + key.Length]) && @where[index + key.Length] != '_') // Look ahead and check
                                 @where = @where.Insert(index + key.Length, "_" + ordinal);
                         }
                     }
