@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data;
+using System.Data.Common;
 using Welrero.CommunicationCentre.Foundation;
 using Welrero.CommunicationCentre.Foundation.Persistence.Common;
 using Xunit;
@@ -34,6 +35,19 @@ namespace TalvoLix.Foundation.Tests
                 var exception = Assert.Throws<ConfigurationErrorsException>(() => PersistenceProviderFactory.GetProvider(session, "OleDbDatabase"));
 
                 Assert.Contains("invalid provider 'System.Data.OleDb'. Valid providers are 'System.Data.SqlClient'", exception.Message);
+            }
+        }
+
+        [Fact]
+        public void AConnectionOfACommandNotYetRunStaysUsable()
+        {
+            using (var session = TestSession.Create())
+            {
+                DbCommand command = session.PersistenceProvider.CreateConnection().CreateCommand();
+
+                session.PersistenceProvider.CreateConnection();
+
+                Assert.Equal(session.PersistenceProvider.ConnectionString, command.Connection.ConnectionString);
             }
         }
     }

@@ -107,10 +107,6 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Sql {
             SqlConnection connection;
             lock (_connections) {
                 connection = _connections.FirstOrDefault(c => c != null && c.State == System.Data.ConnectionState.Closed);
-                if (connection != null) {
-                    connection.Dispose();
-                    connection = null;
-                }
                 if (connection == null) {
                     connection = new SqlConnection(ConnectionString);
                     connection.Disposed += (object sender, EventArgs e) => {
