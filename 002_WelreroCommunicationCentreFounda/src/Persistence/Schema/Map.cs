@@ -110,9 +110,8 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence.Schema
                         return null;
                     }
                 }
+                return _columnMapsByColumnDictionary[c];
             }
-            // This read happens after the lock has been released.
-            return _columnMapsByColumnDictionary[c];
         }
 
         internal ColumnMap GetInheritedColumnMapForColumn(Column c)
