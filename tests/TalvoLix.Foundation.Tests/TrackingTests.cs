@@ -85,6 +85,12 @@ namespace TalvoLix.Foundation.Tests
             var exception = Assert.Throws<ConcurrencyException>(() => before.Equals(after, true));
             Assert.StartsWith("Property 'BirthDate' has conflicting values: ", exception.Message);
             Assert.Contains("1980", exception.Message);
+
+            var named = new BusinessObjectRecord();
+            named.Add("Name", "Jan", ConversionOptions.None);
+            var mailed = new BusinessObjectRecord();
+            mailed.Add("Email", "Jan", ConversionOptions.None);
+            Assert.False(named.Equals((object)mailed));
         }
 
         private static readonly DateTime Noon = new DateTime(2020, 1, 1, 12, 0, 0);

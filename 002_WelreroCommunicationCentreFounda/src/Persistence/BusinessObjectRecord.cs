@@ -120,8 +120,8 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
 
         /// <summary>
         /// Returns false for a null record or a different count, and true when both are empty. With
-        /// equal counts, each key of this record is looked up in the other, so a key missing there
-        /// throws KeyNotFoundException. The first property that fails ends the loop.
+        /// equal counts, each key of this record is looked up in the other, and a key missing there
+        /// returns false. The first property that fails ends the loop.
         /// </summary>
         public bool Equals(BusinessObjectRecord record, bool throwOnConflict)
         {
@@ -138,7 +138,7 @@ namespace Welrero.CommunicationCentre.Foundation.Persistence
             {
                 // Only this record's ConversionOptions are passed, so the other record's options
                 // never affect the result.
-                if (!Compare(property, _values[property].Value, record._values[property].Value, _values[property].ConversionOptions, throwOnConflict))
+                if (!record._values.ContainsKey(property) || !Compare(property, _values[property].Value, record._values[property].Value, _values[property].ConversionOptions, throwOnConflict))
                     return false;
             }
 
