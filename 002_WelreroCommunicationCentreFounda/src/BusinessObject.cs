@@ -839,8 +839,8 @@ namespace Welrero.CommunicationCentre.Foundation
 
         public void Delete(bool persistObject)
         {
-            // Forwards to the DeleteOptions overload with a fixed set of options.
-            DeleteOptions deleteOptions = new DeleteOptions(true, 0, Guid.Empty, false);
+            // Forwards to the DeleteOptions overload, persisting the object only when asked to.
+            DeleteOptions deleteOptions = new DeleteOptions(persistObject, 0, Guid.Empty, false);
 
             this.Delete(deleteOptions);
         }

@@ -70,6 +70,17 @@ namespace TalvoLix.Foundation.Tests
         }
 
         [Fact]
+        public void DeletingWithoutPersistingOnlyMarksTheObject()
+        {
+            Person person = Loaded();
+
+            person.Delete(false);
+
+            Assert.Equal(BusinessObjectState.Deleted, person.State);
+            Assert.Contains(person, _session.ChangedObjects);
+        }
+
+        [Fact]
         public void ValueRecordsOfAnObjectDifferOnceAValueChanges()
         {
             Person person = Loaded();
