@@ -1176,7 +1176,7 @@ namespace Welrero.CommunicationCentre.Foundation
 						if(objAdded != null && objAdded.Count > 0) {
 							toPersist.AddRange(objAdded);
 						}
-						if(obj.State != BusinessObjectState.Unchanged) {
+						if(objAdded != null && obj.State != BusinessObjectState.Unchanged) {
 							toPersist.Add(obj);
 						}
 					}

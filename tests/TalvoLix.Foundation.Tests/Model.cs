@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Runtime.Serialization;
@@ -29,6 +30,13 @@ namespace TalvoLix.Foundation.Tests
         {
             get { return _name; }
             set { if (_name != value) { _name = value; OnPropertyChanged("Name"); } }
+        }
+
+        public bool RefusesUpdates;
+
+        protected internal override void OnUpdating(CancelEventArgs args)
+        {
+            args.Cancel = RefusesUpdates;
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Welrero.CommunicationCentre.Core.EntityCore.Extensions;
 using Welrero.CommunicationCentre.Foundation;
 using Welrero.CommunicationCentre.Foundation.Persistence;
@@ -78,6 +79,18 @@ namespace TalvoLix.Foundation.Tests
 
             Assert.Equal(BusinessObjectState.Deleted, person.State);
             Assert.Contains(person, _session.ChangedObjects);
+        }
+
+        [Fact]
+        public void UpdatingAllChangedObjectsLeavesAnObjectWhoseUpdateIsCancelledChanged()
+        {
+            var organization = _session.Create<Organization>();
+            organization.State = BusinessObjectState.Unchanged;
+            organization.RefusesUpdates = true;
+            organization.Name = "Welrero";
+
+            Assert.True(Task.Run(() => _session.UpdateAllChangedObjects()).Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(BusinessObjectState.Updated, organization.State);
         }
 
         [Fact]
