@@ -1979,11 +1979,8 @@ namespace Welrero.CommunicationCentre.Foundation
 				}
 				_cache = null;
 				_context = null;
-				_filteredNamespaceBindings = null;
-				_namespaceBindings = null;
 				_persistenceProvider = null;
 				_schema = null;
-				_xmlPropertySchemas = null;
 			}
 		}
 
