@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.Serialization;
 using Welrero.CommunicationCentre.Foundation;
 using Welrero.CommunicationCentre.Foundation.Query;
 using Xunit;
@@ -83,6 +85,18 @@ namespace TalvoLix.Foundation.Tests
             var exception = Assert.Throws<ArgumentException>(() => TypeDescriptor.GetConverter(typeof(Expression)).ConvertFrom(xml));
 
             Assert.Contains(messagePart, exception.Message);
+        }
+
+        [Fact]
+        public void RefusesABinaryConstantValueThatIsNotAListOfSimpleValues()
+        {
+            var builder = new ExpressionBuilder(typeof(Person), QueryLocations.DataStore, Transience.Current);
+            TypeConverter converter = TypeDescriptor.GetConverter(typeof(Expression));
+            string xml = (string)converter.ConvertTo(builder["Name"].Is(new Hashtable { { "Name", "Jan" } }), typeof(string));
+
+            var exception = Assert.Throws<InvalidOperationException>(() => converter.ConvertFrom(xml));
+
+            Assert.IsType<SerializationException>(exception.InnerException);
         }
 
         [Fact]

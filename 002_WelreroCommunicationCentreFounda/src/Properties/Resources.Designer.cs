@@ -465,6 +465,15 @@ namespace Welrero.CommunicationCentre.Foundation.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to A constant value of type {0} cannot be read from XML: a query holds only simple values and arrays or lists of them..
+        /// </summary>
+        internal static string ExpressionSerialization_ValueTypeNotRead {
+            get {
+                return ResourceManager.GetString("ExpressionSerialization_ValueTypeNotRead", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The type '{0}' is not a business object type..
         /// </summary>
         internal static string InvalidBusinessObjectType {

@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 using System.Xml.Serialization;
@@ -248,10 +250,11 @@ namespace Welrero.CommunicationCentre.Foundation.Query
           string val = value.Value;
           if (val != null && val.Length > 0)
           {
-            // We have binary data
+            // We have binary data: only the kinds of values WriteXml writes there are read back
             using (MemoryStream stm = new MemoryStream(Convert.FromBase64String(val)))
             {
               BinaryFormatter formatter = new BinaryFormatter();
+              formatter.Binder = new ValueBinder();
               Value = formatter.Deserialize(stm);
             }
           }
@@ -415,6 +418,35 @@ namespace Welrero.CommunicationCentre.Foundation.Query
       }
       else
         return base.ToString();
+    }
+
+    /// <summary>
+    /// Binds the types of the binary values WriteXml writes for a query: simple values (primitives,
+    /// strings, dates, decimals, guids, time spans, enums) and arrays and lists of them. Any other
+    /// type throws a SerializationException.
+    /// </summary>
+    private sealed class ValueBinder : SerializationBinder
+    {
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        Type type = Type.GetType(typeName + ", " + assemblyName, false);
+        if (type == null || !IsQueryValue(type))
+          throw new SerializationException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.ExpressionSerialization_ValueTypeNotRead, typeName));
+        return type;
+      }
+
+      private static bool IsQueryValue(Type type)
+      {
+        if (type.IsArray)
+          return IsQueryValue(type.GetElementType());
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+          return IsQueryValue(type.GetGenericArguments()[0]);
+
+        // The items of an object[] or a List<object> are bound one by one.
+        type = Nullable.GetUnderlyingType(type) ?? type;
+        return type.IsPrimitive || type.IsEnum || type == typeof(object) || type == typeof(string) || type == typeof(DateTime)
+          || type == typeof(decimal) || type == typeof(Guid) || type == typeof(TimeSpan);
+      }
     }
   }
 }
