@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Welrero.CommunicationCentre.Foundation;
 using Welrero.CommunicationCentre.Foundation.Query;
 using Xunit;
@@ -42,6 +43,14 @@ namespace TalvoLix.Foundation.Tests
                 _person.Organization.Name = "Other";
                 Assert.False(query.CheckForConformity(_person, _session));
             }
+        }
+
+        [Fact]
+        public void CountsTheItemsOfASequenceThatIsEvaluatedLazily()
+        {
+            var names = new[] { "Jan", "Piet", "Klaas" }.Where(name => name.Length > 3);
+
+            Assert.Equal(2, ExpressionOperator.Count.ApplyFunction(names));
         }
 
         public static IEnumerable<object[]> Rules()

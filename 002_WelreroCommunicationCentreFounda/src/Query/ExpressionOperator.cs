@@ -380,7 +380,6 @@ namespace Welrero.CommunicationCentre.Foundation.Query
             }
             var enumerator = valuesAsEnum.GetEnumerator();
             int count = 0;
-            enumerator.Reset();
             while (enumerator.MoveNext())
             {
                 count++;
