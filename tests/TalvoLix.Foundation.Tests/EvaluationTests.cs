@@ -57,6 +57,7 @@ namespace TalvoLix.Foundation.Tests
         {
             // Like: % and _ are the wildcards and case does not count.
             yield return Rule("like with _", b => b["Name"].Like("JAN_JANSEN"), true);
+            yield return Rule("like with [ and ^ as plain characters", b => b["Name"].Like("[j^]an jansen"), false);
             // Between: with its bounds or without.
             yield return Rule("between inclusive", b => b["BirthDate"].Between(new DateTime(1980, 5, 17), new DateTime(1990, 1, 1)), true);
             yield return Rule("between exclusive", b => b["BirthDate"].Between(new DateTime(1980, 5, 17), new DateTime(1990, 1, 1), false), false);

@@ -267,7 +267,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
                 }
                 else
                 {
-                    var escapeCharacters = new Regex(@"\.|\$|\{|\(|\||\)|\*|\+|\?|\\");
+                    var escapeCharacters = new Regex(@"\.|\$|\{|\(|\||\)|\*|\+|\?|\\|\[|\^");
                     var matcher = new Regex(@"\A" + escapeCharacters.Replace(stringValue2, ch => @"\" + ch).Replace('_', '.').Replace("%", ".*") + @"\z", RegexOptions.Singleline);
                     returnvalue = matcher.IsMatch(stringValue1);
                 }
@@ -336,7 +336,7 @@ namespace Welrero.CommunicationCentre.Foundation.Query
                 }
                 else
                 {
-                    var escapeCharacters = new Regex(@"\.|\$|\{|\(|\||\)|\*|\+|\?|\\");
+                    var escapeCharacters = new Regex(@"\.|\$|\{|\(|\||\)|\*|\+|\?|\\|\[|\^");
                     var matcher = new Regex(@"\A" + escapeCharacters.Replace(stringValue2, ch => @"\" + ch).Replace('_', '.').Replace("%", ".*") + @"\z", RegexOptions.Singleline);
                     returnvalue = !matcher.IsMatch(stringValue1);
                 }
