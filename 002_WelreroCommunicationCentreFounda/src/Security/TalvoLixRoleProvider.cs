@@ -92,9 +92,12 @@ namespace Welrero.CommunicationCentre.Foundation.Security
 
         public void ClearUserRolesRecord(string username)
         {
-            if (rolesForUser.ContainsKey(username))
+            lock (rolesForUser)
             {
-                rolesForUser[username] = null;
+                if (rolesForUser.ContainsKey(username))
+                {
+                    rolesForUser[username] = null;
+                }
             }
         }
 
@@ -105,11 +108,14 @@ namespace Welrero.CommunicationCentre.Foundation.Security
                 throw new ArgumentNullException("username");
             }
 
-            if (!rolesForUser.ContainsKey(username))
-                rolesForUser.Add(username, null);
+            lock (rolesForUser)
+            {
+                if (!rolesForUser.ContainsKey(username))
+                    rolesForUser.Add(username, null);
 
-            if (rolesForUser[username] != null)
-                return rolesForUser[username];
+                if (rolesForUser[username] != null)
+                    return rolesForUser[username];
+            }
 
             using (var context = new TalvoLixDataContext(connection: ConnectionString))
             {
@@ -124,7 +130,8 @@ namespace Welrero.CommunicationCentre.Foundation.Security
                     collection[i] = role.RoleName;
                     i++;
                 }
-                rolesForUser[username] = collection;
+                lock (rolesForUser)
+                    rolesForUser[username] = collection;
                 return collection;
             }
         }
