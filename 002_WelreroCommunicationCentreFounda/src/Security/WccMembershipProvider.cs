@@ -703,7 +703,8 @@ namespace Welrero.CommunicationCentre.Foundation.Security
                     foreach (DataRow row in rows)
                     {
                         var password2 = row["Password"] as string;
-                        if (password2 != null)
+                        // Only the party of the web address's administration may log in there.
+                        if (password2 != null && (Guid)row["AdministrationId"] == administrationId)
                         {
                             partyId = (Guid)row["Id"];
                             if (!Cryptographer.CompareHash(Settings.Default.MembershipCryptographer, password, password2))
