@@ -78,7 +78,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
             PagedResults<MembershipPagedDTO> results;
             using (var context = new TalvoLixEntities())
             {
-                results = await HelperMethods.CreateMappedPagedResults<Membership ,MembershipPagedDTO>(context.Memberships,
+                results = await HelperMethods.CreateMappedPagedResults<Membership ,MembershipPagedDTO>(context.Memberships.Where(m => administrationId == null || administrationId == Guid.Empty || m.MembershipType.AdministrationId == administrationId),
                 page, pageSize, orderBy, ascending, isCurrent);
             }
 
