@@ -98,6 +98,20 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
         }
 
         [Fact]
+        public async Task PagesTheGroupsOfAnAdministration()
+        {
+            Administration administration = await Database.SaveAdministration();
+            Group group = await Database.Save(new Group { Id = Guid.NewGuid(), Name = Database.Unique("Bestuur"), Type = "Group" });
+            await Database.Save(new Group { Id = Guid.NewGuid(), Name = Database.Unique("Bestuur"), Type = "Group" });
+            SqlHelper.ExecuteSqlStatement("insert into PartyAdministration (PartyId, AdministrationId) values (@partyId, @administrationId)",
+                new Dictionary<string, object> { { "partyId", group.Id }, { "administrationId", administration.Id } });
+
+            PagedResults<GroupPagedDTO> page = await new GroupFacade().GetAllPagedWithProfile(administrationId: administration.Id);
+
+            Assert.Equal(group.Id, Assert.Single(page.Results).Id);
+        }
+
+        [Fact]
         public async Task AddsAnAdministrationAndCharacteristicValuesToAParty()
         {
             PersonDTO person = await AddPerson("Vermeer");

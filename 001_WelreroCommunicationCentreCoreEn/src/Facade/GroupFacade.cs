@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Welrero.CommunicationCentre.Core.EntityCore.Models;
@@ -52,7 +53,7 @@ namespace Welrero.CommunicationCentre.Core.EntityCore.Facade
             using (TalvoLixEntities context = new TalvoLixEntities())
             {
                 groupDTOList = await HelperMethods.CreateMappedPagedResults<Group, GroupPagedDTO>(
-                                                                        context.Groups,
+                                                                        context.Groups.Where(g => administrationId == null || administrationId == Guid.Empty || g.Administrations.Any(a => a.Id == administrationId)),
                                                                         page, pageSize, orderBy, ascending, isCurrent);
             }
             foreach (GroupPagedDTO groupDTO in groupDTOList.Results)
