@@ -769,7 +769,10 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
         protected virtual void OnPortalLoadError(Exception e)
         {
             // Raised on the UI thread, because the loader reaches it through Dispatcher.Invoke.
-            PortalLoadError(this, e);
+            if (PortalLoadError != null)
+            {
+                PortalLoadError(this, e);
+            }
         }
 
         /// <summary>
