@@ -787,7 +787,10 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
         {
             // Raised from the selection handler with the old and new dossier details. Both are
             // null when the selection is cleared or has no dossier Id.
-            DossierSelectionChanged(this, e);
+            if (DossierSelectionChanged != null)
+            {
+                DossierSelectionChanged(this, e);
+            }
         }
 
         #endregion Events
