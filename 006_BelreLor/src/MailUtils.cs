@@ -61,10 +61,10 @@ namespace BelreLor
             {
                 List<IndividualDistribution> individualDistributions;
 
-                individualDistributions = new List<IndividualDistribution>();
-
                 foreach (Guid distributionId in distributionListIds)
                 {
+                    individualDistributions = new List<IndividualDistribution>();
+
                     try
                     {
 
