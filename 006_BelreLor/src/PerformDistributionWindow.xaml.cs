@@ -752,7 +752,7 @@ namespace BelreLor
 
 				try
 				{
-					Utils.SaveFile(SiteCollectionUrl, SubjectDossierDetail.Dossierpath, ActiveDocument.Name, Utils.ConvertFileToBase64(ActiveDocument.FullName), SubjectDossierDetail.DocumentLibraryId, (NetworkCredential)Credentials, AuthCookie);
+					Utils.SaveFile(SiteCollectionUrl, SubjectDossierDetail.Dossierpath, FileName, Utils.ConvertFileToBase64(ActiveDocument.FullName), SubjectDossierDetail.DocumentLibraryId, (NetworkCredential)Credentials, AuthCookie);
 					result = null;
 
 					Microsoft.Office.Interop.Word.Documents documents = wordApplication.Documents;
