@@ -768,7 +768,8 @@ namespace BelreLor
 							{
 								if (!String.IsNullOrEmpty(DataSourceLocation))
 								{
-									mergeDocument = wordApplication.Documents.Open(ref missing, ref missing, ref oFalse, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
+									object documentFileName = ActiveDocument.FullName;
+									mergeDocument = wordApplication.Documents.Open(ref documentFileName, ref missing, ref oFalse, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 									try
 									{
