@@ -201,8 +201,9 @@ namespace BelreLor
                         if (propertyContainingTheValue.Type == MsoMetaPropertyType.msoMetaPropertyTypeNumber
                             && !string.IsNullOrEmpty(propertyValue))
                         {
-                            int lastPointOrColon = Math.Max(propertyValue.IndexOf("."), propertyValue.IndexOf(","));
-                            if (lastPointOrColon != -1)
+                            // the last point or comma is the decimal separator, unless it recurs: then it groups thousands
+                            int lastPointOrColon = Math.Max(propertyValue.LastIndexOf("."), propertyValue.LastIndexOf(","));
+                            if (lastPointOrColon != -1 && propertyValue.IndexOf(propertyValue[lastPointOrColon]) == lastPointOrColon)
                             {
                                 var indexOfLastCharacter = propertyValue.Length;
                                 while (--indexOfLastCharacter > lastPointOrColon && propertyValue[indexOfLastCharacter] == '0') ;
