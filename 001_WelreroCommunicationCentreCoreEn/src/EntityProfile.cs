@@ -425,6 +425,9 @@ namespace Welrero.CommunicationCentre.Core.EntityCore
 			CreateMap<Meeting, MeetingPagedDTO>()
 				.ForMember(m => m.LocationString, opt => opt.MapFrom(src => FormatLocationString(src.LocationParty, src.LocationString)));
 
+			CreateMap<Membership, MembershipPagedDTO>()
+				.ForMember(c => c.Contract, opt => opt.Ignore());
+
 			CreateMap<Register, RegisterPagedDTO>();
 
 			CreateMap<Message, MessagePagedDTO>()

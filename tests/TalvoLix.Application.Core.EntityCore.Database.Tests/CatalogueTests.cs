@@ -76,6 +76,22 @@ namespace TalvoLix.Application.Core.EntityCore.Database.Tests
         }
 
         [Fact]
+        public async Task PagesTheMembershipsOfAnAdministration()
+        {
+            Administration administration = await Database.SaveAdministration();
+            (Person member, Contract contract) = await SaveContract("Lidmaatschap");
+            MembershipType type = await Database.Save(new MembershipType { Id = Guid.NewGuid(), Name = Database.Unique("Gewoon lid"), AdministrationId = administration.Id });
+            MembershipType otherType = await Database.Save(new MembershipType { Id = Guid.NewGuid(), Name = Database.Unique("Gewoon lid") });
+            var membership = new MembershipDTO { Id = Guid.NewGuid(), ContractId = contract.Id, ReceiverId = member.Id, MembershipTypeId = type.Id };
+            await new MembershipTypeFacade<MembershipTypeDTO, MembershipType>().AddMembership(membership);
+            await new MembershipTypeFacade<MembershipTypeDTO, MembershipType>().AddMembership(new MembershipDTO { Id = Guid.NewGuid(), ContractId = contract.Id, ReceiverId = member.Id, MembershipTypeId = otherType.Id });
+
+            PagedResults<MembershipPagedDTO> page = await new MembershipTypeFacade<MembershipTypeDTO, MembershipType>().GetAllPagedWithProfile(administrationId: administration.Id);
+
+            Assert.Equal(membership.Id, Assert.Single(page.Results).Id);
+        }
+
+        [Fact]
         public async Task AddsAMembershipTypeUnderItsExistingCategory()
         {
             Administration administration = await Database.SaveAdministration();
