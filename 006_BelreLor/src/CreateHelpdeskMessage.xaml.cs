@@ -344,8 +344,7 @@ namespace BelreLor
 
                                     using (var ef2 = new ExpressionBuilder())
                                     {
-                                        var query = ef["Person"]["Id"].Is(new Guid(currentUser["Id"].ToString())).
-                                                      And(ef["IsDefault"].Is(true));
+                                        Expression query = ef["Person"]["Id"].Is(new Guid(currentUser["Id"].ToString()));
 
                                         ef.Transience = Transience.Transient;
 
