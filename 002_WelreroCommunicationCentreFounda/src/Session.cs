@@ -1013,7 +1013,7 @@ namespace Welrero.CommunicationCentre.Foundation
 		private static object DisplayValue(object valueToDisplay)
 		{
 			object display;
-			if(valueToDisplay.GetType() != typeof(string) || (valueToDisplay.GetType() == typeof(string) && ((string)valueToDisplay).Length < 200)){
+			if(valueToDisplay == null || valueToDisplay.GetType() != typeof(string) || (valueToDisplay.GetType() == typeof(string) && ((string)valueToDisplay).Length < 200)){
 				display = valueToDisplay;
 			}
 			else{
