@@ -2301,7 +2301,11 @@ namespace Welrero.CommunicationCentre.Foundation
                 {
                     return "UNKNOWN";
                 }
-                Tuple<string, Guid, string> userForName = _usersForNames.FirstOrDefault(un => un.First.Equals(userId) && un.Second.Equals(administrationId));
+                Tuple<string, Guid, string> userForName;
+                lock (_usersForNames)
+                {
+                    userForName = _usersForNames.FirstOrDefault(un => un.First.Equals(userId) && un.Second.Equals(administrationId));
+                }
                 if (userForName != null)
                 {
                     return userForName.Third;
@@ -2353,7 +2357,11 @@ namespace Welrero.CommunicationCentre.Foundation
                     {
                         return "UNKNOWN";
                     }
-                    Tuple<string, Guid, string> userForName = _usersForNames.FirstOrDefault(un => un.First.Equals(userId) && un.Second.Equals(administrationId));
+                    Tuple<string, Guid, string> userForName;
+                    lock (_usersForNames)
+                    {
+                        userForName = _usersForNames.FirstOrDefault(un => un.First.Equals(userId) && un.Second.Equals(administrationId));
+                    }
                     if (userForName != null)
                     {
                         return userForName.Third;
@@ -2377,7 +2385,11 @@ namespace Welrero.CommunicationCentre.Foundation
                     {
                         return "UNKNOWN";
                     }
-                    Tuple<string, Guid, string> userForName = _usersForNames.FirstOrDefault(un => un.First.Equals(userId) && un.Second.Equals(administrationId));
+                    Tuple<string, Guid, string> userForName;
+                    lock (_usersForNames)
+                    {
+                        userForName = _usersForNames.FirstOrDefault(un => un.First.Equals(userId) && un.Second.Equals(administrationId));
+                    }
                     if (userForName != null)
                     {
                         return userForName.Third;
@@ -2393,18 +2405,21 @@ namespace Welrero.CommunicationCentre.Foundation
             }
             else
             {
-                if (_usersForNames.Count > 1000)
+                lock (_usersForNames)
                 {
-                    _usersForNames.Clear();
-                }
-                Tuple<string, Guid, string> userForName = _usersForNames.FirstOrDefault(un => un.First.Equals(userId) && un.Second.Equals(administrationId));
-                if (userForName == null)
-                {
-                    _usersForNames.Add(new Tuple<string, Guid, string>(userId, administrationId, currentUser));
-                }
-                else
-                {
-                    userForName.Third = currentUser;
+                    if (_usersForNames.Count > 1000)
+                    {
+                        _usersForNames.Clear();
+                    }
+                    Tuple<string, Guid, string> userForName = _usersForNames.FirstOrDefault(un => un.First.Equals(userId) && un.Second.Equals(administrationId));
+                    if (userForName == null)
+                    {
+                        _usersForNames.Add(new Tuple<string, Guid, string>(userId, administrationId, currentUser));
+                    }
+                    else
+                    {
+                        userForName.Third = currentUser;
+                    }
                 }
             }
             return currentUser;
@@ -2421,11 +2436,14 @@ namespace Welrero.CommunicationCentre.Foundation
             {
                 Guid administrationId = (Settings.Default.MultiAdministration == MultiAdministrationType.PasstrowWithNoCheck ? Welrero.CommunicationCentre.Utilities.Common.GetAdministrationIdFromCookie() : Guid.Empty);
                 WccMembershipUser user = provider.GetUser(secureIdentifier);
-                _usersForNames.RemoveAll((un) => un.First.Equals(secureIdentifier) && un.Second.Equals(administrationId));
-                if (user != null)
+                lock (_usersForNames)
                 {
-                    string currentUser = user.ProviderUserKey.ToString();
-                    _usersForNames.Add(new Tuple<string, Guid, string>(secureIdentifier, administrationId, currentUser));
+                    _usersForNames.RemoveAll((un) => un.First.Equals(secureIdentifier) && un.Second.Equals(administrationId));
+                    if (user != null)
+                    {
+                        string currentUser = user.ProviderUserKey.ToString();
+                        _usersForNames.Add(new Tuple<string, Guid, string>(secureIdentifier, administrationId, currentUser));
+                    }
                 }
             }
         }
