@@ -293,7 +293,7 @@ namespace Welrero.CommunicationCentre.Foundation.Security
                     if (principal == null)
                     {
                         // Fall back to code from the old CC.
-                        if (Settings.Default.MultiAdministration != MultiAdministrationType.None)
+                        if (this.MultiAdministration != MultiAdministrationType.None)
                         {
                             var cookieAdministrationId = Common.GetAdministrationIdFromCookie();
                             var partiesData = webClient.CoreService.GetPartiesBasedOnUsername(username, cookieAdministrationId);
