@@ -592,9 +592,10 @@ namespace DorneRen
 
                                     // Do we already have a selected distribution list? Only keep the last, newly selected one
                                     this.DistributionListIds = selectDistlistWindow.SelectedDistributionLists.Select(d => d.Id).ToList();
-                                    // The list ids are now set, so Office asks GetEnabled again
-                                    // and the list distribution button can become enabled.
-                                    ribbon.InvalidateControl("buttonPerformDistribution");
+                                    this.SelectedSelectionId = this.MeetingId = Guid.Empty;
+                                    // The list ids are now set and the other targets cleared, so Office
+                                    // asks GetEnabled again and only list distribution can become enabled.
+                                    ribbon.Invalidate();
                                     this.IsExplicitCommunicationChannel = selectDistlistWindow.IsExplicitCommunicationChannel;
                                     this.OverruleFilterDenyDuplicateMemberMailing = selectDistlistWindow.OverruleFilterDenyDuplicateMemberMailing;
                                 }
@@ -602,7 +603,7 @@ namespace DorneRen
                         }
                          break;
                     // Unlike the other data sources, a plain file needs no portal or
-                    // administration and sets no target id.
+                    // administration and clears every target id.
                     case "buttonAddFileDataSource":
                         {
                             BelreLor.SelectFileWindow selectFileWindow = new BelreLor.SelectFileWindow();
@@ -634,7 +635,9 @@ namespace DorneRen
                                 // File data is always marked as explicit communication channel
                                 // distribution.
                                 this.IsExplicitCommunicationChannel = true;
-                                
+                                this.DistributionListIds = null;
+                                this.SelectedSelectionId = this.MeetingId = Guid.Empty;
+                                ribbon.Invalidate();
                             }
                         }
                         break;
@@ -673,7 +676,9 @@ namespace DorneRen
                                     // Storing the id and then invalidating enables selection
                                     // distribution once the merge data has records.
                                     this.SelectedSelectionId = selectSelectionWindow.SelectedSelectionId;
-                                    ribbon.InvalidateControl("buttonPerformSelectionDistribution");
+                                    this.DistributionListIds = null;
+                                    this.MeetingId = Guid.Empty;
+                                    ribbon.Invalidate();
                                     this.IsExplicitCommunicationChannel = true;
                                 }
                             }
@@ -807,7 +812,9 @@ namespace DorneRen
                                     this.MeetingId = selectionWindow.SelectedMeetingId;
                                     this.MeetingMailType = selectionWindow.SelectedMeetingMailType;
                                     this.MailOnlyParticipantsWithoutEmail = selectionWindow.MailOnlyParticipantsWithoutEmail;
-                                    ribbon.InvalidateControl("buttonPerformMeetingDistribution");
+                                    this.DistributionListIds = null;
+                                    this.SelectedSelectionId = Guid.Empty;
+                                    ribbon.Invalidate();
                                 }
                             }
                         }
