@@ -666,6 +666,8 @@ namespace Welrero.CommunicationCentre.Foundation.Presentation.WpfControls
                 throw new ArgumentNullException("emailAddress");
             }
 
+            // A worker of an earlier load is stopped first, so only this load fills the list and the tree.
+            AbortThread();
             relationDossierSelector.Items.Clear();
             relationDossierStructure.LoadXml("<lists></lists>");
             relationDossierLoadingImg.Visibility = Visibility.Visible;
