@@ -752,7 +752,8 @@ namespace BelreLor
 
 				try
 				{
-					Utils.SaveFile(SiteCollectionUrl, SubjectDossierDetail.Dossierpath, FileName, Utils.ConvertFileToBase64(ActiveDocument.FullName), SubjectDossierDetail.DocumentLibraryId, (NetworkCredential)Credentials, AuthCookie);
+					if (SubjectDossierDetail != null)
+						Utils.SaveFile(SiteCollectionUrl, SubjectDossierDetail.Dossierpath, FileName, Utils.ConvertFileToBase64(ActiveDocument.FullName), SubjectDossierDetail.DocumentLibraryId, (NetworkCredential)Credentials, AuthCookie);
 					result = null;
 
 					Microsoft.Office.Interop.Word.Documents documents = wordApplication.Documents;
@@ -813,7 +814,7 @@ namespace BelreLor
 							}
 						}
 
-						string dataSourceError = SaveDataSource(onProgress, onFinished, SubjectDossierDetail.Dossierpath);
+						string dataSourceError = SubjectDossierDetail != null ? SaveDataSource(onProgress, onFinished, SubjectDossierDetail.Dossierpath) : null;
 						if (dataSourceError != null)
 						{
 							result = dataSourceError;
