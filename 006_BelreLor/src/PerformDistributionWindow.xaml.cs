@@ -864,6 +864,12 @@ namespace BelreLor
 						true
 					);
 				}
+				finally
+				{
+					// The Word started for this save is quit unless it was shown to the user.
+					if (!wordApplication.Visible)
+						wordApplication.Quit(ref oFalse, ref missing, ref missing);
+				}
 			});
 
 			saveThread = thread;
