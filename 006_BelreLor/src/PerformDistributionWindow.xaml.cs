@@ -915,7 +915,7 @@ namespace BelreLor
 			}
 			try
 			{
-				webdavPathName = subjectDossierPath.Substring(subjectDossierPath.IndexOf("/", 7) + 1);
+				webdavPathName = subjectDossierPath.Substring(subjectDossierPath.IndexOf("/", subjectDossierPath.IndexOf("://") + 3) + 1);
 				webdavPathName = Properties.Settings.Default.SaveMail_DatasourceDriveLetter + ":\\" + webdavPathName.Replace("/", "\\");
 
 				object missing = Type.Missing;
